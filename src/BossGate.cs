@@ -81,6 +81,8 @@ public class BossGate : MonoBehaviour
         Use();
     }
 
+    public List<GateKey> GetAttachedKeys() { return attachedKeys; }
+
     void Awake()
     {
         // Moves the boss level onto its teleport target before any Start runs;

@@ -55,7 +55,7 @@ public class BossRotaterBGCube: MonoBehaviour {
         }
     }
     
-    public void SetFinalRotation (float delay, float rotationTime, float startRot, float rotationAmount, bool useAnimationCurve) {
+    public void SetFinalRotation (float delay, float rotationTime, float startRot, float rotationAmount, bool useAnimationCurve = true) {
         // Sets up the rotation state first; the start angle is applied afterwards so
         // InitialRotationState adds it as an offset.
         SetInitialRotationState(delay, rotationTime, rotationAmount, useAnimationCurve);
@@ -66,7 +66,7 @@ public class BossRotaterBGCube: MonoBehaviour {
         finalRotationActive = true;
     }
     
-    public void SetInitialRotationState (float delay, float rotationTime, float rotationAmount, bool useAnimationCurve) {
+    public void SetInitialRotationState (float delay, float rotationTime, float rotationAmount, bool useAnimationCurve = true) {
         this.delay = delay;
         this.rotationTime = rotationTime;
         this.rotationAmount = rotationAmount;

@@ -7,7 +7,7 @@ public class Cheat : MonoBehaviour {
 	/// </summary>
 	public const bool cheatEnabled = false;
 
-	List<BeatLayerSwitch> beatSwitches = new List<BeatLayerSwitch>();
+	List<BossGate> beatSwitches = new List<BossGate>();
 
 	public GameObject keyPrefab;
 
@@ -17,7 +17,7 @@ public class Cheat : MonoBehaviour {
 		GameObject levels = GameObject.Find("Levels");
 		if (levels)
 		{
-			foreach (BeatLayerSwitch s in levels.GetComponentsInChildren<BeatLayerSwitch>())
+			foreach (BossGate s in levels.GetComponentsInChildren<BossGate>())
 			{
 				beatSwitches.Add(s);
 			}
@@ -25,7 +25,7 @@ public class Cheat : MonoBehaviour {
 
 		// Orders switches by globalBeatLayer ascending; equal layers return 1 both ways, so their
 		// order is not fixed.
-		beatSwitches.Sort(delegate(BeatLayerSwitch s1, BeatLayerSwitch s2)
+		beatSwitches.Sort(delegate(BossGate s1, BossGate s2)
 		                  {
 			if (s1.globalBeatLayer < s2.globalBeatLayer)
 				return -1;

@@ -10,7 +10,7 @@ public class MenuSystem : MonoBehaviour {
     public AudioSource ambientTrack2;
     public AudioSync mirrorTrack;
 
-    public BeatLayerSwitch beatSwitch;
+    public BossGate beatSwitch;
 	public ColorSphere colorSphere;
     public GateKey level1Key, level2Key, level3Key, level4Key;
     public GateKey level1KeyMirror, level2KeyMirror, level3KeyMirror, level4KeyMirror;

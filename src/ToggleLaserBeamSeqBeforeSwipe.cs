@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class ToggleLaserBeamSeqBeforeSwipe : MonoBehaviour 
 {
-	public BeatLayerSwitch layerswitch;
+	public BossGate layerswitch;
 	public BeatListener listener;
 	public List<LaserBeamWithScaleSequence> laserSequenceToToggle;
 

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class TunnelBossWarp : MonoBehaviour
 {
-    public BeatLayerSwitch beatSwitch;
+    public BossGate beatSwitch;
     public Transform scalePivot;
     public AudioSyncLayer warpSound;
     public AudioSyncLayer gateOpened;

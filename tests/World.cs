@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A fresh engine world in a temporary working directory for each test (the save file lies there).</summary>
+public abstract class World : IDisposable
+{
+    readonly string oldDir = Directory.GetCurrentDirectory();
+    protected readonly string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    protected World()
+    {
+        Directory.CreateDirectory(dir);
+        Directory.SetCurrentDirectory(dir);
+        EngineHost.NewWorld();
+        Globals.save_LevelProgress = 0;
+        MySaveDataLoader.savedataLoaded = false;
+        MySaveDataLoader.showRevealScene = false;
+    }
+
+    public void Dispose()
+    {
+        Directory.SetCurrentDirectory(oldDir);
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    protected static GameObject Make(string name, Vector3 position, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+}
