@@ -181,7 +181,10 @@ public class MyCharacterController : GroundbasedController
         else
         {
             velocity += g * dt;
-            velocity.y = Mathf.Max(velocity.y, -maxFallSpeed);
+            if (g.y > 0.0f)
+                velocity.y = Mathf.Min(velocity.y, maxFallSpeed);
+            else
+                velocity.y = Mathf.Max(velocity.y, -maxFallSpeed);
         }
     }
 

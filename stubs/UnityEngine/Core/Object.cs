@@ -13,7 +13,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId = 1;
-        readonly int id = nextId++;
+        int id = nextId++;
         string objectName = "";
         internal bool destroyed;
 
@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             if (original is GameObject go) return Clone(go, parent, worldPositionStays);
             if (original is Component c) return Clone(c.gameObject, parent, worldPositionStays).GetComponent(c.GetType());
-            Object copy = (Object)original.MemberwiseClone();
+            Object copy = original.ShallowCopy();
             copy.objectName = original.name + "(Clone)";
             copy.OnCloned(original, new Dictionary<Object, Object>());
             return copy;
@@ -99,7 +99,7 @@ namespace UnityEngine
         /// <summary>Called on an engine object copied by Instantiate (after MemberwiseClone): deep-copy own state and remap references.</summary>
         protected internal virtual void OnCloned(Object original, Dictionary<Object, Object> map) { }
 
-        internal Object ShallowCopy() { Object copy = (Object)MemberwiseClone(); copy.destroyed = false; return copy; }
+        internal Object ShallowCopy() { Object copy = (Object)MemberwiseClone(); copy.destroyed = false; copy.id = nextId++; return copy; }
 
         static GameObject Clone(GameObject original, Transform parent, bool worldPositionStays)
         {
