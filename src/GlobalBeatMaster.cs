@@ -38,11 +38,6 @@ public class GlobalBeatMaster : MonoBehaviour
     // Indices cycle through two 4/4 bars of eighths, as BeatListener's beatLength of 16 does.
     const int stepsPerCycle = 16;
 
-    // Playback rate of the music. AudioSync scales its start pitches by it, and the clock runs at
-    // it while no music plays.
-    [SerializeField] float pitch = 1;
-    float pitchSent = 1;
-
     /// <summary>
     /// Music time since the last reset; negative while a start delay runs.
     /// </summary>
@@ -53,7 +48,7 @@ public class GlobalBeatMaster : MonoBehaviour
     /// <summary>
     /// Music seconds per frame second over the last frame.
     /// </summary>
-    float rate;
+    float rate = 1;
 
     List<int> activeLayers = new List<int> { 0 };
     int currentLayer = 0;
@@ -65,7 +60,6 @@ public class GlobalBeatMaster : MonoBehaviour
     {
         Globals.beatMaster = this;
         Globals.musicTimeSinceLevelLoad = 0;
-        rate = pitch;
     }
 
     /// <summary>
@@ -145,16 +139,6 @@ public class GlobalBeatMaster : MonoBehaviour
 
     void Update()
     {
-        // Set after every Start has run, so each AudioSync has its start pitches.
-        if (pitch != pitchSent)
-        {
-            pitchSent = pitch;
-            if (onPitchSet != null)
-            {
-                onPitchSet(pitch);
-            }
-        }
-
         deltaTime = MusicTimeStep();
         if (Time.deltaTime > 0)
         {
@@ -207,12 +191,12 @@ public class GlobalBeatMaster : MonoBehaviour
     }
 
     /// <summary>
-    /// How far the followed music played since the last frame; frame time at the clock's pitch
-    /// while no music layer plays.
+    /// How far the followed music played since the last frame; frame time while no music layer
+    /// plays.
     /// </summary>
     float MusicTimeStep()
     {
-        float frameStep = Time.deltaTime * pitch;
+        float frameStep = Time.deltaTime;
         float step = frameStep;
         AudioSource source = FindPlayingMusic();
         if (source != null && source == followedSource)

@@ -93,8 +93,8 @@ public class MenuSystem : MonoBehaviour {
         colorSphere.GateRendererUp.material.SetColor("_ColorUp", colorUp.color);
         colorSphere.GateRendererUp.material.SetColor("_ColorDown", colorDown.color);
         colorSphere.GateRendererDown.material.SetColor("_UnmaskedColor", colorUp.color);
-        colorSphere.GateRendererUp.material.SetColor("_ColorUp", colorUp.color);
-        colorSphere.GateRendererUp.material.SetColor("_ColorDown", colorDown.color);
+        colorSphere.GateRendererDown.material.SetColor("_ColorUp", colorUp.color);
+        colorSphere.GateRendererDown.material.SetColor("_ColorDown", colorDown.color);
 
         // Every ColorChange under the sphere gets the up material as its target.
         foreach (ColorChange colorc in colorSphere.GetComponentsInChildren<ColorChange>())

@@ -203,8 +203,10 @@ public class MyCharacterController : GroundbasedController
         transform.position = posBeforeMove + new Vector3(0.0f, velocity.y * dt, 0.0f);
         CollectCollisions(1);
 
+        // Off a mover the sideways speed of the last one stood on carries on (it moves the player itself).
         Vector3 forward = noOfGroundCollisions > 0 ? GetForwardDir() : Vector3.right;
-        transform.position = transform.position + forward * (velocity.x * dt);
+        float carried = groundBody == null ? pub_GroundVel.x : 0.0f;
+        transform.position = transform.position + forward * (velocity.x * dt) + Vector3.right * (carried * dt);
         CollectCollisions(2);
 
         CollectCollisionsSafeFloor(posBeforeMove);
@@ -221,25 +223,27 @@ public class MyCharacterController : GroundbasedController
         if (oldGround != null && groundBody != oldGround)
             LeaveGroundBody(oldGround);
 
+        // The carried speed ends at the next contact with anything but a mover.
         if (GetGroundVelocityCount() > 0)
             groundBody.pub_playerOnMover = true;
-        else
+        else if (noOfGroundCollisions + noOfCeilingCollisions + noOfLeftWallCollisions + noOfRightWallCollisions > 0)
             pub_GroundVel = Vector3.zero;
     }
 
     /// <summary>
-    /// Keeps the mover's speed when leaving it, so the world velocity does not jump.
+    /// Keeps the mover's speed when leaving it, so the world velocity does not jump: the vertical
+    /// part goes into the player's own, the sideways part stays the ground velocity until landing.
     /// </summary>
     void LeaveGroundBody(Mover mover)
     {
         IGroundVelocity ground = mover;
         Vector3 groundVelocity = ground.GetGroundVelocity();
-        velocity += new Vector2(groundVelocity.x, groundVelocity.y);
+        velocity.y += groundVelocity.y;
 
         mover.pub_playerOnMover = false;
         if (groundBody == mover)
             ClearGroundBodies();
-        pub_GroundVel = Vector3.zero;
+        pub_GroundVel = new Vector3(groundVelocity.x, 0.0f, 0.0f);
     }
 
     void ResetContacts()

@@ -178,13 +178,13 @@ public class TeleportBlock : MonoBehaviour
 
             // The camera target is moved toward the target so the camera follows the trip.
             Vector3 vec2 = target.transform.position - camTarget.transform.position;
-            float dist2 = vec.magnitude;
+            float dist2 = vec2.magnitude;
             float moveLength2 = moveSpeed * Time.deltaTime;
             if (moveLength2 > dist2)
             {
                 moveLength2 = dist2;
             }
-            camTarget.transform.position = camTarget.transform.position + vec2.normalized * moveLength;
+            camTarget.transform.position = camTarget.transform.position + vec2.normalized * moveLength2;
         }
     }
 

@@ -488,6 +488,7 @@ public class WeaponLaser : Weapon
 
   public void SkipNextShoot()
   {
+    skipNextShoot = true;
   }
 
   public void StopLoopSound()

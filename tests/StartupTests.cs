@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -6,22 +7,20 @@ public class StartupTests : World
 {
     string requested;
 
-    GameObject Launcher()
+    void Launcher()
     {
         EngineHost.SceneLoading += name => requested = name;
-        GameObject go = new GameObject("Launcher");
-        go.SetActive(false);
-        go.AddComponent<BuildInfo>().version = "1.0";
-        go.AddComponent<GameLauncher>().buildInfo = go.GetComponent<BuildInfo>();
-        go.AddComponent<MySaveDataLoader>();
-        go.SetActive(true);
-        return go;
+        Level.Launcher("1.0");
     }
 
     [Fact]
     public void FirstStartMakesDefaultSaveAndAsksForMenuAfterATenthOfASecond()
     {
-        Launcher();
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try { Launcher(); } finally { Console.SetOut(console); }
+        Assert.Contains("140 version: [1.0]", log.ToString());
         EngineHost.Frames(5);
         Assert.True(File.Exists("140.sav"));
         Assert.Null(requested);
@@ -30,16 +29,33 @@ public class StartupTests : World
         Assert.Equal(0, Globals.save_LevelProgress);
     }
 
-    [Fact]
-    public void SavedProgressIsReadBackOnStart()
+    static bool[] Flags()
     {
+        return new[] { Globals.save_bonusStage, Globals.save_bonusStageMirror, Globals.save_bonusStage_2,
+            Globals.save_bonusStageMirror_2, Globals.save_bonusStage_3, Globals.save_bonusStageMirror_3 };
+    }
+
+    static void SetFlags(params bool[] f)
+    {
+        Globals.save_bonusStage = f[0]; Globals.save_bonusStageMirror = f[1]; Globals.save_bonusStage_2 = f[2];
+        Globals.save_bonusStageMirror_2 = f[3]; Globals.save_bonusStage_3 = f[4]; Globals.save_bonusStageMirror_3 = f[5];
+    }
+
+    [Fact]
+    public void SavedValuesAreReadBackOnStart()
+    {
+        bool[] flags = { true, false, false, true, true, false };
         Globals.save_LevelProgress = 3;
+        SetFlags(flags);
         SaveLoad.Save();
         Globals.save_LevelProgress = 0;
+        SetFlags(new bool[6]);
         Launcher();
         EngineHost.Seconds(0.2f);
         Assert.Equal(3, Globals.save_LevelProgress);
+        Assert.Equal(flags, Flags());
         Assert.Equal("Level_Menu", Application.loadedLevelName);
+        SetFlags(new bool[6]);
     }
 
     [Fact]
@@ -49,6 +65,7 @@ public class StartupTests : World
         Globals.save_LevelProgress = 2;
         SaveLoad.Load();
         Assert.Equal(2, Globals.save_LevelProgress);
+        Globals.save_LevelProgress = 0;
         SaveLoad.Load();
         Assert.Equal(2, Globals.save_LevelProgress);
     }

@@ -16,6 +16,9 @@ public abstract class World : IDisposable
         Directory.SetCurrentDirectory(dir);
         EngineHost.NewWorld();
         Globals.save_LevelProgress = 0;
+        Globals.save_bonusStage = Globals.save_bonusStage_2 = Globals.save_bonusStage_3 = false;
+        Globals.save_bonusStageMirror = Globals.save_bonusStageMirror_2 = Globals.save_bonusStageMirror_3 = false;
+        MirrorModeManager.mirrorModeActive = MirrorModeManager.respawnFromMirror = false;
         MySaveDataLoader.savedataLoaded = false;
         MySaveDataLoader.showRevealScene = false;
     }

@@ -136,7 +136,11 @@ namespace UnityEngine
                 else if (c is MonoBehaviour)
                     cc = (Component)Activator.CreateInstance(c.GetType(), true);
                 else
+                {
                     cc = (Component)c.ShallowCopy();
+                    cc.awoken = false;
+                    if (cc is Behaviour b) b.started = false;
+                }
                 map[c] = cc;
                 pairs.Add(new KeyValuePair<Component, Component>(c, cc));
                 if (!(c is Transform)) copy.AttachComponent(cc);

@@ -33,6 +33,7 @@ namespace UnityEngine
     {
         Keyframe[] m_Keys;
 
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         // A copy, sorted by time, like Unity's.
