@@ -60,11 +60,12 @@ public static class Level
         return Active(layer);
     }
 
-    /// <summary>The player: controller and bodies on the root, its collider on child 0, its shape visual on child 1.</summary>
+    /// <summary>The player: controller and bodies on the root, its collider on child 0, its shape visual on child 1,
+    /// the audio listener on child 2.</summary>
     public static MyCharacterController Player(Vector3 position)
     {
         int playerLayer = LayerMask.NameToLayer("Player");
-        GameObject player = Inactive("Player", null, position, typeof(Rigidbody2D), typeof(Rigidbody), typeof(MyCharacterController), typeof(AudioListener));
+        GameObject player = Inactive("Player", null, position, typeof(Rigidbody2D), typeof(Rigidbody), typeof(MyCharacterController));
         player.layer = playerLayer;
         player.GetComponent<Rigidbody>().isKinematic = true;
         GameObject collider = Inactive("Collider", player.transform, position, typeof(EdgeCollider2D), typeof(BoxCollider));
@@ -84,6 +85,7 @@ public static class Level
         shapes.idle = Shape(visual, VisualShapes.PlayerShapes.square);
         shapes.idleCircle = Shape(visual, VisualShapes.PlayerShapes.sphere);
         Active(visual);
+        Active(Inactive("Listener", player.transform, position, typeof(AudioListener)));
         return Active(player).GetComponent<MyCharacterController>();
     }
 

@@ -134,6 +134,7 @@ public class BossCubeBulletPan : BossCube
 		if (gameObject.active && !IsFadingOut()) {
 			shootSound.Play ();
 			GameObject bulletObj = Instantiate (bulletTemplate);
+			bulletObj.SetActive (true);
 			bulletObj.transform.position = transform.position;
 			bulletObj.GetComponent<BulletBossBullet> ().InitializeBullet (new Vector3 (0, -1, 0).normalized);
 			bulletObj.GetComponent<BulletBossBullet> ().bulletRemoved += BulletRemoved;

@@ -84,6 +84,7 @@ public class BossCubeLaser : BossCube
 			shootDirection = (shootDirection * 0.8f + avatarDir * 0.2f).normalized;
 			
 			GameObject bulletObj = Instantiate (bulletTemplate);
+			bulletObj.SetActive (true);
 			bulletObj.transform.position = transform.position;
 			bulletObj.GetComponent<BulletBossBullet> ().InitializeBullet (shootDirection);
 			bulletObj.GetComponent<BulletBossBullet> ().bulletRemoved += BulletRemoved;

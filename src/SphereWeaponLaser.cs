@@ -375,6 +375,7 @@ public class SphereWeaponLaser : Weapon
 		{
 			positionNow = Vector3.Lerp( positionNow, shootPos, Time.fixedDeltaTime * 10.5f );
 		}
+		transform.position = positionNow;
 	}
 
 	private void UpdateEnterSceneState()
@@ -392,6 +393,7 @@ public class SphereWeaponLaser : Weapon
 		{
 			float fraction = Mathf.InverseLerp( startPos.y, enterSceneTarget.position.y, transform.position.y );
 			float speed = enterSceneSpeedCurve.Evaluate( fraction ) * 18f;
+			transform.position = Vector3.MoveTowards( transform.position, enterSceneTarget.position, speed * Time.deltaTime );
 		}
 	}
 

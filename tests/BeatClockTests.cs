@@ -55,15 +55,21 @@ public class BeatClockTests : World
         go.AddComponent<StartSoundOnBeat>();
         Level.Active(go);
         var fired = new List<float>();
+        float drift = 0f;
         var steps = new List<int>();
-        master.onBeat += i => steps.Add(i);
-        go.GetComponent<BeatListener>().onBeat += () => { fired.Add(music.time); Assert.Equal(music.time, Globals.musicTimeSinceLevelLoad, 4); };
+        var highRes = new List<int>();
+        master.onBeat += i => { steps.Add(i); o.WriteLine("step " + i + " at music time " + music.time + " (due " + i * Step + ")"); };
+        master.onHighResBeat += () => highRes.Add(steps.Count);
+        go.GetComponent<BeatListener>().onBeat += () => { fired.Add(music.time); drift = Mathf.Max(drift, Mathf.Abs(Globals.musicTimeSinceLevelLoad - music.time)); };
         EngineHost.Seconds(16 * Step - 0.02f);
         o.WriteLine("listener fired at music time " + string.Join(", ", fired) + "; steps " + string.Join(",", steps));
-        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 }, steps);
+        int[] all = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 };
+        Assert.Equal(all, steps);
+        Assert.Equal(all, highRes);
         Assert.Equal(2, fired.Count);
         Assert.InRange(fired[0], 0f, Frame + 1e-4f);
         Assert.InRange(fired[1], 8 * Step, 8 * Step + Frame + 1e-4f);
+        Assert.True(drift < 1e-4f);
         Assert.True(hit.isPlaying);
         Assert.Empty(EngineHost.Errors);
     }

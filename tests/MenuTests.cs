@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class MenuTests : World
+public class MenuTests : World, System.IDisposable
 {
     readonly List<string> loads = new List<string>();
     readonly Material[] up = { Mat("Up1", Color.red), Mat("Up2", Color.green), Mat("Up3", Color.blue), Mat("Up4", Color.yellow) };
@@ -18,6 +18,14 @@ public class MenuTests : World
         Cheat.audioMuted = false;
         Globals.save_bonusStage = false;
         EngineHost.SceneLoading += name => loads.Add(name);
+    }
+
+    // Mirror mode and the bonus flag are static: leave them off for the other tests.
+    public new void Dispose()
+    {
+        MirrorModeManager.mirrorModeActive = MirrorModeManager.respawnFromMirror = false;
+        Globals.save_bonusStage = Cheat.audioMuted = false;
+        base.Dispose();
     }
 
     static Material Mat(string name, Color c) { return new Material(Shader.Find("Standard")) { name = name, color = c }; }
@@ -124,7 +132,7 @@ public class MenuTests : World
     void LoadHub(float x)
     {
         EngineHost.SceneLoading += name => { if (name == "Level_Menu") Hub(x); };
-        Application.LoadLevel("Level_Menu");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Level_Menu");
         EngineHost.Frame();
     }
 
@@ -291,9 +299,10 @@ public class MenuTests : World
     {
         Cheat.audioMuted = true;
         Make("Quit", Vector3.zero, typeof(FadeAndQuit));
-        EngineHost.Frames(2);
+        EngineHost.Hold(KeyCode.Escape);
+        EngineHost.Seconds(0.5f);
+        Assert.Equal(0.45f, FadeAndQuit.fadeValue, 1);
         Assert.Equal(0f, AudioListener.volume);
-        Assert.Equal(0f, FadeAndQuit.fadeValue);
     }
 
     [Fact]
@@ -327,7 +336,7 @@ public class MenuTests : World
         Assert.True(Globals.Camera.projectionMatrix.m00 < 0f);
         Assert.Equal(1f, Globals.Camera.GetComponent<MyInvertColorsEffect>().isActive);
         EngineHost.Frame();
-        Assert.Equal(180f, player.GetComponent<AudioListener>().transform.localEulerAngles.y, 3);
+        Assert.Equal(180f, player.GetComponentInChildren<AudioListener>().transform.localEulerAngles.y, 3);
         Assert.DoesNotContain(Object.FindObjectsOfType<Savepoint>(), s => !(s is SpawnPoint));
         EngineHost.Seconds(1f);
         EngineHost.Hold(KeyCode.RightArrow);
@@ -337,9 +346,11 @@ public class MenuTests : World
         EngineHost.Seconds(0.9f);
         Assert.Equal(2, loads.Count);
         Assert.True(cam.GetCurrentOffset().y > 0.5f);
+        Assert.Equal(100f, player.transform.localScale.x, 3);
         EngineHost.Seconds(0.2f);
         Assert.Equal("Level_Menu", loads[2]);
         Assert.False(Globals.Camera.GetComponent<CameraScript>().IsCameraMirrored());
+        Assert.Equal(1f, Globals.Camera.GetComponent<MyInvertColorsEffect>().isActive);
         Assert.Empty(EngineHost.Errors);
     }
 

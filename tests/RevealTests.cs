@@ -30,7 +30,7 @@ public class RevealTests : World
     }
 
     /// <summary>The reveal scene: the key's carrier at (0, 0) travelling to target2 (10, 0), then target3 (10, 8),
-    /// the wall at (20, 0) and the hider at (25, -6), the music layer and the black screen.</summary>
+    /// the wall at (20, 0) and the hider at (25, -6), the music layer, the black screen and the camera following camTarget.</summary>
     void Build(float trip1End = 1f)
     {
         GlobalBeatMaster beat = Level.BeatMaster();
@@ -52,6 +52,7 @@ public class RevealTests : World
         reveal.wallRightSound = Sound("WallRight");
         reveal.wallUpSound = Sound("WallUp");
         reveal.musicLayer = Level.MusicLayer(beat.transform, 1, 60f).GetComponent<AudioSyncLayer>();
+        Level.Camera(reveal.camTarget.gameObject);
         reveal.blackScreen = Level.Active(Level.Inactive("BlackScreen", null, Vector3.zero, typeof(MeshRenderer))).GetComponent<Renderer>();
         Level.Active(go);
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class TitleTests : World
+public class TitleTests : World, System.IDisposable
 {
     const float Step = 3f / 14f;
     MyCharacterController player;
@@ -12,6 +12,12 @@ public class TitleTests : World
     public TitleTests()
     {
         MirrorModeManager.mirrorModeActive = MirrorModeManager.respawnFromMirror = false;
+    }
+
+    public new void Dispose()
+    {
+        MirrorModeManager.respawnFromMirror = false;
+        base.Dispose();
     }
 
     static Material Mat(string name, Color c) { return new Material(Shader.Find("Standard")) { name = name, color = c }; }
@@ -79,7 +85,8 @@ public class TitleTests : World
         AudioSource start = t.GetComponent<AudioSource>();
         start.playOnAwake = false;
         start.clip = AudioClip.Create("start", 44100 * 20, 2, 44100, false);
-        title.startSound = title.mirrorTrack = start;
+        title.startSound = start;
+        title.mirrorTrack = new GameObject("MirrorTrack").AddComponent<AudioSource>();
         title.layer0Music = beat.musicLayers[0].GetComponent<AudioSyncLayer>();
         title.levelSelectionMusic = selectMusic = Level.MusicLayer(music, 1, 60f).GetComponent<AudioSyncLayer>();
         title.pressStartSoundLayer = Level.MusicLayer(music, 2, 2f).GetComponent<AudioSyncLayer>();
@@ -181,7 +188,7 @@ public class TitleTests : World
         Level.Active(end);
         EngineHost.Frame();
         EngineHost.SceneLoading += name => Build();
-        Application.LoadLevel("Level_Menu");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Level_Menu");
         EngineHost.Frames(2);
         Assert.True(end.GetComponent<AudioSource>().isPlaying);
         Assert.False(title.startSound.isPlaying);
