@@ -110,8 +110,11 @@ public static class Level
         cam.tag = "MainCamera";
         cam.GetComponent<Camera>().orthographicSize = 10f;
         cam.GetComponent<CameraScript>().targetObject = target;
-        cam.GetComponent<CameraScript>().defaultOffset = new Vector3(0f, 0f, -10f);
-        Active(Inactive("Fade", cam.transform, cam.transform.position, typeof(MeshRenderer)));
+        // The offset's z is the orthographic size the camera zooms to.
+        cam.GetComponent<CameraScript>().defaultOffset = new Vector3(0f, 0f, 10f);
+        GameObject fade = Inactive("Fade", cam.transform, cam.transform.position, typeof(MeshRenderer));
+        fade.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { name = "Fade" };
+        Active(fade);
         return Active(cam).GetComponent<CameraScript>();
     }
 
