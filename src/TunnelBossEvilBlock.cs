@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The enemy cube of the finale. It enters, chases the player horizontally and strikes vertically
-/// on the beat. After its twelfth attack it reports blockFinished.
+/// on the beat. After its eleventh attack it reports blockFinished.
 /// </summary>
 public class TunnelBossEvilBlock : MonoBehaviour {
 	
@@ -205,8 +205,8 @@ public class TunnelBossEvilBlock : MonoBehaviour {
 		// 0.5.
 		morph = 1f - Mathf.InverseLerp(3f, 0f, dist);
 		if(dist <= 0f) {
-			// attackIndex is incremented after Attack, so this holds on the twelfth strike (index
-			// 11).
+			// attackIndex is incremented after Attack, so this holds on the eleventh strike (index
+			// 10).
 			if(attackIndex >= 11) {
 				// Finishing while the player is dead does not count as completing the sequence.
 				if(blockFinished != null && !player.IsDead()) {
