@@ -70,7 +70,6 @@ public static class Level
         player.GetComponent<Rigidbody>().isKinematic = true;
         GameObject collider = Inactive("Collider", player.transform, position, typeof(EdgeCollider2D), typeof(BoxCollider));
         collider.layer = playerLayer;
-        collider.GetComponent<BoxCollider>().isTrigger = true;
         Active(collider);
         GameObject visual = Inactive("Visual", player.transform, position, typeof(VisualShapes));
         VisualShapes shapes = visual.GetComponent<VisualShapes>();

@@ -17,7 +17,7 @@ public class BlockTests : World
         Level.ColorSystems();
         player = Level.Player(new Vector3(x, 0.0125f, 0f));
         player.transform.GetChild(0).GetComponent<BoxCollider>().isTrigger = !solid3D;
-        Level.Camera(player.gameObject);
+        Level.Camera(player.gameObject).transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = Level.blockMaterial;
         level = Level.Levels(new Vector3(x, y, 0f)).transform;
         Level.Active(Level.Box("Floor", level, new Vector3(0f, -1f, 0f), new Vector3(60f, 1f, 1f), "Default"));
         Level.LevelsManager();
@@ -25,7 +25,9 @@ public class BlockTests : World
 
     GameObject Obj(string name, Vector3 pos, params Type[] types)
     {
-        return Level.Inactive(name, level, pos, types);
+        GameObject go = Level.Inactive(name, level, pos, types);
+        if (go.GetComponent<Renderer>()) go.GetComponent<Renderer>().sharedMaterial = Level.blockMaterial;
+        return go;
     }
 
     GameObject Point(Vector3 pos)
@@ -43,7 +45,7 @@ public class BlockTests : World
     // Runs until just after global step n.
     static void ToStep(float n)
     {
-        EngineHost.Seconds(n * Step + 0.03f - Time.time);
+        EngineHost.Seconds(n * Step + 0.06f - Time.time);
     }
 
     [Fact]
@@ -65,6 +67,27 @@ public class BlockTests : World
         ToStep(14);
         Assert.False(block.GetComponent<Collider2D>().isTrigger);
         Assert.True(player.IsDead());
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void BeatBlockArmsItsKillerBlockWhileOffAndIgnoresBeatsAfterItsStopBeat()
+    {
+        Scene();
+        BeatBlock block = Level.BeatBlock(level, new Vector3(4f, 4f, 0f), 4, 8);
+        block.gameObject.SetActive(false);
+        block.killerBlockOnEnable = Level.Killer(level, Vector3.zero, Vector3.one).gameObject;
+        block.killerBlockOnEnable.layer = LayerMask.NameToLayer("Default");
+        block.optionalStopBeat = Beats(Level.Active(Obj("Stop", Vector3.zero)), 6);
+        Level.Active(block.gameObject);
+        EngineHost.Seconds(4 * Step - 0.05f);
+        Assert.False(player.IsDead());
+        Assert.False(block.killerBlockOnEnable.GetComponent<Renderer>().enabled);
+        ToStep(4);
+        Assert.True(block.killerBlockOnEnable.GetComponent<Renderer>().enabled);
+        Assert.True(player.IsDead());
+        ToStep(8);
+        Assert.True(block.GetComponent<Collider2D>().isTrigger);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -243,7 +266,6 @@ public class BlockTests : World
         Level.Active(Level.Box("Basement", level, new Vector3(0f, -7.5f, 0f), new Vector3(6f, 1f, 1f), "Default"));
         GameObject go = Obj("TeleportBlock", new Vector3(0f, -1f, 0f), typeof(BoxCollider2D), typeof(BoxCollider), typeof(LineRenderer), typeof(BeatListener), typeof(TeleportBlock));
         Beats(go, 4);
-        go.GetComponent<Renderer>().sharedMaterial = Level.blockMaterial;
         TeleportBlock block = go.GetComponent<TeleportBlock>();
         block.moverObject = Level.Active(Obj("Mover", new Vector3(0f, 0f, -1f), typeof(MeshRenderer)));
         block.target = Point(new Vector3(0f, -6f, 0f));
@@ -278,6 +300,7 @@ public class BlockTests : World
     {
         Scene(0f, true);
         SpeedBoostManager boost = player.gameObject.AddComponent<SpeedBoostManager>();
+        player.gameObject.AddComponent<SpeedBoostFSMValue>();
         GameObject go = Level.Box("SpeedBlock", level, new Vector3(30f, -1f, 0f), new Vector3(58f, 1f, 1f), "Default", typeof(BoxCollider), typeof(SpeedBlock));
         go.GetComponent<SpeedBlock>().startActive = active;
         Level.Active(go);
@@ -289,6 +312,447 @@ public class BlockTests : World
         EngineHost.Release(KeyCode.RightArrow);
         EngineHost.Seconds(0.6f);
         Assert.Equal(0f, boost.GetSpeedScale());
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    static readonly Material offMaterial = new Material(Shader.Find("Standard")) { name = "Off" };
+
+    // A laser: a killer trigger with its glow as child 0.
+    GameObject Laser(Vector3 pos, Type laser, params Type[] more)
+    {
+        GameObject go = Level.Box("Laser", level, pos, Vector3.one, "Default", more);
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        go.AddComponent<Killer>();
+        go.AddComponent(laser);
+        Level.Active(Level.Inactive("Glow", go.transform, pos, typeof(MeshRenderer)));
+        return go;
+    }
+
+    [Fact]
+    public void LaserBeamsArmAndDisarmTheirKillersOnTheBeat()
+    {
+        Scene(0f);
+        GameObject armed = Laser(Vector3.zero, typeof(LaserBeam), typeof(BeatListener));
+        Beats(armed, 4);
+        LaserBeam beam = armed.GetComponent<LaserBeam>();
+        beam.startEnabled = false;
+        beam.useKillerLayer = true;
+        beam.offMaterial = offMaterial;
+        GameObject disarmed = Laser(new Vector3(6f, 0f, 0f), typeof(LaserBeam));
+        disarmed.GetComponent<LaserBeam>().sharedBeatListener = armed;
+        disarmed.GetComponent<LaserBeam>().useKillerLayer = true;
+        disarmed.GetComponent<LaserBeam>().offMaterial = offMaterial;
+        disarmed.layer = LayerMask.NameToLayer("Killer");
+        Level.Active(armed);
+        Level.Active(disarmed);
+        EngineHost.Seconds(4 * Step - 0.05f);
+        Assert.False(player.IsDead());
+        Assert.Same(offMaterial, armed.GetComponent<Renderer>().sharedMaterial);
+        Assert.False(armed.transform.GetChild(0).GetComponent<Renderer>().enabled);
+        ToStep(4);
+        Assert.True(player.IsDead());
+        Assert.Equal(LayerMask.NameToLayer("Killer"), armed.layer);
+        Assert.True(armed.transform.GetChild(0).GetComponent<Renderer>().enabled);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), disarmed.layer);
+        Assert.Same(offMaterial, disarmed.GetComponent<Renderer>().sharedMaterial);
+        Assert.False(disarmed.transform.GetChild(0).GetComponent<Renderer>().enabled);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void LaserBeamWithScaleSequenceTogglesItsLasersInTurnAndRestoresThemOnItsLastBeat()
+    {
+        Scene(0f);
+        GameObject a = Laser(new Vector3(6f, 0f, 0f), typeof(LaserBeamWithScale));
+        GameObject b = Laser(Vector3.zero, typeof(LaserBeamWithScale));
+        b.GetComponent<LaserBeamWithScale>().startEnabled = false;
+        GameObject seq = Obj("Sequence", Vector3.zero, typeof(BeatListener), typeof(LaserBeamWithScaleSequence));
+        Beats(seq, 4, 6, 8);
+        seq.GetComponent<LaserBeamWithScaleSequence>().lasers = new List<LaserBeamWithScale> { a.GetComponent<LaserBeamWithScale>(), b.GetComponent<LaserBeamWithScale>() };
+        Level.Active(a);
+        Level.Active(b);
+        Level.Active(seq);
+        ToStep(4);
+        Assert.False(a.GetComponent<Renderer>().enabled);
+        Assert.False(b.GetComponent<Renderer>().enabled);
+        Assert.False(player.IsDead());
+        ToStep(6);
+        Assert.True(b.GetComponent<Renderer>().enabled);
+        Assert.True(player.IsDead());
+        ToStep(8);
+        Assert.True(a.GetComponent<Renderer>().enabled);
+        Assert.False(b.GetComponent<Renderer>().enabled);
+        Assert.Equal(1.5f, a.transform.localScale.x, 3);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void JumperGfxArmsTheCylinderKillerAtEachEndOfItsJump()
+    {
+        Scene(0f);
+        GameObject go = Obj("Jumper", Vector3.zero, typeof(BeatListener), typeof(JumperGFX));
+        Beats(go, 4, 12);
+        JumperGFX jumper = go.GetComponent<JumperGFX>();
+        GameObject anim = Level.Active(Obj("Anim", Vector3.zero, typeof(Animation)));
+        jumper.animation = anim.GetComponent<Animation>();
+        jumper.animation.clip = new AnimationClip { name = "jump", length = 1f };
+        Killer up = Level.Killer(level, new Vector3(4f, 4f, 0f), Vector3.one);
+        Killer down = Level.Killer(level, Vector3.zero, Vector3.one);
+        up.gameObject.layer = down.gameObject.layer = LayerMask.NameToLayer("Default");
+        jumper.killerUp = up;
+        jumper.killerDown = down;
+        jumper.cylinderUp = up.GetComponent<Renderer>();
+        jumper.cylinderDown = down.GetComponent<Renderer>();
+        jumper.flyKiller = Level.Killer(level, new Vector3(0f, 10f, 0f), Vector3.one).gameObject;
+        jumper.flyTargetUpMovement = Point(new Vector3(4f, 10f, 0f));
+        jumper.flyTargetDownMovement = Point(new Vector3(0f, 10f, 0f));
+        Level.Active(go);
+        ToStep(4);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), up.gameObject.layer);
+        Assert.Equal(3f, jumper.flyKiller.transform.localScale.y);
+        Assert.Equal(4f, jumper.flyKiller.transform.position.x);
+        Assert.False(player.IsDead());
+        EngineHost.Seconds(0.25f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
+        Assert.True(down.GetComponent<Renderer>().enabled);
+        Assert.True(player.IsDead());
+        ToStep(12);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
+        Assert.Equal(0f, jumper.flyKiller.transform.position.x);
+        EngineHost.Seconds(0.25f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    static AnimationCurve Linear()
+    {
+        return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+    }
+
+    [Fact]
+    public void BeatDrivenPiecesStepScaleSpawnSwingAndScrollOnTheirBeats()
+    {
+        Scene(-20f);
+        GameObject path = Level.Active(Obj("Path", Vector3.zero));
+        foreach (Vector3 p in new[] { new Vector3(0f, 3f, 0f), new Vector3(3f, 3f, 0f), new Vector3(3f, 6f, 0f) })
+            Level.Active(Level.Inactive("Node", path.transform, p));
+        GameObject snake = Obj("Snake", new Vector3(0.1f, 3f, 0f), typeof(BeatListener), typeof(Snake));
+        Beats(snake, 4, 6, 8).GetComponent<Snake>().pathParent = path.transform;
+        GameObject away = Obj("Away", Vector3.zero, typeof(BeatListener), typeof(MoveSnakeAwayOnBeat));
+        Beats(away, 14).GetComponent<MoveSnakeAwayOnBeat>().snake = snake.transform;
+        away.GetComponent<MoveSnakeAwayOnBeat>().moveAwayTarget = Point(new Vector3(0f, 30f, 0f)).transform;
+
+        GameObject mover = Obj("ScaleMover", Vector3.zero, typeof(BeatListener), typeof(ScaleBeatMover));
+        ScaleBeatMover scaleMover = Beats(mover, 4).GetComponent<ScaleBeatMover>();
+        scaleMover.targetScale = new Vector3(3f, 3f, 1f);
+        scaleMover.moveSpeed = 20f;
+        scaleMover.killerBlock = Level.Killer(level, new Vector3(10f, 10f, 0f), Vector3.one).gameObject;
+        scaleMover.objectInterpolateGfx = Level.Active(Obj("Gfx", Vector3.zero));
+        Level.Active(Level.Inactive("Mesh", scaleMover.objectInterpolateGfx.transform, Vector3.zero, typeof(MeshRenderer)));
+        scaleMover.target1 = Point(new Vector3(10f, 10f, 0f)).transform;
+        scaleMover.target2 = Point(new Vector3(20f, 10f, 0f)).transform;
+        scaleMover.startMoveBeatListener = Beats(Level.Active(Obj("MoveBeat", Vector3.zero)), 6);
+        scaleMover.firstMoveBeatListener = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
+
+        GameObject system = Obj("Transport", Vector3.zero, typeof(BeatListener), typeof(TransportSystem));
+        GameObject template = Obj("TransportBlock", Vector3.zero, typeof(MeshRenderer), typeof(Rigidbody), typeof(TransportBlock));
+        template.GetComponent<Rigidbody>().isKinematic = true;
+        TransportBlock transport = template.GetComponent<TransportBlock>();
+        transport.transportSystem = system.GetComponent<TransportSystem>();
+        transport.moveSpeed = 10f;
+        transport.targets.Add(Point(new Vector3(30f, 20f, 0f)));
+        transport.targets.Add(Point(new Vector3(30f, 21f, 0f)));
+        TransportSystem transportSystem = Beats(system, 4, 14).GetComponent<TransportSystem>();
+        transportSystem.startPosition = Point(new Vector3(28f, 20f, 0f));
+        transportSystem.transportBlockTemplate = Level.Active(template);
+        transportSystem.colors = new List<Color> { Color.red, Color.blue };
+
+        GameObject warper = Obj("Warper", new Vector3(40f, 10f, 0f), typeof(MeshRenderer), typeof(Warper));
+        warper.GetComponent<Warper>().warpSoundPrefab = Level.Active(Obj("Sound", Vector3.zero, typeof(AudioSource)));
+
+        GameObject scroll = Obj("CameraScroll", Vector3.zero, typeof(BeatListener), typeof(CameraScroll));
+        CameraScroll cameraScroll = Beats(scroll, 8).GetComponent<CameraScroll>();
+        cameraScroll.speed = 4f;
+        cameraScroll.cameraTarget = Level.Active(Obj("ScrollTarget", Vector3.zero));
+        cameraScroll.killerLeft = Level.Killer(level, new Vector3(-30f, 0f, 0f), new Vector3(2f, 10f, 1f));
+        cameraScroll.killerRight = Level.Killer(level, new Vector3(-10f, 0f, 0f), new Vector3(2f, 10f, 1f));
+        cameraScroll.killerLeft.gameObject.SetActive(false);
+        cameraScroll.killerRight.gameObject.SetActive(false);
+        foreach (GameObject go in new[] { snake, away, mover, system, warper, scroll }) Level.Active(go);
+
+        ToStep(4);
+        Assert.Equal(new Vector3(1.6f, 3f, 0f), snake.transform.position);
+        Assert.True(scaleMover.objectInterpolateGfx.transform.GetChild(0).GetComponent<Renderer>().enabled);
+        GameObject spawned = Array.Find(UnityEngine.Object.FindObjectsOfType<TransportBlock>(), b => b != transport).gameObject;
+        Assert.Equal(Color.red, spawned.GetComponent<Renderer>().material.color);
+        ToStep(6);
+        Assert.Equal(new Vector3(3f, 3f, 0f), snake.transform.position);
+        Assert.Equal(new Vector3(3f, 3f, 1f), mover.transform.localScale);
+        Assert.False(scaleMover.GetIsSmall());
+        Assert.False(spawned.activeSelf);
+        Assert.InRange(spawned.transform.position.y, 20.7f, 21f);
+        ToStep(8);
+        Assert.Equal(new Vector3(3f, 4.5f, 0f), snake.transform.position);
+        Assert.Same(cameraScroll.cameraTarget, Globals.Camera.GetComponent<CameraScript>().targetObject);
+        Assert.True(cameraScroll.killerLeft.gameObject.activeSelf);
+        Vector3 scrollStart = cameraScroll.cameraTarget.transform.position;
+        EngineHost.Seconds(0.6f);
+        Assert.Equal(new Vector3(20f, 10f, 0f), mover.transform.position);
+        Assert.Equal(2f, cameraScroll.killerRight.transform.localScale.x);
+        Assert.InRange(cameraScroll.cameraTarget.transform.position.x - scrollStart.x, 0.3f, 0.6f);
+        float swing = warper.transform.position.x - 40f;
+        Assert.NotEqual(0f, swing);
+        warper.GetComponent<Warper>().DoWarp();
+        EngineHost.Seconds(0.4f);
+        Assert.Equal(15f, warper.transform.position.y, 3);
+        ToStep(14);
+        Assert.Equal(new Vector3(0f, 30f, 0f), snake.transform.position);
+        Assert.True(spawned.activeSelf);
+        Assert.Equal(Color.blue, spawned.GetComponent<Renderer>().material.color);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    GameObject Trigger3D(string name, Vector3 pos, params Type[] types)
+    {
+        GameObject go = Obj(name, pos, types);
+        go.AddComponent<BoxCollider>().isTrigger = true;
+        return go;
+    }
+
+    [Fact]
+    public void TeleportersCarryThePlayerAlongAndTheFlipTurnsItsLevelOver()
+    {
+        Scene(0f);
+        GameObject a = Trigger3D("BeatTeleporterA", Vector3.zero, typeof(MeshRenderer), typeof(BeatTeleporter));
+        GameObject b = Trigger3D("BeatTeleporterB", new Vector3(10f, 0.0125f, 0f), typeof(MeshRenderer), typeof(BeatTeleporter));
+        a.GetComponent<BeatTeleporter>().otherTeleporter = b;
+        b.GetComponent<BeatTeleporter>().otherTeleporter = a;
+        GameObject events = Level.Box("Events", level, new Vector3(12f, 1f, 0f), new Vector3(1f, 4f, 1f), "Default", typeof(CollisionEvents));
+        events.GetComponent<BoxCollider2D>().isTrigger = true;
+        List<Collider2D> entered = new List<Collider2D>();
+        events.GetComponent<CollisionEvents>().onTriggerEnter += c => entered.Add(c);
+        GameObject teleporter = Trigger3D("Teleporter", new Vector3(14f, 0f, 0f), typeof(Teleporter));
+        teleporter.GetComponent<Teleporter>().target = Point(new Vector3(50f, 1f, 0f)).transform;
+        GameObject follower = Obj("Follower", Vector3.zero, typeof(Rigidbody), typeof(TeleportFollow));
+        follower.GetComponent<Rigidbody>().isKinematic = true;
+        follower.GetComponent<Rigidbody>().velocity = new Vector3(5f, 0f, 0f);
+
+        GameObject flipLevel = Level.Active(Obj("FlipLevel", new Vector3(50f, 0f, 0f)));
+        Level.Active(Level.Box("FlipFloor", flipLevel.transform, new Vector3(50f, -1f, 0f), new Vector3(6f, 1f, 1f), "Default"));
+        Level.Active(Level.Box("FlipCeiling", flipLevel.transform, new Vector3(50f, 4f, 0f), new Vector3(6f, 1f, 1f), "Default"));
+        GameObject flip = Obj("Flip", Vector3.zero, typeof(UpDownFlip));
+        flip.GetComponent<UpDownFlip>().flipBeat = Beats(Level.Active(Obj("FlipBeat", Vector3.zero)), 14);
+        flip.GetComponent<UpDownFlip>().levelToFlip = flipLevel.transform;
+        flip.GetComponent<UpDownFlip>().playerPosInsideLevel = Level.Active(Level.Inactive("PlayerPos", flipLevel.transform, Vector3.zero)).transform;
+        foreach (GameObject go in new[] { a, b, events, teleporter, follower, flip }) Level.Active(go);
+
+        EngineHost.Seconds(0.6f);
+        Assert.Equal(10f, player.transform.position.x, 3);
+        Assert.Equal(Vector3.zero, follower.GetComponent<Rigidbody>().velocity);
+        EngineHost.Hold(KeyCode.RightArrow);
+        EngineHost.Seconds(0.6f);
+        EngineHost.Release(KeyCode.RightArrow);
+        Assert.Equal(player.transform.GetChild(0).GetComponent<Collider2D>(), Assert.Single(entered));
+        EngineHost.Seconds(0.5f);
+        Assert.InRange(player.transform.position.x, 50f, 52f);
+        Assert.Equal(0.0125f, player.transform.position.y, 2);
+        ToStep(14);
+        Assert.Equal(-4f, flipLevel.transform.GetChild(1).position.y, 3);
+        Assert.Equal(-2.9875f, player.transform.position.y, 2);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    GameObject Pad3D(string name, Vector3 pos, params Type[] types)
+    {
+        GameObject go = Level.Box(name, level, pos, Vector3.one, "Default", typeof(BoxCollider));
+        foreach (Type t in types) go.AddComponent(t);
+        return go;
+    }
+
+    [Fact]
+    public void TouchPiecesAnswerThePlayerStandingOnThem()
+    {
+        Scene(0.5f, true);
+        GameObject touch = Pad3D("TouchSequence", new Vector3(0f, -1f, 0f), typeof(TouchSequence));
+        TouchSequence sequence = touch.GetComponent<TouchSequence>();
+        sequence.beatCount = 2;
+        sequence.markerSpeed = 0f;
+        sequence.sequenceMarker = Level.Active(Obj("Marker", Vector3.zero));
+        BeatBlock fired = Level.BeatBlock(level, new Vector3(3f, 3f, 0f));
+        sequence.blocks.Add(fired.gameObject);
+        GameObject sw = Pad3D("BeatSwitch", new Vector3(1f, -1f, 0f), typeof(BeatSwitchOLD));
+        Beats(sw, 2).onBeat += sw.GetComponent<BeatSwitchOLD>().OnBeat;
+        GameObject rail = Level.Active(Obj("Rail", Vector3.zero));
+        GameObject lift = Level.Box("TouchMover", rail.transform, new Vector3(5f, -1f, 0f), Vector3.one, "Default", typeof(BoxCollider), typeof(Rigidbody), typeof(TouchMover));
+        lift.GetComponent<Rigidbody>().isKinematic = true;
+        TouchMover mover = lift.GetComponent<TouchMover>();
+        mover.objectToMoveGfx = lift.GetComponent<Renderer>();
+        mover.target1 = Point(new Vector3(5f, -1f, 0f));
+        mover.target2 = Point(new Vector3(5f, 2f, 0f));
+        foreach (GameObject go in new[] { touch, sw, lift }) Level.Active(go);
+
+        ToStep(8);
+        Assert.True(fired.GetComponent<Collider2D>().isTrigger);
+        Assert.Equal(3f, sequence.sequenceMarker.transform.position.x);
+        Assert.Equal(((Material)Resources.Load("Materials/Wall")).color.r, sw.GetComponent<Renderer>().material.color.r, 3);
+        EngineHost.Hold(KeyCode.RightArrow);
+        while (player.transform.position.x < 5f) EngineHost.Frame();
+        EngineHost.Release(KeyCode.RightArrow);
+        EngineHost.Seconds(1.3f);
+        Assert.Equal(2f, lift.transform.position.y, 3);
+        Assert.Equal(3.0125f, player.transform.position.y, 2);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void BeatBlockGroupsSwitchTheirChildrenAndTheConveyorSphereKills()
+    {
+        Scene(0f);
+        GameObject collection = Obj("Collection", Vector3.zero, typeof(BeatBlockCollection));
+        BeatBlock[] pair = { Level.BeatBlock(collection.transform, new Vector3(-4f, 4f, 0f)), Level.BeatBlock(collection.transform, new Vector3(-3f, 4f, 0f)) };
+        foreach (BeatBlock b in pair) UnityEngine.Object.Destroy(b.GetComponent<BeatListener>());
+        Beats(collection, 4, 8).onBeat += collection.GetComponent<BeatBlockCollection>().OnBeat;
+        GameObject chain = Obj("Chain", Vector3.zero, typeof(BeatListener), typeof(BeatBlockSequence));
+        Beats(chain, 4, 6, 8);
+        chain.GetComponent<BeatBlockSequence>().isMaterialMaster = true;
+        for (int i = 0; i < 3; i++)
+            Level.Active(Level.Box("Link", chain.transform, new Vector3(5f + i, 4f, 0f), Vector3.one, "Default"));
+        GameObject conveyor = Obj("Conveyor", Vector3.zero, typeof(BeatListener), typeof(SphereConveyor));
+        Level.Active(Level.Inactive("Track", conveyor.transform, new Vector3(-4f, 0f, 0f)));
+        Level.Active(Level.Inactive("Sphere", conveyor.transform, new Vector3(-4f, 0f, 0f), typeof(MeshRenderer)));
+        SphereConveyor sphere = conveyor.GetComponent<SphereConveyor>();
+        sphere.moveDir = Vector3.right;
+        sphere.beatStarted = Beats(conveyor, 10);
+        sphere.startFastTransBeat = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
+        foreach (GameObject go in new[] { collection, chain, conveyor }) Level.Active(go);
+        BeatBlock[] links = chain.GetComponent<BeatBlockSequence>().GetBeatBlocks().ToArray();
+
+        EngineHost.Seconds(0.5f);
+        Assert.All(links, l => Assert.True(l.GetComponent<Collider2D>().isTrigger));
+        ToStep(4);
+        Assert.All(pair, b => Assert.True(b.GetComponent<Collider2D>().isTrigger));
+        EngineHost.Seconds(0.3f);
+        Assert.All(links, l => Assert.False(l.GetComponent<Collider2D>().isTrigger));
+        collection.GetComponent<BeatBlockCollection>().DeactivateCollection();
+        ToStep(6);
+        ToStep(8);
+        Assert.All(links, l => Assert.True(l.GetComponent<Collider2D>().isTrigger));
+        Assert.All(pair, b => Assert.True(b.GetComponent<Collider2D>().isTrigger));
+        Assert.False(player.IsDead());
+        Assert.Equal(-1.6f, conveyor.transform.GetChild(1).position.x, 3);
+        ToStep(10);
+        EngineHost.Seconds(0.8f);
+        Assert.True(player.IsDead());
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void MoveToLaserMoverAndHoldMoverGoBetweenTheirTargets()
+    {
+        Scene(-20f);
+        GameObject moveTo = Obj("MoveTo", new Vector3(0f, 5f, 0f), typeof(Rigidbody), typeof(MoveTo));
+        moveTo.GetComponent<Rigidbody>().isKinematic = true;
+        MoveTo to = moveTo.GetComponent<MoveTo>();
+        to.target1 = Point(new Vector3(3f, 5f, 0f));
+        to.target2 = Point(new Vector3(6f, 5f, 0f));
+        to.waitTime = 0.5f;
+        to.moveBack1 = to.moveBack2 = true;
+        GameObject laser = Obj("LaserMover", Vector3.zero, typeof(LaserMover));
+        LaserMover laserMover = laser.GetComponent<LaserMover>();
+        laserMover.jumpType = LaserMover.JumpType.jumpB;
+        laserMover.jumpBeatB = Beats(Level.Active(Obj("JumpB", Vector3.zero)), 4, 15);
+        laserMover.target1 = Point(new Vector3(0f, 8f, 0f));
+        laserMover.target2 = Point(new Vector3(4f, 8f, 0f));
+        laserMover.moveSpeed = 8f;
+        GameObject hold = Obj("HoldMover", new Vector3(0f, 12f, 0f), typeof(LineRenderer), typeof(HoldMover));
+        hold.GetComponent<HoldMover>().target1 = Point(new Vector3(0f, 12f, 0f));
+        hold.GetComponent<HoldMover>().target2 = Point(new Vector3(0f, 15f, 0f));
+        foreach (GameObject go in new[] { moveTo, laser, hold }) Level.Active(go);
+
+        EngineHost.Seconds(0.5f);
+        Assert.InRange(moveTo.transform.position.x, 0.5f, 2.5f);
+        Assert.Equal(new Vector3(0f, 8f, 0f), laser.transform.position);
+        hold.SendMessage("MoveTo2");
+        ToStep(4);
+        EngineHost.Seconds(0.6f);
+        Assert.Equal(3f, moveTo.transform.position.x, 3);
+        Assert.Equal(new Vector3(4f, 8f, 0f), laser.transform.position);
+        Assert.Equal(new Vector3(0f, 15f, 0f), hold.transform.position);
+        Assert.Equal(((Material)Resources.Load("Materials/Mechanisms/Blocks/moverCharged")).color, hold.GetComponent<Renderer>().material.color);
+        EngineHost.Seconds(1.6f);
+        Assert.Equal(6f, moveTo.transform.position.x, 3);
+        ToStep(15);
+        EngineHost.Seconds(0.6f);
+        Assert.Equal(new Vector3(0f, 8f, 0f), laser.transform.position);
+        EngineHost.Seconds(1.4f);
+        Assert.Equal(3f, moveTo.transform.position.x, 3);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void ChasersExpandersAudioBlendsAndLaserHelpersDoTheirSmallEffects()
+    {
+        Scene(0f);
+        GameObject chase = Obj("ChaseKiller", new Vector3(10f, 5f, 0f), typeof(ChaseKiller));
+        chase.GetComponent<ChaseKiller>().killer = Level.Active(Level.Inactive("Killer", chase.transform, chase.transform.position, typeof(MeshRenderer)));
+        chase.GetComponent<ChaseKiller>().killer.GetComponent<Renderer>().sharedMaterial = Level.killerMaterial;
+        chase.GetComponent<ChaseKiller>().targetPivot = Point(new Vector3(14f, 5f, 0f));
+        chase.GetComponent<ChaseKiller>().startTime = 0.5f;
+        chase.GetComponent<ChaseKiller>().moveSpeed = 8f;
+        GameObject noise = Obj("NoiseChaser", new Vector3(-20f, 0f, 0f), typeof(NoiseChaser));
+        noise.GetComponent<NoiseChaser>().killerTemplate = Obj("NoiseKiller", new Vector3(0f, -50f, 0f), typeof(MeshRenderer));
+        GameObject expand = Obj("ExpandBox", new Vector3(0f, 20f, 0f), typeof(MeshRenderer), typeof(ExpandBox));
+        expand.GetComponent<ExpandBox>().expandCurve = Linear();
+        GameObject blend = Obj("AudioBlendBox", new Vector3(1f, 0f, 0f), typeof(AudioSource), typeof(AudioSource), typeof(AudioBlendBox), typeof(BlendBox));
+        blend.transform.localScale = new Vector3(4f, 1f, 1f);
+        blend.GetComponent<AudioBlendBox>().volumeCurve = Linear();
+        GameObject sphere = Obj("AudioBlendSphere", new Vector3(1f, 0f, 0f), typeof(SphereCollider), typeof(AudioSource), typeof(AudioLowPassFilter), typeof(AudioBlendSphere));
+        sphere.GetComponent<SphereCollider>().isTrigger = true;
+        sphere.transform.localScale = new Vector3(4f, 4f, 4f);
+        AudioBlendSphere blendSphere = sphere.GetComponent<AudioBlendSphere>();
+        blendSphere.setVolume = blendSphere.setLowPassFilter = true;
+        blendSphere.audioSource = sphere.GetComponent<AudioSource>();
+        blendSphere.audioSource.volume = 0.8f;
+        blendSphere.lowPassFilter = sphere.GetComponent<AudioLowPassFilter>();
+        blendSphere.lowPassBlendCurve01 = Linear();
+        GameObject segment = Trigger3D("Segment", Vector3.zero, typeof(MeshRenderer), typeof(LaserBeamSegment));
+        segment.GetComponent<LaserBeamSegment>().offMaterial = offMaterial;
+        GameObject swipeLaser = Laser(new Vector3(10f, 10f, 0f), typeof(LaserBeamWithScale));
+        GameObject swipeSeq = Obj("SwipeSequence", Vector3.zero, typeof(BeatListener), typeof(LaserBeamWithScaleSequence));
+        Beats(swipeSeq, 15).GetComponent<LaserBeamWithScaleSequence>().lasers = new List<LaserBeamWithScale> { swipeLaser.GetComponent<LaserBeamWithScale>() };
+        GameObject toggle = Obj("Toggle", Vector3.zero, typeof(ToggleLaserBeamSeqBeforeSwipe));
+        toggle.GetComponent<ToggleLaserBeamSeqBeforeSwipe>().listener = Beats(Level.Active(Obj("ToggleBeat", Vector3.zero)), 4);
+        toggle.GetComponent<ToggleLaserBeamSeqBeforeSwipe>().laserSequenceToToggle = new List<LaserBeamWithScaleSequence> { swipeSeq.GetComponent<LaserBeamWithScaleSequence>() };
+        foreach (GameObject go in new[] { chase, noise, expand, blend, sphere, segment, swipeLaser, swipeSeq, toggle }) Level.Active(go);
+
+        EngineHost.Seconds(0.5f);
+        Assert.Equal(new Vector3(8f, 8f, 1f), expand.transform.localScale);
+        Assert.All(blend.GetComponents<AudioSource>(), a => Assert.Equal(0.25f, a.volume, 2));
+        Assert.Equal(0.4f, blendSphere.audioSource.volume, 2);
+        Assert.InRange(blendSphere.lowPassFilter.cutoffFrequency, 10900f, 11200f);
+        Assert.False(segment.GetComponent<Renderer>().enabled);
+        Assert.False(chase.GetComponent<ChaseKiller>().killer.activeSelf);
+        chase.SendMessage("OnStartKiller");
+        expand.GetComponent<ExpandBox>().StartExpand();
+        EngineHost.Seconds(0.25f);
+        Assert.True(chase.GetComponent<ChaseKiller>().killer.activeSelf);
+        Assert.InRange(chase.GetComponent<ChaseKiller>().killer.GetComponent<Renderer>().material.color.a, 0.4f, 0.6f);
+        Assert.InRange(expand.transform.localScale.x, 2.5f, 3f);
+        ToStep(4);
+        Assert.False(swipeLaser.GetComponent<Renderer>().enabled);
+        EngineHost.Seconds(0.8f);
+        Assert.Equal(14f, chase.transform.position.x, 3);
+        Assert.False(chase.GetComponent<ChaseKiller>().killer.activeSelf);
+        Assert.InRange(noise.transform.position.x, -20f + 5f * Time.time - 0.2f, -20f + 5f * Time.time + 0.2f);
+        Assert.False(player.IsDead());
+        segment.GetComponent<LaserBeamSegment>().SetSegmentInUse(true);
+        EngineHost.Seconds(0.1f);
+        Assert.True(player.IsDead());
         Assert.Empty(EngineHost.Errors);
     }
 }
