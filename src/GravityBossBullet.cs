@@ -4,13 +4,14 @@ using UnityEngine;
 /// Pooled bullet of the gravity boss. It is thrown sideways out of the boss, arcs towards the floor or
 /// the ceiling, whichever its gravity sign points at, and then slides along that surface; it kills
 /// the player on contact. It leaves at the arena's side walls (after one rebound when it has to cover
-/// the other side too) or is frozen and then removed by the pool.
+/// the other side too) or is frozen, harmless, and removed after frozenTime.
 /// </summary>
 public class GravityBossBullet : MonoBehaviour {
 	public float speed = 7f;
-	public float gravity = 30f;
-	public float launchSpeed = 6f;
-	public float frozenTime = 0.8f;
+	const float gravity = 30f;
+	const float launchSpeed = 6f;
+	// As long as the boss pauses after a milestone hit (GravityBoss.LaserHit).
+	const float frozenTime = 0.8f;
 
 	private GravityBossBulletCollection collection;
 	private MyCharacterController player;
@@ -66,9 +67,7 @@ public class GravityBossBullet : MonoBehaviour {
 			frozenTimer += Time.deltaTime;
 			if (frozenTimer > frozenTime) {
 				RemoveBullet();
-				return;
 			}
-			UpdateKill();
 			return;
 		}
 

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Pool of the gravity boss's bullets, built from the child objects at Start (every child carries a
-/// GravityBossBullet). Also holds the arena bounds the bullets fly in.
+/// GravityBossBullet). Also holds the bounds the bullets fly in: arenaLeft and arenaRight are the
+/// arena's bulletsArenaLeft and bulletsArenaRight, which GravityBossArena narrows after its second turn.
 /// </summary>
 public class GravityBossBulletCollection : MonoBehaviour {
 	public Transform arenaLeft;
