@@ -25,6 +25,10 @@ public abstract class World : IDisposable
 
     public void Dispose()
     {
+        // A level completion saves on its own thread (SaveLoad.SaveAsync): let it open its file before the folder goes.
+        bool progressed = Globals.save_LevelProgress > 0 || Globals.save_bonusStage || Globals.save_bonusStageMirror;
+        for (int i = 0; progressed && i < 100 && !File.Exists(Path.Combine(dir, "140.sav")); i++)
+            System.Threading.Thread.Sleep(10);
         Directory.SetCurrentDirectory(oldDir);
         try { Directory.Delete(dir, true); } catch (IOException) { }
     }
