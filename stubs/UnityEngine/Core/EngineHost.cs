@@ -78,21 +78,8 @@ namespace UnityEngine
 
         static void Broadcast(string message)
         {
-            foreach (MonoBehaviour m in Live<MonoBehaviour>())
+            foreach (MonoBehaviour m in Object.FindObjectsOfType<MonoBehaviour>())
                 if (m.started && m.isActiveAndEnabled) Messages.Send(m, message, null);
-        }
-
-        /// <summary>Components of a type on active objects, in creation order (a snapshot).</summary>
-        internal static List<T> Live<T>() where T : Component
-        {
-            var list = new List<T>();
-            foreach (GameObject go in GameObject.all.ToArray())
-            {
-                if (!go.activeInHierarchy) continue;
-                foreach (Component c in go.components)
-                    if (c is T t && !c.destroyed) list.Add(t);
-            }
-            return list;
         }
 
         static void RunInvokes()
