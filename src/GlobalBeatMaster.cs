@@ -28,9 +28,10 @@ public class GlobalBeatMaster : MonoBehaviour
     public List<GameObject> musicLayers = new List<GameObject>();
 
     /// <summary>
-    /// Music time advanced this frame, in seconds.
+    /// Music time advanced this frame, in seconds; read in a physics step, the music time of that
+    /// step, as Time.deltaTime is.
     /// </summary>
-    public float deltaTime { get; private set; }
+    public float deltaTime { get { return Time.deltaTime * rate; } }
 
     // 140 bpm, the tempo PlayerReflectionBullet names. A step is an eighth note, 3/14 s, the time
     // a ball at 7 units per second takes to cross one 1.5-unit grid cell.
@@ -139,13 +140,13 @@ public class GlobalBeatMaster : MonoBehaviour
 
     void Update()
     {
-        deltaTime = MusicTimeStep();
+        float musicStep = MusicTimeStep();
         if (Time.deltaTime > 0)
         {
-            rate = deltaTime / Time.deltaTime;
+            rate = musicStep / Time.deltaTime;
         }
-        Globals.musicTimeSinceLevelLoad += deltaTime;
-        beatTimer += deltaTime;
+        Globals.musicTimeSinceLevelLoad += musicStep;
+        beatTimer += musicStep;
 
         // Step n is due at n * stepLength; a long frame raises every step it passed, in order.
         while (beatTimer >= stepCount * stepLength)

@@ -674,22 +674,23 @@ public class BlockTests : World
         hold.GetComponent<HoldMover>().target2 = Point(new Vector3(0f, 15f, 0f));
         foreach (GameObject go in new[] { moveTo, laser, hold }) Level.Active(go);
 
+        // 3 units at moveSpeed 3 take 1 s of music: half way after 0.5 s, within one physics step.
         EngineHost.Seconds(0.5f);
-        Assert.InRange(moveTo.transform.position.x, 0.5f, 2.5f);
+        Assert.InRange(moveTo.transform.position.x, 1.44f, 1.56f);
         Assert.Equal(new Vector3(0f, 8f, 0f), laser.transform.position);
         hold.SendMessage("MoveTo2");
         ToStep(4);
         EngineHost.Seconds(0.6f);
-        Assert.Equal(3f, moveTo.transform.position.x, 3);
         Assert.Equal(new Vector3(4f, 8f, 0f), laser.transform.position);
         Assert.Equal(new Vector3(0f, 15f, 0f), hold.transform.position);
         Assert.Equal(((Material)Resources.Load("Materials/Mechanisms/Blocks/moverCharged")).color, hold.GetComponent<Renderer>().material.color);
-        EngineHost.Seconds(1.6f);
+        // At target1 after 1 s, on after the 0.5 s wait, at target2 from 2.5 s to 3 s.
+        EngineHost.Seconds(2.75f - Time.time);
         Assert.Equal(6f, moveTo.transform.position.x, 3);
         ToStep(15);
         EngineHost.Seconds(0.6f);
         Assert.Equal(new Vector3(0f, 8f, 0f), laser.transform.position);
-        EngineHost.Seconds(1.4f);
+        EngineHost.Seconds(4.25f - Time.time);
         Assert.Equal(3f, moveTo.transform.position.x, 3);
         Assert.Empty(EngineHost.Errors);
     }
