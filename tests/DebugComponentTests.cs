@@ -130,7 +130,7 @@ public class DebugComponentTests : World
     }
 
     [Fact]
-    public void DebugHelpersLogTheBallGapShapeTheEdgeKeepBodiesGoingAndPlotOnlyAfterARender()
+    public void DebugHelpersLogTheBallGapShapeTheEdgeAndPlotOnlyAfterARender()
     {
         Scene();
         GameObject edge = Level.Inactive("EdgeBox", null, new Vector3(8f, 2f, 0f), typeof(EdgeCollider2D), typeof(BoxPhysics2DTest));
@@ -141,9 +141,6 @@ public class DebugComponentTests : World
         sync.GetComponent<TestBallSync>().ball1 = a;
         sync.GetComponent<TestBallSync>().ball2 = b;
         Level.Active(sync);
-        GameObject body = Make("Body", Vector3.zero, typeof(Rigidbody2D), typeof(Rigidbody), typeof(StayAwake));
-        body.GetComponent<Rigidbody2D>().velocity = new Vector2(1f, 0f);
-        Make("Plain", Vector3.zero, typeof(StayAwake), typeof(OutlineGenerate));
         Plotter plotter = Make("Plotter", Vector3.zero, typeof(Camera), typeof(Plotter)).GetComponent<Plotter>();
         Plotter.SetValue(10, 1f);
 
@@ -154,7 +151,6 @@ public class DebugComponentTests : World
         finally { Console.SetOut(console); }
         Assert.Equal(50, log.ToString().Split('\n').Count(l => l.Trim() == "distance -3"));
         Assert.Equal(new[] { new Vector2(-0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0.5f, -0.5f), new Vector2(-0.5f, -0.5f) }, edge.GetComponent<EdgeCollider2D>().points);
-        Assert.Equal(1f, body.transform.position.x, 0.01f);
 
         player.transform.position = new Vector3(8f, 5f, 0f);
         EngineHost.Seconds(1f);

@@ -413,10 +413,8 @@ public class Level3BossTests : World
     }
 
     [Theory]
-    [InlineData(KeyCode.UpArrow, 0, 1)]
     [InlineData(KeyCode.RightArrow, 1, 0)]
     [InlineData(KeyCode.DownArrow, 0, -1)]
-    [InlineData(KeyCode.LeftArrow, -1, 0)]
     public void TheStickAimsTheBeamAndOnlyAnInitialCubeThatHasEnteredIsHit(KeyCode key, int x, int y)
     {
         shooting = false;

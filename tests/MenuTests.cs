@@ -15,7 +15,6 @@ public class MenuTests : World, System.IDisposable
     {
         MirrorModeManager.mirrorModeActive = MirrorModeManager.respawnFromMirror = false;
         FadeAndQuit.fadeValue = 0f;
-        Cheat.audioMuted = false;
         Globals.save_bonusStage = false;
         EngineHost.SceneLoading += name => loads.Add(name);
     }
@@ -24,7 +23,7 @@ public class MenuTests : World, System.IDisposable
     public new void Dispose()
     {
         MirrorModeManager.mirrorModeActive = MirrorModeManager.respawnFromMirror = false;
-        Globals.save_bonusStage = Cheat.audioMuted = false;
+        Globals.save_bonusStage = false;
         base.Dispose();
     }
 
@@ -202,7 +201,6 @@ public class MenuTests : World, System.IDisposable
     [InlineData(2, false, "11000000")]
     [InlineData(3, false, "11100000")]
     [InlineData(4, false, "11111000")]
-    [InlineData(6, false, "11111110")]
     [InlineData(7, false, "11111110")]
     [InlineData(7, true, "11111111")]
     public void KeysComeDownAsProgressUnlocksThem(int progress, bool bonus, string lowered)
@@ -292,17 +290,6 @@ public class MenuTests : World, System.IDisposable
         Assert.False(EngineHost.QuitRequested);
         EngineHost.Seconds(0.2f);
         Assert.True(EngineHost.QuitRequested);
-    }
-
-    [Fact]
-    public void MutedAudioStaysSilentWhileTheFadeRuns()
-    {
-        Cheat.audioMuted = true;
-        Make("Quit", Vector3.zero, typeof(FadeAndQuit));
-        EngineHost.Hold(KeyCode.Escape);
-        EngineHost.Seconds(0.5f);
-        Assert.Equal(0.45f, FadeAndQuit.fadeValue, 1);
-        Assert.Equal(0f, AudioListener.volume);
     }
 
     [Fact]

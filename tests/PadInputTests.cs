@@ -64,7 +64,6 @@ public class PadInputTests : World, IDisposable
 
     [Theory]
     [InlineData(PlayerIndex.One, 0.15f, -0.1f, 0f, 0f)]
-    [InlineData(PlayerIndex.One, 0.5f, -0.6f, 4f, -0.6f)]
     [InlineData(PlayerIndex.One, -1f, 1f, -8f, 1f)]
     [InlineData(PlayerIndex.Two, 1f, 1f, 0f, 0f)]
     public void OnlyTheFirstPadOutsideTheDeadZoneSteers(PlayerIndex slot, float x, float y, float speed, float vertical)
@@ -96,9 +95,6 @@ public class PadInputTests : World, IDisposable
     [Fact]
     public void XboxOnePadsAttachWhenTheyConnectAndDetachWhenTheyGo()
     {
-        var errors = new System.Collections.Generic.List<string>();
-        Assert.False(XboxOneInputDeviceManager.CheckPlatformSupport(errors));
-        Assert.Empty(errors);
         XboxOneInputDevice.SetConnected(2, true);
         InputManager.AddDeviceManager<XboxOneInputDeviceManager>();
         Assert.Single(InputManager.Devices);

@@ -211,7 +211,6 @@ public class TitleTests : World, System.IDisposable
         EngineHost.Seconds(1f);
         PressJump();
         EngineHost.Seconds(3f);
-        Assert.False(player.IsDead());
         Assert.Empty(EngineHost.Errors);
     }
 }

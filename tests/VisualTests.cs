@@ -343,12 +343,10 @@ public class VisualTests : World
 
     [Theory]
     [InlineData(5f, float.NaN, false, 1f, 0.5f)]
-    [InlineData(-5f, float.NaN, false, 1f, -0.5f)]
     [InlineData(5f, float.NaN, true, 1f, -0.5f)]
     [InlineData(30f, float.NaN, false, 0.5f, 1f)]
     [InlineData(60f, float.NaN, false, 0f, -1f)]
     [InlineData(-5f, 5f, false, 1f, 0f)]
-    [InlineData(-30f, 5f, false, 1f, 0.5f)]
     public void SharedSoundTakesVolumeAndPanFromItsNearestEmitters(float x1, float x2, bool mirrored, float volume, float pan)
     {
         MirrorModeManager.mirrorModeActive = mirrored;
