@@ -175,7 +175,7 @@ public class GlobalBeatMaster : MonoBehaviour
     /// </summary>
     void FixedUpdate()
     {
-        highResTimer += Time.fixedDeltaTime * rate;
+        highResTimer += deltaTime;
         if (highResCount == stepCount && highResTimer >= stepCount * stepLength)
         {
             highResCount++;
