@@ -394,13 +394,11 @@ public class BossCube4 : BossCube
 				Vector3 newScale = startLocalScale;
 				// Shrinks to almost nothing within 1/6 of damageTimer's unit; the z scale is kept
 				// from the start scale.
-				newScale.x = Mathf.Lerp (1.0f, 0.00001f, damageTimer * 6.0f);
-				newScale.y = Mathf.Lerp (1.0f, 0.00001f, damageTimer * 6.0f);
+				newScale.x = Mathf.Lerp (startLocalScale.x, 0.00001f, damageTimer * 6.0f);
+				newScale.y = Mathf.Lerp (startLocalScale.y, 0.00001f, damageTimer * 6.0f);
 				transform.localScale = newScale;
 			}
 			UpdateMove ();
-			// The base physics step is driven from Update here, once per rendered frame.
-			FixedUpdate ();
 		}
 	}
 }

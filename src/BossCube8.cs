@@ -151,10 +151,10 @@ public class BossCube8 : BossCube
 		if (!isStarted) {
 			gameObject.SetActive (false);
 			// Graphics are hidden together with the cube whenever it is not started.
-			gfx.EnableGfx (false);
+			if (gfx)
+				gfx.EnableGfx (false);
 		} else {
 			UpdateMove ();
-			FixedUpdate ();
 		}
 	}
 }

@@ -400,6 +400,11 @@ public class Level1BossTests : World
         cube16.LaserHit(weapon);
         EngineHost.Seconds(2.1f);
         Assert.True(cubes8[0].IsStarted() && cubes8[1].IsStarted());
+        cubes8[0].LaserHit(weapon);
+        EngineHost.Seconds(0.9f);
+        Assert.True(cubes8[0].gameObject.activeSelf);
+        EngineHost.Seconds(0.15f);
+        Assert.False(cubes8[0].gameObject.activeSelf);
         Assert.Empty(EngineHost.Errors);
     }
 
