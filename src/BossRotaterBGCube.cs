@@ -36,7 +36,7 @@ public class BossRotaterBGCube: MonoBehaviour {
         GetComponent<Renderer>().material.color = c;
         GetComponent<Renderer>().material.SetColor("_DeathColor", killC);
         // Overrides the rotationAmount argument: spawning always turns 180 degrees.
-        rotationAmount = 180;
+        this.rotationAmount = 180;
         isSpawned = true;
     }
     

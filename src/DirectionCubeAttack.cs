@@ -74,7 +74,7 @@ public class DirectionCubeAttack : DirectionCube
             shotFlipSign = 1;
         }
 
-        rotationAmount = 180;
+        rotationAmount += 180;
         base.LaserHit(laser);
     }
 

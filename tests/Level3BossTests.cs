@@ -355,7 +355,9 @@ public class Level3BossTests : World
         EngineHost.Seconds(1f);
         Assert.Equal(C, player.transform.position);
         Assert.Equal(0.85f, player.GetComponent<Death>().timeUntilRespawn);
-        EngineHost.Seconds(4.5f);
+        EngineHost.Seconds(2.5f);
+        Assert.InRange(bg1.GetChild(0).localEulerAngles.z, 60f, 120f); // the spawn turns +180
+        EngineHost.Seconds(2f);
         Assert.Equal(new Vector3(33f, 33f, 0.75f), bg1.GetChild(0).localScale);
         Assert.Equal(new Vector3(6f, 6f, 0.75f), bg1.GetChild(9).localScale);
 
@@ -439,6 +441,12 @@ public class Level3BossTests : World
         Run(() => spawns == 1, 15f);
         float spawnedAt = Time.time;
         DirectionCubeAttack cube = cubes.Find(c => c.gameObject.activeSelf);
+        Quaternion face = cube.gfx.localRotation;
+        cube.LaserHit(null);
+        EngineHost.Frame();
+        cube.LaserHit(null);
+        EngineHost.Seconds(0.5f);
+        Assert.True(Quaternion.Angle(face, cube.gfx.localRotation) < 1f, "two hits turn the face a full turn");
         Run(() => deaths == 1, 6f);
         float killedAt = Time.time;
         Assert.Equal(15 * 3f / 14f + 2f, killedAt - spawnedAt, 1);
