@@ -70,7 +70,7 @@ public class GravityBossMeshLogic: MonoBehaviour {
         hitTRigger.size = Vector2.one * scale;
         extrahitTRigger.size = Vector2.one * scale;
         // Turns 90 degrees per hit so the shrinking polygon rotates as it morphs.
-        Vector3 eulers = new Vector3(0, 0, 90*(bossprogress-1) - 90*t);
+        Vector3 eulers = new Vector3(0, 0, -90*(bossprogress-1) - 90*t);
         transform.localRotation = Quaternion.Euler(eulers);
         mesh.vertices = meshvertices;
         if (t >= 1) {
@@ -80,6 +80,7 @@ public class GravityBossMeshLogic: MonoBehaviour {
     
     
     public void Reset() {
+        hitActive = false;
         bossprogress = 0;
         for (int i=0; i<meshvertices.Length; i++) {
             meshvertices[i] = meshverticesStartPositions[i];

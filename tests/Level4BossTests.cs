@@ -508,6 +508,10 @@ public class Level4BossTests : World
         Assert.Equal(palettes[1][4].targetColorMaterial, sphereChanges[4].targetColorMaterial);
         EngineHost.Seconds(0.6f);
         Assert.Equal(14, Corners());
+        boss.LaserHit(weapon);
+        player.Kill();
+        EngineHost.Seconds(1f);
+        Assert.Equal(15, Corners());
         Assert.Empty(EngineHost.Errors);
     }
 
