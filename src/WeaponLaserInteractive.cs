@@ -122,6 +122,7 @@ public class WeaponLaserInteractive : Weapon
     {
       if (weaponCollected && aimActive)
       {
+        aimActive = false;
         shootSound.Play();
         chargeSound.Stop();
         if (!Globals.player.GetComponent<MyCharacterController>().IsDead())
@@ -198,7 +199,7 @@ public class WeaponLaserInteractive : Weapon
   private void UpdateInput()
   {
     // X toggles: the first press charges and locks the aim point and facing, the second cancels.
-    if (Input.GetKeyDown(KeyCode.X) && !aimActive)
+    if (weaponCollected && Input.GetKeyDown(KeyCode.X) && !aimActive)
     {
       aimActive = true;
       aimTimer = 0f;

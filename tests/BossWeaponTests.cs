@@ -469,6 +469,10 @@ public class BossWeaponTests : World
         WeaponLaserInteractive w = Interactive(new Vector3(2f, 0.5f, 0f), 0, 4, 8, 12);
         var beats = new List<float>();
         w.GetComponent<BeatListener>().onBeat += () => beats.Add(Time.time);
+        EngineHost.Hold(KeyCode.X);
+        EngineHost.Frame();
+        EngineHost.Release(KeyCode.X);
+        Assert.False(w.chargeSound.isPlaying);
         EngineHost.Seconds(1f);
         Assert.Equal(new Vector3(2f, 0.5f, 0f), w.transform.position);
         EngineHost.Hold(KeyCode.RightArrow);
@@ -489,6 +493,8 @@ public class BossWeaponTests : World
         Assert.InRange(sb.GetComponent<Renderer>().material.color.r, 0.95f, 1f);
         EngineHost.Seconds(0.5f);
         Assert.Equal(0.5f, sb.GetComponent<Renderer>().material.color.r, 1);
+        EngineHost.Seconds(2f);
+        Assert.Equal(1, switched);
         player.Kill();
         EngineHost.Seconds(1f);
         Assert.Equal(new Vector3(2f, 0.5f, 0f), w.transform.position);
