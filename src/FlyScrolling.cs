@@ -221,6 +221,7 @@ public class FlyScrolling : MonoBehaviour
 			if(flyRotationActiveTimer > 0.15f)
 			{
 				playerVisualShapes.SetFlyRotationActive(false);
+				flyRotationActiveTimer = 0;
 			}
 		}
 
@@ -283,9 +284,10 @@ public class FlyScrolling : MonoBehaviour
 		currentOffset.y += camPlayerDiff + scrollSpeed * Time.fixedDeltaTime * 1.0f - 1.25f;
 		cameraScript.SetCurrentOffset(currentOffset);
 
-		// standardMoveSpeed is set only by OnColorSphereExpand; if that never ran, this sets the
-		// speed to 0.
-		player.movementSpeed = standardMoveSpeed;
+		// standardMoveSpeed is set only by OnColorSphereExpand, so the speed is put back only if
+		// that ran.
+		if (colorSphereExpanded)
+			player.movementSpeed = standardMoveSpeed;
 
 		playerVisualShapes.SetScrollingSpeed(0.0f);
 

@@ -521,6 +521,7 @@ public class Level2BossTests : World
         Assert.Equal(2 + 3 + 3 + 4 + 4 + 4 + 4 + 3, seen.Count - restartAt);
         Assert.False(scrolling.enabledWhenScrolling.activeSelf);
         Assert.Equal(6f, zone.floatSpeed);
+        Assert.Equal(8f, player.movementSpeed);
         Assert.True(bombs.endSound.isPlaying);
         Assert.Empty(EngineHost.Errors);
     }
