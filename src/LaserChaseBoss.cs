@@ -79,6 +79,7 @@ public class LaserChaseBoss : MonoBehaviour
             collision.GetComponent<Renderer>().material.color = startColor;
             weakPointLeft.active = true;
             weakPointRight.active = true;
+            laserBeams.SetActive(true);
         }
     }
 

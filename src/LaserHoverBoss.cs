@@ -96,7 +96,7 @@ public class LaserHoverBoss : MonoBehaviour
         currentVelocity = Vector3.zero;
         respawned = true;
         respawnTimer = 1.5f;
-        laserBeams.SetActive(true);
+        laserBeams.SetActive(false);
         weakPointLeft.active = true;
         weakPointRight.active = true;
         weakPointLeft.GetComponent<Renderer>().material.color = weakPointStartColor;
@@ -106,6 +106,7 @@ public class LaserHoverBoss : MonoBehaviour
         // Damage count 1 means one hit has been taken, so the fight restarts in the post-respawn
         // phase rather than from zero damage.
         damageCounter = 1;
+        waitForBeat = false;
     }
 
     void WeakPointHit()

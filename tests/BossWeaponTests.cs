@@ -277,7 +277,7 @@ public class BossWeaponTests : World
         EngineHost.Seconds(0.6f);
         Assert.Empty(Bullets());
         Assert.Equal(new Vector3(8f, 0.0125f, 0f), boss.transform.position);
-        Assert.True(boss.laserBeams.activeSelf);
+        Assert.False(boss.laserBeams.activeSelf);
         EngineHost.Seconds(0.8f);
         Assert.Equal(new Vector3(8f, 0.0125f, 0f), boss.transform.position);
         EngineHost.Seconds(0.8f);
