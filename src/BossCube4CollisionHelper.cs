@@ -29,8 +29,9 @@ public class BossCube4CollisionHelper : MonoBehaviour, IWeaponLaserReceiver
 	
 	public void LaserHit(Weapon laser)
 	{
-		// Throws if hit before any cube has evolved, since cubeToTrack is unset until then.
-		cubeToTrack.LaserHit(laser);
+		// A hit before any cube has evolved is ignored, since cubeToTrack is unset until then.
+		if (cubeToTrack)
+			cubeToTrack.LaserHit(laser);
 	}
 	
 	void OnBossCubeEvolved(BossCube4 cube)

@@ -50,6 +50,7 @@ public class BulletBossBullet : MonoBehaviour {
         // position.
         if (checkY > removeBulletY) {
             SelfDestroy();
+            return;
         }
         
         // Only level4Ball bullets clear their bounce flags, 0.25 s after a bounce. Other bullets
