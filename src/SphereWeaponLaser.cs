@@ -318,7 +318,7 @@ public class SphereWeaponLaser : Weapon
 		{
 			// followStartUp ramps from 0 to 1, so the follow pull starts at zero after pickup or
 			// respawn.
-			followStartUp = Mathf.Min( 1f, followStartUp + Time.fixedDeltaTime );
+			followStartUp = Mathf.Min( 1f, followStartUp + Time.deltaTime );
 		}
 
 		Vector3 currentTarget;
@@ -331,11 +331,11 @@ public class SphereWeaponLaser : Weapon
 			);
 			if ( mainChar.GetFacing() > 0f )
 			{
-				facingFraction = Mathf.Min( 1f, facingFraction + Time.fixedDeltaTime * 2f * facingPace );
+				facingFraction = Mathf.Min( 1f, facingFraction + Time.deltaTime * 2f * facingPace );
 			}
 			else
 			{
-				facingFraction = Mathf.Max( -1f, facingFraction - Time.fixedDeltaTime * 2f * facingPace );
+				facingFraction = Mathf.Max( -1f, facingFraction - Time.deltaTime * 2f * facingPace );
 			}
 		}
 		else
@@ -364,16 +364,16 @@ public class SphereWeaponLaser : Weapon
 		{
 			if ( weaponCollected )
 			{
-				positionNow = Vector3.Lerp( positionNow, currentTarget, Time.fixedDeltaTime * 7.5f * followStartUp * Mathf.Lerp( 1f, 6f, aimFraction ) );
+				positionNow = Vector3.Lerp( positionNow, currentTarget, Time.deltaTime * 7.5f * followStartUp * Mathf.Lerp( 1f, 6f, aimFraction ) );
 			}
 			else
 			{
-				positionNow = Vector3.Lerp( positionNow, currentTarget, Time.fixedDeltaTime * 7.5f );
+				positionNow = Vector3.Lerp( positionNow, currentTarget, Time.deltaTime * 7.5f );
 			}
 		}
 		else
 		{
-			positionNow = Vector3.Lerp( positionNow, shootPos, Time.fixedDeltaTime * 10.5f );
+			positionNow = Vector3.Lerp( positionNow, shootPos, Time.deltaTime * 10.5f );
 		}
 		transform.position = positionNow;
 	}

@@ -509,7 +509,7 @@ public class WeaponLaser : Weapon
     float num = Mathf.Abs(player.GetFacing() - facingFraction);
     if (weaponCollected)
     {
-      followStartUp = Mathf.Min(1f, followStartUp + Time.fixedDeltaTime);
+      followStartUp = Mathf.Min(1f, followStartUp + Time.deltaTime);
     }
     Vector3 vector;
     // ceilingSign moves from 1 to -1 as the weapon flips, mirroring the float offset below the
@@ -522,11 +522,11 @@ public class WeaponLaser : Weapon
       {
         // Turning speed scales with the gap between facing and facingFraction, so large turns
         // swing faster at first.
-        facingFraction = Mathf.Min(1f, facingFraction + Time.fixedDeltaTime * 2f * num);
+        facingFraction = Mathf.Min(1f, facingFraction + Time.deltaTime * 2f * num);
       }
       else
       {
-        facingFraction = Mathf.Max(-1f, facingFraction - Time.fixedDeltaTime * 2f * num);
+        facingFraction = Mathf.Max(-1f, facingFraction - Time.deltaTime * 2f * num);
       }
     }
     else
@@ -551,16 +551,16 @@ public class WeaponLaser : Weapon
     {
       if (weaponCollected)
       {
-        vector2 = Vector3.Lerp(vector2, vector, Time.fixedDeltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
+        vector2 = Vector3.Lerp(vector2, vector, Time.deltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
       }
       else
       {
-        vector2 = Vector3.Lerp(vector2, vector, Time.fixedDeltaTime * 7.5f);
+        vector2 = Vector3.Lerp(vector2, vector, Time.deltaTime * 7.5f);
       }
     }
     else
     {
-      vector2 = Vector3.Lerp(vector2, shootPos, Time.fixedDeltaTime * 10.5f);
+      vector2 = Vector3.Lerp(vector2, shootPos, Time.deltaTime * 10.5f);
     }
     myTransform.position = vector2;
   }
