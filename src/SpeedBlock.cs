@@ -126,7 +126,8 @@ public class SpeedBlock : MonoBehaviour {
             if (isPlayer)
             {
                 playerCollidersInside--;
-                Globals.player.GetComponent<SpeedBoostManager>().ExitSpeedBlock(this);
+                if (playerCollidersInside == 0)
+                    Globals.player.GetComponent<SpeedBoostManager>().ExitSpeedBlock(this);
             }
         }
     }

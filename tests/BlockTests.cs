@@ -301,6 +301,7 @@ public class BlockTests : World
         Scene(0f, true);
         SpeedBoostManager boost = player.gameObject.AddComponent<SpeedBoostManager>();
         player.gameObject.AddComponent<SpeedBoostFSMValue>();
+        GameObject feet = Level.Active(Level.Inactive("Feet", player.transform, player.transform.position, typeof(BoxCollider)));
         GameObject go = Level.Box("SpeedBlock", level, new Vector3(30f, -1f, 0f), new Vector3(58f, 1f, 1f), "Default", typeof(BoxCollider), typeof(SpeedBlock));
         go.GetComponent<SpeedBlock>().startActive = active;
         Level.Active(go);
@@ -309,6 +310,10 @@ public class BlockTests : World
         EngineHost.Seconds(1.5f);
         Assert.Equal(speed, player.GetVelocity().x, 2);
         Assert.Equal(active ? 1f : 0f, boost.GetSpeedScale());
+        // One of the player's two colliders leaves the block: the other still holds the boost.
+        feet.transform.localPosition = new Vector3(0f, 3f, 0f);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(speed, player.GetVelocity().x, 2);
         EngineHost.Release(KeyCode.RightArrow);
         EngineHost.Seconds(0.6f);
         Assert.Equal(0f, boost.GetSpeedScale());
