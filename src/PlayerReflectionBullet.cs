@@ -233,6 +233,11 @@ public class PlayerReflectionBullet : Bullet
 
 		isReturning = true;
 
+		if (resetPosOnPlayerDeath)
+		{
+			Globals.player.GetComponent<MyCharacterController>().Respawned -= PlayerRespawned;
+		}
+
 		if (currentHolder != null)
 		{
 			currentHolder.ReleaseBullet();

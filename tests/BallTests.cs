@@ -76,6 +76,7 @@ public class BallTests : World
         remover.GetComponent<Collider>().isTrigger = true;
         Level.Active(remover);
         PlayerReflectionBullet ball = Emit(Emitter(new Vector3(0f, 5f, 0f)));
+        ball.resetPosOnPlayerDeath = true;
         int returned = 0;
         ball.BallReturned += b => returned++;
         Assert.Equal(PlayerReflectionBullet.BallType.World, ball.GetBallType());
@@ -92,6 +93,10 @@ public class BallTests : World
         Assert.False(ball);
         Assert.InRange(x, -3.5f, -3f);
         Assert.Equal(1, returned);
+        // A respawn no longer resets the destroyed ball (Unity throws on a destroyed object's transform).
+        Vector3 left = ball.transform.position;
+        player.RespawnPlayerCharacter(Vector3.zero, true);
+        Assert.Equal(left, ball.transform.position);
         Assert.Empty(EngineHost.Errors);
     }
 
