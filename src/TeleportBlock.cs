@@ -85,7 +85,7 @@ public class TeleportBlock : MonoBehaviour
     {
         float cameraDistanceToSource = (Camera.main.transform.position - transform.position).magnitude;
 
-        if (cameraDistanceToSource < source.maxDistance + 15)
+        if (source && cameraDistanceToSource < source.maxDistance + 15)
         {
             source.Play();
         }

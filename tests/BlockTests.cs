@@ -259,8 +259,10 @@ public class BlockTests : World
         return Level.Active(Obj("Sound", Vector3.zero, typeof(AudioSource)));
     }
 
-    [Fact]
-    public void TeleportBlockCarriesTheGroundedPlayerAndTheCameraToItsTargetAfterItsBeats()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TeleportBlockCarriesTheGroundedPlayerAndTheCameraToItsTargetAfterItsBeats(bool sounds)
     {
         Scene(0f, true);
         Level.Active(Level.Box("Basement", level, new Vector3(0f, -7.5f, 0f), new Vector3(6f, 1f, 1f), "Default"));
@@ -271,7 +273,7 @@ public class BlockTests : World
         block.target = Point(new Vector3(0f, -6f, 0f));
         block.moveTime = 1f;
         block.moveBeatCount = 12;
-        block.teleportBeatSoundPrefab = block.teleportStartSoundPrefab = Sound();
+        if (sounds) block.teleportBeatSoundPrefab = block.teleportStartSoundPrefab = Sound();
         Level.Active(go);
         CameraScript cam = Globals.Camera.GetComponent<CameraScript>();
         ToStep(4);
