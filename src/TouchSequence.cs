@@ -121,7 +121,7 @@ public class TouchSequence : MonoBehaviour
 		{
 			beatIndex++;
 			// With beatCount 8, block 0 fires 8 beats after the start and block 1 fires at 16.
-			// Past the end of the list, only blockIndex keeps counting.
+			// One period after the last block, the sequence ends and the marker goes back.
 			if (beatIndex == beatCount)
 			{
 				beatIndex = 0;
@@ -132,7 +132,7 @@ public class TouchSequence : MonoBehaviour
 				}
 				blockIndex++;
 			}
-			if (beatIndex == beatCount && blockIndex == blocks.Count)
+			if (beatIndex == 0 && blockIndex > blocks.Count)
 			{
 				isSequenceActive = false;
 				sequenceMarker.transform.position = base.transform.position;

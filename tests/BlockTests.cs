@@ -603,9 +603,11 @@ public class BlockTests : World
         mover.target2 = Point(new Vector3(5f, 2f, 0f));
         foreach (GameObject go in new[] { touch, sw, lift }) Level.Active(go);
 
+        ToStep(6);
+        Assert.Equal(3f, sequence.sequenceMarker.transform.position.x);
         ToStep(8);
         Assert.True(fired.GetComponent<Collider2D>().isTrigger);
-        Assert.Equal(3f, sequence.sequenceMarker.transform.position.x);
+        Assert.Equal(touch.transform.position, sequence.sequenceMarker.transform.position);
         Assert.Equal(((Material)Resources.Load("Materials/Wall")).color.r, sw.GetComponent<Renderer>().material.color.r, 3);
         EngineHost.Hold(KeyCode.RightArrow);
         while (player.transform.position.x < 5f) EngineHost.Frame();
