@@ -110,6 +110,10 @@ public class BeatBlock : MonoBehaviour {
 			enableBlinkTimer = 0f;
 			SetOnColor();
 		}
+		if(killerBlockOnEnable){
+			killerblockRenderer.enabled = !startEnabled;
+			killerBlockKiller.SetKillerEnabled(!startEnabled);
+		}
 	}
 
 	void PlaySound(AudioSource source){

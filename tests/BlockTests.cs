@@ -79,6 +79,7 @@ public class BlockTests : World
         block.killerBlockOnEnable = Level.Killer(level, Vector3.zero, Vector3.one).gameObject;
         block.killerBlockOnEnable.layer = LayerMask.NameToLayer("Default");
         block.optionalStopBeat = Beats(Level.Active(Obj("Stop", Vector3.zero)), 6);
+        block.resetOnDeath = true;
         Level.Active(block.gameObject);
         EngineHost.Seconds(4 * Step - 0.05f);
         Assert.False(player.IsDead());
@@ -88,6 +89,9 @@ public class BlockTests : World
         Assert.True(player.IsDead());
         ToStep(8);
         Assert.True(block.GetComponent<Collider2D>().isTrigger);
+        player.RespawnPlayerCharacter(Vector3.zero, false);
+        Assert.False(block.GetComponent<Collider2D>().isTrigger);
+        Assert.False(block.killerBlockOnEnable.GetComponent<Renderer>().enabled);
         Assert.Empty(EngineHost.Errors);
     }
 
