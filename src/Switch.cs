@@ -13,16 +13,15 @@ public class Switch : MonoBehaviour, IBulletReceiver {
 	private Color offColor;
 	
 	/// <summary>
-	/// TurnOn runs before offColor and onColor are read, so a switch with startOn set gets the
-	/// default colour, not green.
+	/// offColor and onColor are read before TurnOn, so a switch with startOn set turns green.
 	/// </summary>
 	void Start()
 	{
-		if (startOn)
-			TurnOn();
-		
 		offColor = GetComponent<Renderer>().material.color;
 		onColor = Color.green;
+		
+		if (startOn)
+			TurnOn();
 	}
 
 	void Update()

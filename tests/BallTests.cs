@@ -146,6 +146,9 @@ public class BallTests : World
         GameObject go = Block("Switch", new Vector3(2f, 5f, 0f), typeof(Switch));
         go.GetComponent<Switch>().lockedOnState = lockedOn;
         Level.Active(go);
+        GameObject on = Block("SwitchOn", new Vector3(0f, 9f, 0f), typeof(Switch));
+        on.GetComponent<Switch>().startOn = true;
+        Level.Active(on);
         Level.Active(Block("Wall", new Vector3(-2f, 5f, 0f)));
         Emit(Emitter(new Vector3(0f, 5f, 0f)));
         List<Color> seen = Watch(() => ColorOf(go), 150);
@@ -153,6 +156,9 @@ public class BallTests : World
         go.GetComponent<Switch>().OnUnlockAndTurnOff();
         Assert.Equal(Color.gray, ColorOf(go));
         Assert.Equal(new[] { Color.green }, Watch(() => ColorOf(go), 60));
+        Assert.Equal(Color.green, ColorOf(on));
+        on.GetComponent<Switch>().OnUnlockAndTurnOff();
+        Assert.Equal(Color.gray, ColorOf(on));
     }
 
     [Fact]
