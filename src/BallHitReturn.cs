@@ -33,7 +33,7 @@ public class BallHitReturn : MonoBehaviour, IBulletReceiver
 		
 		// The Contains check ensures a ball subscribes BallReturned only once while it remains in
 		// the list.
-		if (CorrectBallType(ball) && !ballsHit.Contains(ball))
+		if (ball && CorrectBallType(ball) && !ballsHit.Contains(ball))
 		{
 			ballsHit.Add (ball);
 			ball.BallReturned += new PlayerReflectionBullet.BulletEvent(BallReturned);

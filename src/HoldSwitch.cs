@@ -92,7 +92,7 @@ public class HoldSwitch : MonoBehaviour, IBulletReceiver, IBulletHolder
 
     public void BulletHit(RaycastHit hitInfo, Bullet bullet)
     {
-        if (holding)
+        if (holding || !bullet.GetComponent<PlayerReflectionBullet>())
         {
             return;
         }

@@ -51,7 +51,7 @@ public class OnOffBlock : MonoBehaviour, IBulletReceiverTrigger {
 	public void BulletHit (RaycastHit hitInfo, Bullet bullet)
 	{
 		PlayerReflectionBullet reflectionBullet = bullet as PlayerReflectionBullet;
-		if( bulletsInsideTrigger.Contains(reflectionBullet) )
+		if( !reflectionBullet || bulletsInsideTrigger.Contains(reflectionBullet) )
 			return;
 
 		BlockTrigger(bullet as PlayerReflectionBullet);

@@ -161,6 +161,19 @@ public class BallTests : World
         Assert.Equal(Color.gray, ColorOf(on));
     }
 
+    class Shot : Bullet { }
+
+    [Fact]
+    public void ReceiversIgnoreABulletThatIsNoBall()
+    {
+        GameObject go = Level.Active(Block("Receiver", Vector3.zero, typeof(BallHitReturn), typeof(HoldSwitch), typeof(Shot)));
+        Shot shot = go.GetComponent<Shot>();
+        go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
+        go.GetComponent<BallHitReturn>().onlyPlayerBalls = true;
+        go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
+        go.GetComponent<HoldSwitch>().BulletHit(new RaycastHit(), shot);
+    }
+
     [Fact]
     public void OnOffBlockTogglesItsChildOncePerPassOfABall()
     {
