@@ -56,9 +56,8 @@ public class BeatSwitchOLD : MonoBehaviour {
 
 	void OnCollisionEnter(Collision coll)
 	{
-		// This assumes every collider has a parent transform; the player is matched through the
-		// parent of the collider.
-		if (coll.collider.transform.parent.gameObject == Globals.player)
+		// The player is matched through the parent of the collider.
+		if (coll.collider.transform.parent == Globals.player.transform)
 		{
 			noOfPlayerColliders++;
 		}
@@ -66,7 +65,7 @@ public class BeatSwitchOLD : MonoBehaviour {
 
 	void OnCollisionExit(Collision coll)
 	{	
-		if (coll.collider.transform.parent.gameObject == Globals.player)
+		if (coll.collider.transform.parent == Globals.player.transform)
 		{
 			noOfPlayerColliders--;
 		}

@@ -72,7 +72,7 @@ public class TouchSequence : MonoBehaviour
 		MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
 		// Activation needs the player grounded, above this block, and hitting with a collider
 		// whose parent is the player.
-		if (!isActive && component.IsOnGround() && component.transform.position.y > base.transform.position.y && coll.collider.transform.parent.gameObject == Globals.player)
+		if (!isActive && component.IsOnGround() && component.transform.position.y > base.transform.position.y && coll.collider.transform.parent == Globals.player.transform)
 		{
 			Activate();
 		}
