@@ -72,7 +72,7 @@ public class TouchSequence : MonoBehaviour
 		MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
 		// Activation needs the player grounded, above this block, and hitting with a collider
 		// whose parent is the player.
-		if (!isActive && component.IsOnGround() && component.transform.position.y > base.transform.position.y && coll.collider.transform.parent.gameObject == Globals.player)
+		if (!isActive && component.IsOnGround() && component.transform.position.y > base.transform.position.y && coll.collider.transform.parent == Globals.player.transform)
 		{
 			Activate();
 		}
@@ -121,7 +121,7 @@ public class TouchSequence : MonoBehaviour
 		{
 			beatIndex++;
 			// With beatCount 8, block 0 fires 8 beats after the start and block 1 fires at 16.
-			// Past the end of the list, only blockIndex keeps counting.
+			// One period after the last block, the sequence ends and the marker goes back.
 			if (beatIndex == beatCount)
 			{
 				beatIndex = 0;
@@ -132,7 +132,7 @@ public class TouchSequence : MonoBehaviour
 				}
 				blockIndex++;
 			}
-			if (beatIndex == beatCount && blockIndex == blocks.Count)
+			if (beatIndex == 0 && blockIndex > blocks.Count)
 			{
 				isSequenceActive = false;
 				sequenceMarker.transform.position = base.transform.position;

@@ -76,6 +76,7 @@ public class BallTests : World
         remover.GetComponent<Collider>().isTrigger = true;
         Level.Active(remover);
         PlayerReflectionBullet ball = Emit(Emitter(new Vector3(0f, 5f, 0f)));
+        ball.resetPosOnPlayerDeath = true;
         int returned = 0;
         ball.BallReturned += b => returned++;
         Assert.Equal(PlayerReflectionBullet.BallType.World, ball.GetBallType());
@@ -92,6 +93,10 @@ public class BallTests : World
         Assert.False(ball);
         Assert.InRange(x, -3.5f, -3f);
         Assert.Equal(1, returned);
+        // A respawn no longer resets the destroyed ball (Unity throws on a destroyed object's transform).
+        Vector3 left = ball.transform.position;
+        player.RespawnPlayerCharacter(Vector3.zero, true);
+        Assert.Equal(left, ball.transform.position);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -141,6 +146,9 @@ public class BallTests : World
         GameObject go = Block("Switch", new Vector3(2f, 5f, 0f), typeof(Switch));
         go.GetComponent<Switch>().lockedOnState = lockedOn;
         Level.Active(go);
+        GameObject on = Block("SwitchOn", new Vector3(0f, 9f, 0f), typeof(Switch));
+        on.GetComponent<Switch>().startOn = true;
+        Level.Active(on);
         Level.Active(Block("Wall", new Vector3(-2f, 5f, 0f)));
         Emit(Emitter(new Vector3(0f, 5f, 0f)));
         List<Color> seen = Watch(() => ColorOf(go), 150);
@@ -148,6 +156,22 @@ public class BallTests : World
         go.GetComponent<Switch>().OnUnlockAndTurnOff();
         Assert.Equal(Color.gray, ColorOf(go));
         Assert.Equal(new[] { Color.green }, Watch(() => ColorOf(go), 60));
+        Assert.Equal(Color.green, ColorOf(on));
+        on.GetComponent<Switch>().OnUnlockAndTurnOff();
+        Assert.Equal(Color.gray, ColorOf(on));
+    }
+
+    class Shot : Bullet { }
+
+    [Fact]
+    public void ReceiversIgnoreABulletThatIsNoBall()
+    {
+        GameObject go = Level.Active(Block("Receiver", Vector3.zero, typeof(BallHitReturn), typeof(HoldSwitch), typeof(Shot)));
+        Shot shot = go.GetComponent<Shot>();
+        go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
+        go.GetComponent<BallHitReturn>().onlyPlayerBalls = true;
+        go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
+        go.GetComponent<HoldSwitch>().BulletHit(new RaycastHit(), shot);
     }
 
     [Fact]

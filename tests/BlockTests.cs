@@ -79,6 +79,7 @@ public class BlockTests : World
         block.killerBlockOnEnable = Level.Killer(level, Vector3.zero, Vector3.one).gameObject;
         block.killerBlockOnEnable.layer = LayerMask.NameToLayer("Default");
         block.optionalStopBeat = Beats(Level.Active(Obj("Stop", Vector3.zero)), 6);
+        block.resetOnDeath = true;
         Level.Active(block.gameObject);
         EngineHost.Seconds(4 * Step - 0.05f);
         Assert.False(player.IsDead());
@@ -88,6 +89,9 @@ public class BlockTests : World
         Assert.True(player.IsDead());
         ToStep(8);
         Assert.True(block.GetComponent<Collider2D>().isTrigger);
+        player.RespawnPlayerCharacter(Vector3.zero, false);
+        Assert.False(block.GetComponent<Collider2D>().isTrigger);
+        Assert.False(block.killerBlockOnEnable.GetComponent<Renderer>().enabled);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -259,8 +263,10 @@ public class BlockTests : World
         return Level.Active(Obj("Sound", Vector3.zero, typeof(AudioSource)));
     }
 
-    [Fact]
-    public void TeleportBlockCarriesTheGroundedPlayerAndTheCameraToItsTargetAfterItsBeats()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TeleportBlockCarriesTheGroundedPlayerAndTheCameraToItsTargetAfterItsBeats(bool sounds)
     {
         Scene(0f, true);
         Level.Active(Level.Box("Basement", level, new Vector3(0f, -7.5f, 0f), new Vector3(6f, 1f, 1f), "Default"));
@@ -271,7 +277,7 @@ public class BlockTests : World
         block.target = Point(new Vector3(0f, -6f, 0f));
         block.moveTime = 1f;
         block.moveBeatCount = 12;
-        block.teleportBeatSoundPrefab = block.teleportStartSoundPrefab = Sound();
+        if (sounds) block.teleportBeatSoundPrefab = block.teleportStartSoundPrefab = Sound();
         Level.Active(go);
         CameraScript cam = Globals.Camera.GetComponent<CameraScript>();
         ToStep(4);
@@ -301,6 +307,7 @@ public class BlockTests : World
         Scene(0f, true);
         SpeedBoostManager boost = player.gameObject.AddComponent<SpeedBoostManager>();
         player.gameObject.AddComponent<SpeedBoostFSMValue>();
+        GameObject feet = Level.Active(Level.Inactive("Feet", player.transform, player.transform.position, typeof(BoxCollider)));
         GameObject go = Level.Box("SpeedBlock", level, new Vector3(30f, -1f, 0f), new Vector3(58f, 1f, 1f), "Default", typeof(BoxCollider), typeof(SpeedBlock));
         go.GetComponent<SpeedBlock>().startActive = active;
         Level.Active(go);
@@ -309,6 +316,10 @@ public class BlockTests : World
         EngineHost.Seconds(1.5f);
         Assert.Equal(speed, player.GetVelocity().x, 2);
         Assert.Equal(active ? 1f : 0f, boost.GetSpeedScale());
+        // One of the player's two colliders leaves the block: the other still holds the boost.
+        feet.transform.localPosition = new Vector3(0f, 3f, 0f);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(speed, player.GetVelocity().x, 2);
         EngineHost.Release(KeyCode.RightArrow);
         EngineHost.Seconds(0.6f);
         Assert.Equal(0f, boost.GetSpeedScale());
@@ -596,9 +607,11 @@ public class BlockTests : World
         mover.target2 = Point(new Vector3(5f, 2f, 0f));
         foreach (GameObject go in new[] { touch, sw, lift }) Level.Active(go);
 
+        ToStep(6);
+        Assert.Equal(3f, sequence.sequenceMarker.transform.position.x);
         ToStep(8);
         Assert.True(fired.GetComponent<Collider2D>().isTrigger);
-        Assert.Equal(3f, sequence.sequenceMarker.transform.position.x);
+        Assert.Equal(touch.transform.position, sequence.sequenceMarker.transform.position);
         Assert.Equal(((Material)Resources.Load("Materials/Wall")).color.r, sw.GetComponent<Renderer>().material.color.r, 3);
         EngineHost.Hold(KeyCode.RightArrow);
         while (player.transform.position.x < 5f) EngineHost.Frame();
