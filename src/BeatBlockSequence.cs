@@ -51,6 +51,7 @@ public class BeatBlockSequence : MonoBehaviour
                 GameObject childBlock = transform.GetChild(i).gameObject;
 
                 BeatBlock block = childBlock.AddComponent<BeatBlock>();
+                block.startEnabled = false;
 
                 // Each child gets its own copy so that colouring one step of the chain does not
                 // recolour the shared source material.
@@ -67,6 +68,7 @@ public class BeatBlockSequence : MonoBehaviour
                 GameObject childBlock = transform.GetChild(i).gameObject;
 
                 BeatBlock block = childBlock.AddComponent<BeatBlock>();
+                block.startEnabled = false;
                 // Non-master blocks leave their colour to the shared materials that the master
                 // animates.
                 block.DisableColorUpdates();
@@ -88,9 +90,8 @@ public class BeatBlockSequence : MonoBehaviour
             }
             else
             {
-                // A second BeatBlock is added here on top of the one added in Awake, and only this
-                // one is kept in beatBlocks.
-                block = childBlock.AddComponent<BeatBlock>();
+                // The BeatBlock added in Awake is the one kept in beatBlocks.
+                block = childBlock.GetComponent<BeatBlock>();
                 block.DisableColorUpdates();
             }
 

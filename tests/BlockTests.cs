@@ -622,6 +622,8 @@ public class BlockTests : World
         chain.GetComponent<BeatBlockSequence>().isMaterialMaster = true;
         for (int i = 0; i < 3; i++)
             Level.Active(Level.Box("Link", chain.transform, new Vector3(5f + i, 4f, 0f), Vector3.one, "Default"));
+        GameObject chain2 = Obj("Chain2", Vector3.zero, typeof(BeatBlockSequence));
+        GameObject link2 = Level.Active(Level.Box("Link", chain2.transform, new Vector3(5f, 8f, 0f), Vector3.one, "Default"));
         GameObject conveyor = Obj("Conveyor", Vector3.zero, typeof(BeatListener), typeof(SphereConveyor));
         Level.Active(Level.Inactive("Track", conveyor.transform, new Vector3(-4f, 0f, 0f)));
         Level.Active(Level.Inactive("Sphere", conveyor.transform, new Vector3(-4f, 0f, 0f), typeof(MeshRenderer)));
@@ -629,11 +631,14 @@ public class BlockTests : World
         sphere.moveDir = Vector3.right;
         sphere.beatStarted = Beats(conveyor, 10);
         sphere.startFastTransBeat = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
-        foreach (GameObject go in new[] { collection, chain, conveyor }) Level.Active(go);
-        BeatBlock[] links = chain.GetComponent<BeatBlockSequence>().GetBeatBlocks().ToArray();
+        foreach (GameObject go in new[] { collection, chain, chain2, conveyor }) Level.Active(go);
 
         EngineHost.Seconds(0.5f);
+        BeatBlock[] links = chain.GetComponent<BeatBlockSequence>().GetBeatBlocks().ToArray();
+        Assert.Equal(3, links.Length);
         Assert.All(links, l => Assert.True(l.GetComponent<Collider2D>().isTrigger));
+        Assert.True(link2.GetComponent<Collider2D>().isTrigger);
+        Assert.Single(link2.GetComponents<BeatBlock>());
         ToStep(4);
         Assert.All(pair, b => Assert.True(b.GetComponent<Collider2D>().isTrigger));
         EngineHost.Seconds(0.3f);
