@@ -208,9 +208,8 @@ public class CeilingWarpBlock : MonoBehaviour
             }
 			
 
-			// This checks the same ceiling contact again in the same step, so warpActive ends on
-			// the step the ceiling is first touched.
-			if (Globals.player.GetComponent<MyCharacterController>().IsTouchingCeiling())
+			// The warp ends once the player, having reached the ceiling, no longer touches it.
+			if (ceilingTouched && !Globals.player.GetComponent<MyCharacterController>().IsTouchingCeiling())
 			{
 				warpActive = false;
 
@@ -234,11 +233,9 @@ public class CeilingWarpBlock : MonoBehaviour
 		}
 		else
 		{
-			// The success sound plays even when no player is on the pad; the failure source is
-			// created but never played here.
-			if (jumpSoundSuccess)
+			if (jumpSoundFailure)
 			{
-				PlaySound(jumpSoundSuccess);
+				PlaySound(jumpSoundFailure);
 			}
 		}
 

@@ -182,7 +182,7 @@ public class BlockTests : World
         Assert.True(touched);
         Assert.Equal(5.5f - 0.5125f, player.transform.position.y, 2);
         EngineHost.Seconds(1f);
-        Assert.True(player.IsOnGround());
+        Assert.True(player.IsTouchingCeiling());
         Assert.Empty(EngineHost.Errors);
     }
 
