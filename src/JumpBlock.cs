@@ -304,9 +304,9 @@ public class JumpBlock : MonoBehaviour
 		}
 		else
 		{
-			if(jumpSoundSuccess)
+			if(jumpSoundFailure)
 			{
-				PlaySound(jumpSoundSuccess);
+				PlaySound(jumpSoundFailure);
 			}
 		}
 

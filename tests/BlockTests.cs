@@ -144,7 +144,18 @@ public class BlockTests : World
     {
         GameObject go = Level.Box("JumpBlock", level, new Vector3(x, -1f, 0f), Vector3.one, "Default", typeof(BeatListener), typeof(JumpBlock));
         Beats(go, beats);
+        go.GetComponent<JumpBlock>().jumpSoundSuccessPrefab = Beep();
+        go.GetComponent<JumpBlock>().jumpSoundFailurePrefab = Beep();
         return Level.Active(go).GetComponent<JumpBlock>();
+    }
+
+    // A sound prefab whose copies play only when told to.
+    GameObject Beep()
+    {
+        AudioSource s = Sound().GetComponent<AudioSource>();
+        s.clip = AudioClip.Create("s", 44100, 1, 44100, false);
+        s.playOnAwake = false;
+        return s.gameObject;
     }
 
     [Theory]
@@ -153,10 +164,12 @@ public class BlockTests : World
     public void JumpBlockLaunchesThePlayerOnItsPadOnTheThirdBeat(float playerX, bool launched)
     {
         Scene(playerX);
-        Pad(0f, 4, 6, 8);
+        JumpBlock pad = Pad(0f, 4, 6, 8);
         ToStep(6);
         Assert.True(player.IsOnGround());
         ToStep(8);
+        Assert.Equal(launched, pad.transform.GetChild(0).GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(!launched, pad.transform.GetChild(1).GetComponent<AudioSource>().isPlaying);
         float top = player.transform.position.y;
         for (int i = 0; i < 40; i++, EngineHost.Frame()) top = Mathf.Max(top, player.transform.position.y);
         Assert.Equal(launched, top > 3.5f);
