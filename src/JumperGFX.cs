@@ -111,7 +111,8 @@ public class JumperGFX : MonoBehaviour
     void UpdateJump()
     {
         float frac;
-        if (sign > 0)
+        // Jump has already flipped sign, so a negative sign means the clip plays forward.
+        if (sign < 0)
         {
             // frac runs 0 to 1 in the direction of travel, so for a backward play the time is
             // inverted.

@@ -420,25 +420,26 @@ public class BlockTests : World
         jumper.flyTargetUpMovement = Point(new Vector3(4f, 10f, 0f));
         jumper.flyTargetDownMovement = Point(new Vector3(0f, 10f, 0f));
         Level.Active(go);
+        // The first beat jumps from down to up: the departing cylinder (down, under the player) arms first.
         ToStep(4);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
-        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
-        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
         Assert.Equal(LayerMask.NameToLayer("Default"), up.gameObject.layer);
+        Assert.True(player.IsDead());
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
         Assert.Equal(3f, jumper.flyKiller.transform.localScale.y);
         Assert.Equal(4f, jumper.flyKiller.transform.position.x);
-        Assert.False(player.IsDead());
-        EngineHost.Seconds(0.25f);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
-        Assert.True(down.GetComponent<Renderer>().enabled);
-        Assert.True(player.IsDead());
-        ToStep(12);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
-        EngineHost.Seconds(0.2f);
-        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
-        Assert.Equal(0f, jumper.flyKiller.transform.position.x);
         EngineHost.Seconds(0.25f);
         Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        Assert.True(up.GetComponent<Renderer>().enabled);
+        Assert.False(down.GetComponent<Renderer>().enabled);
+        ToStep(12);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), up.gameObject.layer);
+        Assert.Equal(0f, jumper.flyKiller.transform.position.x);
+        EngineHost.Seconds(0.25f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
         Assert.Empty(EngineHost.Errors);
     }
 
