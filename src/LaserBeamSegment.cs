@@ -60,7 +60,7 @@ public class LaserBeamSegment : MonoBehaviour {
 
     void OnTriggerExit(Collider coll){
         if (coll.attachedRigidbody != null && coll.attachedRigidbody.gameObject == Globals.player) {
-            playerProbesInside--;
+            playerProbesInside = Mathf.Max(0, playerProbesInside - 1);
         }
     }
 

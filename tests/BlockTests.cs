@@ -773,6 +773,14 @@ public class BlockTests : World
         segment.GetComponent<LaserBeamSegment>().SetSegmentInUse(true);
         EngineHost.Seconds(0.1f);
         Assert.True(player.IsDead());
+        // Respawned away from the segment, its exit arrives after the respawn; walking back in kills again.
+        player.RespawnPlayerCharacter(new Vector3(-3f, 0f, 0f), true);
+        player.ResumeAfterDeath();
+        EngineHost.Seconds(0.1f);
+        EngineHost.Hold(KeyCode.RightArrow);
+        while (player.transform.position.x < -0.5f && !player.IsDead()) EngineHost.Frame();
+        EngineHost.Seconds(0.1f);
+        Assert.True(player.IsDead());
         Assert.Empty(EngineHost.Errors);
     }
 }
