@@ -192,6 +192,11 @@ public class Mover : MonoBehaviour,IGroundVelocity
 			gfxVertical.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial.color=lerpedColor;
 			
 		}
+		if(touchMover)
+		{
+			playerIsTouching=pub_playerOnMover;
+			UpdateTouchState();
+		}
 		UpdateMove();
 	}
 	

@@ -199,19 +199,26 @@ public class BlockTests : World
         Assert.Empty(EngineHost.Errors);
     }
 
-    [Fact]
-    public void MoverCarriesThePlayerStandingOnItToItsOtherTargetOnTheBeat()
+    // A mover from x=2 to x=8 under the player of Scene(2f).
+    Mover Rail(params int[] beats)
     {
-        Scene(2f);
         GameObject rail = Level.Active(Obj("Rail", Vector3.zero));
         GameObject go = Level.Box("Mover", rail.transform, new Vector3(2f, -0.5f, 0f), new Vector3(2f, 0.5f, 1f), "Mover", typeof(BeatListener), typeof(Mover));
-        Beats(go, 4, 20);
+        Beats(go, beats);
         Mover mover = go.GetComponent<Mover>();
         mover.target1 = Point(new Vector3(2f, -0.5f, 0f));
         mover.target2 = Point(new Vector3(8f, -0.5f, 0f));
         mover.terminateBeat = Beats(Level.Active(Obj("Never", Vector3.zero)), new int[0]);
         mover.objectToMoveGfx = go.GetComponent<Renderer>();
-        Level.Active(go);
+        return mover;
+    }
+
+    [Fact]
+    public void MoverCarriesThePlayerStandingOnItToItsOtherTargetOnTheBeat()
+    {
+        Scene(2f);
+        Mover mover = Rail(4, 20);
+        GameObject go = Level.Active(mover.gameObject);
         EngineHost.Seconds(4 * Step - 0.05f - Time.time);
         Assert.Equal(2f, player.transform.position.x, 2);
         EngineHost.Seconds(1f);
@@ -221,6 +228,26 @@ public class BlockTests : World
         Assert.Equal(8f, go.transform.position.x, 3);
         Assert.Equal(8f, player.transform.position.x, 2);
         Assert.True(player.IsOnGround());
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void TouchMoverCarriesThePlayerStandingOnItAndGoesBackWhenLeft()
+    {
+        Scene(2f);
+        Mover mover = Rail();
+        mover.touchMover = true;
+        Level.Active(mover.gameObject);
+        EngineHost.Seconds(1f);
+        Assert.InRange(mover.transform.position.x, 3.5f, 5f);
+        EngineHost.Seconds(1.5f);
+        Assert.Equal(8f, mover.transform.position.x, 3);
+        Assert.Equal(8f, player.transform.position.x, 2);
+        EngineHost.Hold(KeyCode.RightArrow);
+        while (player.transform.position.x < 10f) EngineHost.Frame();
+        EngineHost.Release(KeyCode.RightArrow);
+        EngineHost.Seconds(3f);
+        Assert.Equal(2f, mover.transform.position.x, 3);
         Assert.Empty(EngineHost.Errors);
     }
 
