@@ -119,6 +119,8 @@ public class ScaleBeatMover : MonoBehaviour, IGroundVelocity {
 
         transform.position = startPos;
         currentTargetId = 1;
+        myMoveState = MyMoveState.idle;
+        velocity = Vector3.zero;
 
         objectInterpolateGfx.transform.GetChild(0).GetComponent<Renderer>().enabled = true;
         killerBlock.GetComponent<Killer>().SetKillerEnabled(true);

@@ -497,7 +497,7 @@ public class BlockTests : World
         Level.Active(Level.Inactive("Mesh", scaleMover.objectInterpolateGfx.transform, Vector3.zero, typeof(MeshRenderer)));
         scaleMover.target1 = Point(new Vector3(10f, 10f, 0f)).transform;
         scaleMover.target2 = Point(new Vector3(20f, 10f, 0f)).transform;
-        scaleMover.startMoveBeatListener = Beats(Level.Active(Obj("MoveBeat", Vector3.zero)), 6);
+        scaleMover.startMoveBeatListener = Beats(Level.Active(Obj("MoveBeat", Vector3.zero)), 6, 15);
         scaleMover.firstMoveBeatListener = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
 
         GameObject system = Obj("Transport", Vector3.zero, typeof(BeatListener), typeof(TransportSystem));
@@ -555,6 +555,13 @@ public class BlockTests : World
         Assert.Equal(new Vector3(0f, 30f, 0f), snake.transform.position);
         Assert.True(spawned.activeSelf);
         Assert.Equal(Color.blue, spawned.GetComponent<Renderer>().material.color);
+        // A beat reset half way back to target1 leaves the mover resting there.
+        ToStep(15);
+        EngineHost.Seconds(0.2f);
+        Globals.beatMaster.ResetGlobalBeat();
+        EngineHost.Seconds(0.1f);
+        Assert.Equal(new Vector3(10f, 10f, 0f), mover.transform.position);
+        Assert.Equal(Vector3.zero, scaleMover.GetGroundVelocity());
         Assert.Empty(EngineHost.Errors);
     }
 
