@@ -59,7 +59,7 @@ public class LaserMover : MonoBehaviour {
 		Globals.beatMaster.onBeatReset+=Reset;
 
 		//Set the position of the move object
-		transform.position=target1.transform.position;
+		(objectToMove ? objectToMove : gameObject).transform.position=target1.transform.position;
 
 		if(objectToMove==null)
 			objectToMove=gameObject;
