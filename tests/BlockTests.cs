@@ -148,7 +148,18 @@ public class BlockTests : World
     {
         GameObject go = Level.Box("JumpBlock", level, new Vector3(x, -1f, 0f), Vector3.one, "Default", typeof(BeatListener), typeof(JumpBlock));
         Beats(go, beats);
+        go.GetComponent<JumpBlock>().jumpSoundSuccessPrefab = Beep();
+        go.GetComponent<JumpBlock>().jumpSoundFailurePrefab = Beep();
         return Level.Active(go).GetComponent<JumpBlock>();
+    }
+
+    // A sound prefab whose copies play only when told to.
+    GameObject Beep()
+    {
+        AudioSource s = Sound().GetComponent<AudioSource>();
+        s.clip = AudioClip.Create("s", 44100, 1, 44100, false);
+        s.playOnAwake = false;
+        return s.gameObject;
     }
 
     [Theory]
@@ -157,10 +168,12 @@ public class BlockTests : World
     public void JumpBlockLaunchesThePlayerOnItsPadOnTheThirdBeat(float playerX, bool launched)
     {
         Scene(playerX);
-        Pad(0f, 4, 6, 8);
+        JumpBlock pad = Pad(0f, 4, 6, 8);
         ToStep(6);
         Assert.True(player.IsOnGround());
         ToStep(8);
+        Assert.Equal(launched, pad.transform.GetChild(0).GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(!launched, pad.transform.GetChild(1).GetComponent<AudioSource>().isPlaying);
         float top = player.transform.position.y;
         for (int i = 0; i < 40; i++, EngineHost.Frame()) top = Mathf.Max(top, player.transform.position.y);
         Assert.Equal(launched, top > 3.5f);
@@ -186,23 +199,30 @@ public class BlockTests : World
         Assert.True(touched);
         Assert.Equal(5.5f - 0.5125f, player.transform.position.y, 2);
         EngineHost.Seconds(1f);
-        Assert.True(player.IsOnGround());
+        Assert.True(player.IsTouchingCeiling());
         Assert.Empty(EngineHost.Errors);
+    }
+
+    // A mover from x=2 to x=8 under the player of Scene(2f).
+    Mover Rail(params int[] beats)
+    {
+        GameObject rail = Level.Active(Obj("Rail", Vector3.zero));
+        GameObject go = Level.Box("Mover", rail.transform, new Vector3(2f, -0.5f, 0f), new Vector3(2f, 0.5f, 1f), "Mover", typeof(BeatListener), typeof(Mover));
+        Beats(go, beats);
+        Mover mover = go.GetComponent<Mover>();
+        mover.target1 = Point(new Vector3(2f, -0.5f, 0f));
+        mover.target2 = Point(new Vector3(8f, -0.5f, 0f));
+        mover.terminateBeat = Beats(Level.Active(Obj("Never", Vector3.zero)), new int[0]);
+        mover.objectToMoveGfx = go.GetComponent<Renderer>();
+        return mover;
     }
 
     [Fact]
     public void MoverCarriesThePlayerStandingOnItToItsOtherTargetOnTheBeat()
     {
         Scene(2f);
-        GameObject rail = Level.Active(Obj("Rail", Vector3.zero));
-        GameObject go = Level.Box("Mover", rail.transform, new Vector3(2f, -0.5f, 0f), new Vector3(2f, 0.5f, 1f), "Mover", typeof(BeatListener), typeof(Mover));
-        Beats(go, 4, 20);
-        Mover mover = go.GetComponent<Mover>();
-        mover.target1 = Point(new Vector3(2f, -0.5f, 0f));
-        mover.target2 = Point(new Vector3(8f, -0.5f, 0f));
-        mover.terminateBeat = Beats(Level.Active(Obj("Never", Vector3.zero)), new int[0]);
-        mover.objectToMoveGfx = go.GetComponent<Renderer>();
-        Level.Active(go);
+        Mover mover = Rail(4, 20);
+        GameObject go = Level.Active(mover.gameObject);
         EngineHost.Seconds(4 * Step - 0.05f - Time.time);
         Assert.Equal(2f, player.transform.position.x, 2);
         EngineHost.Seconds(1f);
@@ -212,6 +232,26 @@ public class BlockTests : World
         Assert.Equal(8f, go.transform.position.x, 3);
         Assert.Equal(8f, player.transform.position.x, 2);
         Assert.True(player.IsOnGround());
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void TouchMoverCarriesThePlayerStandingOnItAndGoesBackWhenLeft()
+    {
+        Scene(2f);
+        Mover mover = Rail();
+        mover.touchMover = true;
+        Level.Active(mover.gameObject);
+        EngineHost.Seconds(1f);
+        Assert.InRange(mover.transform.position.x, 3.5f, 5f);
+        EngineHost.Seconds(1.5f);
+        Assert.Equal(8f, mover.transform.position.x, 3);
+        Assert.Equal(8f, player.transform.position.x, 2);
+        EngineHost.Hold(KeyCode.RightArrow);
+        while (player.transform.position.x < 10f) EngineHost.Frame();
+        EngineHost.Release(KeyCode.RightArrow);
+        EngineHost.Seconds(3f);
+        Assert.Equal(2f, mover.transform.position.x, 3);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -418,25 +458,26 @@ public class BlockTests : World
         jumper.flyTargetUpMovement = Point(new Vector3(4f, 10f, 0f));
         jumper.flyTargetDownMovement = Point(new Vector3(0f, 10f, 0f));
         Level.Active(go);
+        // The first beat jumps from down to up: the departing cylinder (down, under the player) arms first.
         ToStep(4);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
-        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
-        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
         Assert.Equal(LayerMask.NameToLayer("Default"), up.gameObject.layer);
+        Assert.True(player.IsDead());
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
         Assert.Equal(3f, jumper.flyKiller.transform.localScale.y);
         Assert.Equal(4f, jumper.flyKiller.transform.position.x);
-        Assert.False(player.IsDead());
-        EngineHost.Seconds(0.25f);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
-        Assert.True(down.GetComponent<Renderer>().enabled);
-        Assert.True(player.IsDead());
-        ToStep(12);
-        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
-        EngineHost.Seconds(0.2f);
-        Assert.Equal(LayerMask.NameToLayer("Default"), down.gameObject.layer);
-        Assert.Equal(0f, jumper.flyKiller.transform.position.x);
         EngineHost.Seconds(0.25f);
         Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        Assert.True(up.GetComponent<Renderer>().enabled);
+        Assert.False(down.GetComponent<Renderer>().enabled);
+        ToStep(12);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), up.gameObject.layer);
+        EngineHost.Seconds(0.2f);
+        Assert.Equal(LayerMask.NameToLayer("Default"), up.gameObject.layer);
+        Assert.Equal(0f, jumper.flyKiller.transform.position.x);
+        EngineHost.Seconds(0.25f);
+        Assert.Equal(LayerMask.NameToLayer("Killer"), down.gameObject.layer);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -467,7 +508,7 @@ public class BlockTests : World
         Level.Active(Level.Inactive("Mesh", scaleMover.objectInterpolateGfx.transform, Vector3.zero, typeof(MeshRenderer)));
         scaleMover.target1 = Point(new Vector3(10f, 10f, 0f)).transform;
         scaleMover.target2 = Point(new Vector3(20f, 10f, 0f)).transform;
-        scaleMover.startMoveBeatListener = Beats(Level.Active(Obj("MoveBeat", Vector3.zero)), 6);
+        scaleMover.startMoveBeatListener = Beats(Level.Active(Obj("MoveBeat", Vector3.zero)), 6, 15);
         scaleMover.firstMoveBeatListener = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
 
         GameObject system = Obj("Transport", Vector3.zero, typeof(BeatListener), typeof(TransportSystem));
@@ -525,6 +566,13 @@ public class BlockTests : World
         Assert.Equal(new Vector3(0f, 30f, 0f), snake.transform.position);
         Assert.True(spawned.activeSelf);
         Assert.Equal(Color.blue, spawned.GetComponent<Renderer>().material.color);
+        // A beat reset half way back to target1 leaves the mover resting there.
+        ToStep(15);
+        EngineHost.Seconds(0.2f);
+        Globals.beatMaster.ResetGlobalBeat();
+        EngineHost.Seconds(0.1f);
+        Assert.Equal(new Vector3(10f, 10f, 0f), mover.transform.position);
+        Assert.Equal(Vector3.zero, scaleMover.GetGroundVelocity());
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -635,6 +683,8 @@ public class BlockTests : World
         chain.GetComponent<BeatBlockSequence>().isMaterialMaster = true;
         for (int i = 0; i < 3; i++)
             Level.Active(Level.Box("Link", chain.transform, new Vector3(5f + i, 4f, 0f), Vector3.one, "Default"));
+        GameObject chain2 = Obj("Chain2", Vector3.zero, typeof(BeatBlockSequence));
+        GameObject link2 = Level.Active(Level.Box("Link", chain2.transform, new Vector3(5f, 8f, 0f), Vector3.one, "Default"));
         GameObject conveyor = Obj("Conveyor", Vector3.zero, typeof(BeatListener), typeof(SphereConveyor));
         Level.Active(Level.Inactive("Track", conveyor.transform, new Vector3(-4f, 0f, 0f)));
         Level.Active(Level.Inactive("Sphere", conveyor.transform, new Vector3(-4f, 0f, 0f), typeof(MeshRenderer)));
@@ -642,11 +692,14 @@ public class BlockTests : World
         sphere.moveDir = Vector3.right;
         sphere.beatStarted = Beats(conveyor, 10);
         sphere.startFastTransBeat = Beats(Level.Active(Obj("NoBeat", Vector3.zero)));
-        foreach (GameObject go in new[] { collection, chain, conveyor }) Level.Active(go);
-        BeatBlock[] links = chain.GetComponent<BeatBlockSequence>().GetBeatBlocks().ToArray();
+        foreach (GameObject go in new[] { collection, chain, chain2, conveyor }) Level.Active(go);
 
         EngineHost.Seconds(0.5f);
+        BeatBlock[] links = chain.GetComponent<BeatBlockSequence>().GetBeatBlocks().ToArray();
+        Assert.Equal(3, links.Length);
         Assert.All(links, l => Assert.True(l.GetComponent<Collider2D>().isTrigger));
+        Assert.True(link2.GetComponent<Collider2D>().isTrigger);
+        Assert.Single(link2.GetComponents<BeatBlock>());
         ToStep(4);
         Assert.All(pair, b => Assert.True(b.GetComponent<Collider2D>().isTrigger));
         EngineHost.Seconds(0.3f);
@@ -765,6 +818,14 @@ public class BlockTests : World
         Assert.InRange(noise.transform.position.x, -20f + 5f * Time.time - 0.2f, -20f + 5f * Time.time + 0.2f);
         Assert.False(player.IsDead());
         segment.GetComponent<LaserBeamSegment>().SetSegmentInUse(true);
+        EngineHost.Seconds(0.1f);
+        Assert.True(player.IsDead());
+        // Respawned away from the segment, its exit arrives after the respawn; walking back in kills again.
+        player.RespawnPlayerCharacter(new Vector3(-3f, 0f, 0f), true);
+        player.ResumeAfterDeath();
+        EngineHost.Seconds(0.1f);
+        EngineHost.Hold(KeyCode.RightArrow);
+        while (player.transform.position.x < -0.5f && !player.IsDead()) EngineHost.Frame();
         EngineHost.Seconds(0.1f);
         Assert.True(player.IsDead());
         Assert.Empty(EngineHost.Errors);
