@@ -29,7 +29,7 @@ public abstract class GroundbasedController : MonoBehaviour
     protected int[] verticalResolveCollIds = new int[MAX_COLL];
     /// <summary>
     /// -1 means no vertical resolve recorded yet; the wall checks scan slots 0..this value
-    /// inclusive.
+    /// inclusive, at most the MAX_COLL slots.
     /// </summary>
     protected int verticalResolveCollIndex = -1;
 
@@ -354,8 +354,7 @@ public abstract class GroundbasedController : MonoBehaviour
         v3NewPos.y = newPosY;
         transform.position = v3NewPos;
 
-        // The index keeps growing past the array; the wall scans then read beyond it unless it is
-        // reset before that happens.
+        // The index keeps growing past the array; the wall scans stop at its last slot.
         verticalResolveCollIndex++;
 
         if (verticalResolveCollIndex < verticalResolveCollIds.Length)
@@ -384,7 +383,7 @@ public abstract class GroundbasedController : MonoBehaviour
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
-        for (int i = 0; i <= verticalResolveCollIndex; i++)
+        for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
             if (verticalResolveCollIds[i] == indexR)
             {
@@ -417,7 +416,7 @@ public abstract class GroundbasedController : MonoBehaviour
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
-        for (int i = 0; i <= verticalResolveCollIndex; i++)
+        for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
             if (verticalResolveCollIds[i] == indexR)
             {

@@ -88,6 +88,21 @@ public class PlayerTests : World
     }
 
     [Fact]
+    public void ElevenFloorTilesUnderfootStillLetWallsStopThePlayer()
+    {
+        MyCharacterController p = Scene(new Vector3(0f, 1f, 0f));
+        for (int i = 0; i < 10; i++) Level.Active(Level.Box("Tile" + i, null, new Vector3(0f, -1f, 0f), new Vector3(40f, 1f, 1f), "Default"));
+        Level.Active(Level.Box("WallR", null, new Vector3(2f, 1f, 0f), new Vector3(1f, 4f, 1f), "Default"));
+        Level.Active(Level.Box("WallL", null, new Vector3(-2f, 1f, 0f), new Vector3(1f, 4f, 1f), "Default"));
+        EngineHost.Frames(30);
+        Hold(KeyCode.RightArrow, 30);
+        Assert.Equal(1f, p.transform.position.x, 0.001f);
+        Hold(KeyCode.LeftArrow, 60);
+        Assert.Equal(-1f, p.transform.position.x, 0.001f);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
     public void RespawnPlacesOnGroundUnderThePointAfterPreRespawnedAndStaysDeadUntilResumed()
     {
         MyCharacterController p = Scene(new Vector3(0f, 1f, 0f));
