@@ -31,7 +31,7 @@ public class BeatListener : MonoBehaviour
 
     public bool loop = true;
 
-    bool isActive = true;
+    bool isActive = false;
 
     // Use this for initialization
     void Start()

@@ -106,11 +106,17 @@ public class BeatClockTests : World
     {
         GlobalBeatMaster master = Scene();
         BeatListener listener = Level.Active(Listener("Beat", 1, 0)).GetComponent<BeatListener>();
-        int fired = 0, layerSet = -1;
+        GameObject off = Listener("Off", -1, 0);
+        off.GetComponent<BeatListener>().startActive = false;
+        BeatListener inactive = Level.Active(off).GetComponent<BeatListener>();
+        int fired = 0, layerSet = -1, offFired = 0;
         listener.onBeat += () => fired++;
+        inactive.onBeat += () => offFired++;
         master.newLayerSet += n => layerSet = n;
         EngineHost.Seconds(17 * Step);
         Assert.Equal(0, fired);
+        Assert.Equal(0, offFired);
+        inactive.ActivateListener();
         Assert.False(master.GetBeatLayer(1));
         master.ActivateBeatLayer(1);
         Assert.Equal(1, layerSet);
@@ -118,6 +124,7 @@ public class BeatClockTests : World
         Assert.True(master.GetBeatLayer(0) && master.GetBeatLayer(1));
         EngineHost.Seconds(16 * Step);
         Assert.Equal(1, fired);
+        Assert.Equal(1, offFired);
     }
 
     [Fact]
