@@ -6,7 +6,7 @@ public class BeatAudioClipSwitcher : MonoBehaviour {
 	public List<AudioClip> clips;
 	public BeatListener beatListener;
 	/// <summary>
-	/// -1 means no beat since start or reset, so the next beat selects clip 0.
+	/// -1 means no beat since start or reset, so the next beat selects clip 0 (current until then).
 	/// </summary>
 	private int index = -1;
 
@@ -29,6 +29,6 @@ public class BeatAudioClipSwitcher : MonoBehaviour {
 	}
 
 	public AudioClip GetCurrentClip() {
-		return clips[index];
+		return clips[Mathf.Max(index, 0)];
 	}
 }

@@ -93,6 +93,7 @@ public class BeatClockTests : World
         beats.Clear();
         master.ResetGlobalBeat();
         Assert.Equal(1, resets);
+        Assert.Equal("a", switcher.GetCurrentClip().name);
         EngineHost.Frame();
         Assert.Equal("a", switcher.GetCurrentClip().name);
         EngineHost.Seconds(4 * Step);
