@@ -118,9 +118,9 @@ public class BoxVisuals : MonoBehaviour {
         if (master != null)
             widthUsedForColumnCount = master.segmentWidth;
 
-        // The first box sits at y 100 but still uses segmentWidth; its height is reset each frame
-        // like the others.
-        AddBoxToMesh(new Vector3(boxX, 100), segmentWidth, 30);
+        // The first box uses segmentWidth; it sits on the same baseline and its height is reset
+        // each frame like the others.
+        AddBoxToMesh(new Vector3(boxX, 0), segmentWidth, 30);
         boxX += widthUsedForColumnCount;
         boxCount += 1;
         currentHeights.Add(0f);

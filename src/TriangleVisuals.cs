@@ -144,8 +144,8 @@ public class TriangleVisuals : MonoBehaviour
 		Mesh mesh = GetComponent<MeshFilter>().mesh;
 
 		float y = -visualsWidth * 0.5f;
-		// The first box sits at y 100, above the rest, to fill the top region.
-		AddBoxToMesh(new Vector3(y, 100.0f), segmentWidth, 30.0f); // add top region fill (temporary)
+		// The first box sits on the same baseline as the rest.
+		AddBoxToMesh(new Vector3(y, 0.0f), segmentWidth, 30.0f);
 		y += segmentWidth;
 		boxCount++;
 		currentHeights.Add(0.0f);

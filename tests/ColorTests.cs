@@ -228,14 +228,16 @@ public class ColorTests : World
         EngineHost.Seconds(2f);
         Vector3[] bars = master.GetComponent<MeshFilter>().mesh.vertices;
         Assert.Equal(10 * 4, bars.Length);
-        for (int i = 1; i < 10; i++)
+        for (int i = 0; i < 10; i++)
         {
             Assert.Equal(10f + 10f * curve.Evaluate(bars[4 * i].x * 0.25f), bars[4 * i].y, 2);
             Assert.Equal(bars[4 * i + 1].y, bars[4 * i].y);
+            Assert.Equal(-15.03f, bars[4 * i + 2].y, 3);
         }
         Vector3[] copy = slave.mesh.vertices;
         Assert.Equal(bars.Select(v => new Vector3(v.x * 0.5f, v.y, v.z)), copy);
         float top = triangleMesh.mesh.vertices[5 * 9 + 4].y;
+        Assert.Equal(-15f, triangleMesh.mesh.vertices[2].y, 3);
         Assert.Equal(bars[4 * 9].y + 1f, top, 2);
         sphere.StartExpand();
         EngineHost.Seconds(1f);
