@@ -187,6 +187,8 @@ public class PlayerAudio : MonoBehaviour
         }
         else
         {
+            inAirTimer = 0;
+
             if (!previousOnGround)
             {
 				// Landing is silent within 0.2 s of a jump, within 0.8 s of respawn and during the

@@ -278,6 +278,27 @@ public class VisualTests : World
     }
 
     [Fact]
+    public void AShortHopUnderACeilingAfterALongJumpKeepsTheRunVolume()
+    {
+        Scene();
+        Audio();
+        Box("Ceiling", 6f, 1.3f, 4f, 1f);
+        EngineHost.Frames(40);
+        Jump();
+        EngineHost.Frames(5);
+        RunUntil(player.IsOnGround);
+        EngineHost.Hold(KeyCode.RightArrow);
+        RunUntil(() => player.transform.position.x > 5f);
+        float before = audio.run.volume, least = before;
+        int air = 0;
+        Jump();
+        for (int i = 0; i < 20; i++, EngineHost.Frame()) if (!player.IsOnGround()) { air++; least = Mathf.Min(least, audio.run.volume); }
+        Assert.InRange(air, 3, 11);
+        Assert.Equal(before, least, 0.02f);
+        Assert.True(audio.run.isPlaying);
+    }
+
+    [Fact]
     public void AWallContactSoundsOnceAndStoppingByAWallSkipsTheStopSoundWhileTheRunFadesOut()
     {
         Scene();
