@@ -137,7 +137,7 @@ public class VisualJumpRotation : MonoBehaviour
 			transform.localRotation  =  Quaternion.Euler(new Vector3(0, 0, 0));
 		}
 
-		if( ColorSphere.public_isInChargeState == false )
+		if( myState == stateEnum.jumpState && ColorSphere.public_isInChargeState == false )
 		{
 	        // The spin grows with horizontal speed. Vertical speed scales it by 1 +
 	        // max(2,|vy|)·0.06, which is at least 1.12.
@@ -145,7 +145,7 @@ public class VisualJumpRotation : MonoBehaviour
 		}
 		else 
 		{
-			// While charging, the tilt is reset to identity every frame.
+			// While charging, or once the jump has ended this frame, the tilt is reset to identity.
 			transform.localRotation = Quaternion.identity;
 		}
 	}

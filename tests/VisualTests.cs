@@ -154,7 +154,7 @@ public class VisualTests : World
         EngineHost.Frame();
         Assert.Same(shapes.landRun, Shown());
         Assert.True(audio.land_floor.isPlaying);
-        Assert.InRange(Tilt(), -5f, 0f);
+        Assert.Equal(0f, Tilt(), 3);
         Assert.Empty(EngineHost.Errors);
     }
 
