@@ -471,9 +471,9 @@ public class ColorSphere : MonoBehaviour
     Vector3 prevpos;
     void Update()
     {
-        // The shared half-circle material gets the sphere position only when the sphere has moved,
-        // which saves a material write each frame.
-        if (firstUpdate || transform.position != prevpos)
+        // The shared half-circle material, if any, gets the sphere position only when the sphere has
+        // moved, which saves a material write each frame.
+        if (halfCircle && (firstUpdate || transform.position != prevpos))
         {
             halfCirlceRenderer = halfCircle.GetComponent<Renderer>();
             halfCirlceRenderer.sharedMaterial.SetVector("_CirclePos", transform.position + Vector3.up * 0.005f);

@@ -222,6 +222,7 @@ public class KeyGateTests : World
         Scene();
         GateKey key = Key(new Vector3(4f, 0.2f, 0f));
         BossGate gate = Gate(12f, 2);
+        gate.colorSphere.halfCircle = null;
         EngineHost.Seconds(1.2f);
         EngineHost.Hold(KeyCode.RightArrow);
         Run(() => key.IsKeyCollected() && !player.HasKey());
@@ -238,6 +239,8 @@ public class KeyGateTests : World
         Run(() => gate.bossLevel.activeSelf);
         Assert.Equal(10, beats);
         Assert.Single(gate.GetAttachedKeys());
+        EngineHost.Seconds(1.2f);
+        Assert.Equal(3f, gate.colorSphere.GetCurrentRadius());
         Assert.Empty(EngineHost.Errors);
     }
 
