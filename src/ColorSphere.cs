@@ -436,14 +436,15 @@ public class ColorSphere : MonoBehaviour
         }
 
         // Requires GateAnmation whenever autoExpand is set. When the clip ends, the lower gate is
-        // reparented out of the sphere and pushed back to z 10.
+        // reparented out of the sphere and pushed back to z 10; the sphere finishes once its
+        // expand curve has ended too.
         if(autoExpand && !GateAnmation.isPlaying)
         {
             Vector3 gatePos = GateRendererDown.transform.position;
             gatePos.z = 10;
             GateRendererDown.transform.parent = this.transform.parent;
             GateRendererDown.transform.position = gatePos;
-            hasFinished = true;
+            hasFinished = timer >= expandCurveTotalTime;
         }
     }
 
