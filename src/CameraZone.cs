@@ -43,7 +43,7 @@ public class CameraZone : MonoBehaviour {
 	void Update () {
         if (blendIsActive) {
 
-            if (neverFinishBlend)
+            if (neverFinishBlend && !blendingOut)
                 targetOffsetValue = zoneTarget;
 
             // A blend time of zero gives an infinite step, which the Min below clamps to an
@@ -70,9 +70,9 @@ public class CameraZone : MonoBehaviour {
                 
             }
 
-            // With neverFinishBlend the blend stays active and re-reads zoneTarget so edits to it
-            // keep applying.
-            if (fraction >= 1f && !neverFinishBlend) {
+            // With neverFinishBlend the blend in stays active and re-reads zoneTarget so edits to it
+            // keep applying; a blend out still finishes.
+            if (fraction >= 1f && (!neverFinishBlend || blendingOut)) {
                 blendIsActive = false;
 
                 if (blendingOut && lockTargetY != null) {

@@ -107,6 +107,23 @@ public class CameraTests : World
         Assert.Empty(EngineHost.Errors);
     }
 
+    [Fact]
+    public void ANeverFinishingZoneStillBlendsBackToTheDefaultAndDropsItsLockWhenLeft()
+    {
+        Scene();
+        CameraZone zone = Zone(new Vector3(40f, 1f, 0f), Vector3.one, new Vector3(0f, 4f, 12f));
+        zone.neverFinishBlend = true;
+        zone.lockTargetY = Level.Active(Level.Inactive("LockY", null, new Vector3(0f, 7f, 0f))).transform;
+        EngineHost.Frame();
+        zone.EnableBlendIn();
+        EngineHost.Seconds(1.05f);
+        Assert.Equal(new Vector3(0f, 4f, 12f), cam.GetCurrentOffset());
+        zone.EnableBlendOut();
+        EngineHost.Seconds(1.05f);
+        Assert.Equal(new Vector3(0f, 2f, 8f), cam.GetCurrentOffset());
+        Assert.Null(cam.lockTargetY);
+    }
+
     [Theory]
     [InlineData(2560, 1080, 0.125f, 0f, 0.75f, 1f)]
     [InlineData(1280, 1024, 0f, 0.109375f, 1f, 0.78125f)]
