@@ -23,14 +23,16 @@ public class Cheat : MonoBehaviour {
 			}
 		}
 
-		// Orders switches by globalBeatLayer ascending; equal layers return 1 both ways, so their
-		// order is not fixed.
+		// Orders switches by globalBeatLayer ascending; equal layers compare equal, so their order
+		// is not fixed.
 		beatSwitches.Sort(delegate(BossGate s1, BossGate s2)
 		                  {
 			if (s1.globalBeatLayer < s2.globalBeatLayer)
 				return -1;
-			else
+			else if (s1.globalBeatLayer > s2.globalBeatLayer)
 				return 1;
+			else
+				return 0;
 		});
 	}
 	
