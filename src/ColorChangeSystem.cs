@@ -55,6 +55,7 @@ public class ColorChangeSystem : MonoBehaviour
 	{
 		List<ColorSphere> newDestroyedSpheres = new List<ColorSphere>();
 
+		previousSphere = null;
 		foreach (ColorSphere sphere in allColorSpheres)
 		{
 			// The beat two before becomes the previous sphere; spheres for beats 2 or lower set
