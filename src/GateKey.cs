@@ -428,7 +428,7 @@ public class GateKey : MonoBehaviour {
 				return;
 
 			if(keyCollected == true)
-				followStartUp = Mathf.Min(1.0f, followStartUp+Time.fixedDeltaTime);
+				followStartUp = Mathf.Min(1.0f, followStartUp+Time.deltaTime);
 
 			float ds = Mathf.Abs(player.GetFacing() - facingFraction);
 
@@ -457,10 +457,10 @@ public class GateKey : MonoBehaviour {
 				if(player.GetFacing() > 0.0f) {
 					// Turns toward the facing side faster the farther it is from it and the faster
 					// the player runs; a standing player leaves it unchanged.
-					facingFraction = Mathf.Min(1.0f,facingFraction+Time.fixedDeltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
+					facingFraction = Mathf.Min(1.0f,facingFraction+Time.deltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
 				}
 				else {
-					facingFraction = Mathf.Max(-1.0f,facingFraction-Time.fixedDeltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
+					facingFraction = Mathf.Max(-1.0f,facingFraction-Time.deltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
 				}
 			}
 
