@@ -45,6 +45,7 @@ public class GlobalAudioDeathDownSample : AudioDeathMod {
 	{
 		// With scale 1, downsample is 76.
 		downsample = 1 + (int)(downsampleValue * downSampleScale);
+		fadeBackToNormal = false;
 	}
 
 	public override void UpdateDeathMod(float fraction)
