@@ -130,7 +130,7 @@ public class NewTrail : MonoBehaviour
                 {
                     this.history.AddToPos(i, Vector3.down * num);
                 }
-                this.history.AddToPos(i, Vector3.down * Time.fixedDeltaTime * this.visualPlayer.GetFlyScrollingSpeed() * 1f);
+                this.history.AddToPos(i, Vector3.down * Time.deltaTime * this.visualPlayer.GetFlyScrollingSpeed() * 1f);
             }
         }
     }
