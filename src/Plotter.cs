@@ -111,8 +111,8 @@ public class Plotter : MonoBehaviour {
                 // values give count - 1 segments.
                 for (int j = 0, l = buf.count - 1; j < l; j++) {
                     GL.Vertex3(x, y, -1f);
-                    x = (float)(j) / 100f;
-                    y = (buf.Get(j) - min) * magInv;
+                    x = (float)(j + 1) / 100f;
+                    y = (buf.Get(j + 1) - min) * magInv;
                     GL.Vertex3(x, y, -1f);
                 }
             }
