@@ -93,7 +93,10 @@ public class JumpPad : MonoBehaviour
     if ((bool)collider.attachedRigidbody && (bool)collider.attachedRigidbody.GetComponent<MyCharacterController>())
     {
       playerCollidersInside--;
-      UpdateState();
+      if (playerCollidersInside == 0)
+      {
+        UpdateState();
+      }
     }
   }
 }
