@@ -22,6 +22,12 @@ public class MuteSoundOnBeat : MonoBehaviour {
         listener.onBeat += OnBeat;
 	}
 
+    void OnDestroy()
+    {
+        if (targetListener)
+            targetListener.onBeat -= OnBeat;
+    }
+
     void OnBeat()
     {
         // Going through AudioSync applies its fade settings.
