@@ -17,7 +17,7 @@ public class NearScalerKeyMuteTrigger : MonoBehaviour
     {
         if (playerInside)
         {
-            if (!audioToMute.mute)
+            if (audioToMute && !audioToMute.mute)
             {
                 audioToMute.mute = true;
             }
