@@ -436,14 +436,15 @@ public class ColorSphere : MonoBehaviour
         }
 
         // Requires GateAnmation whenever autoExpand is set. When the clip ends, the lower gate is
-        // reparented out of the sphere and pushed back to z 10.
+        // reparented out of the sphere and pushed back to z 10; the sphere finishes once its
+        // expand curve has ended too.
         if(autoExpand && !GateAnmation.isPlaying)
         {
             Vector3 gatePos = GateRendererDown.transform.position;
             gatePos.z = 10;
             GateRendererDown.transform.parent = this.transform.parent;
             GateRendererDown.transform.position = gatePos;
-            hasFinished = true;
+            hasFinished = timer >= expandCurveTotalTime;
         }
     }
 
@@ -471,9 +472,9 @@ public class ColorSphere : MonoBehaviour
     Vector3 prevpos;
     void Update()
     {
-        // The shared half-circle material gets the sphere position only when the sphere has moved,
-        // which saves a material write each frame.
-        if (firstUpdate || transform.position != prevpos)
+        // The shared half-circle material, if any, gets the sphere position only when the sphere has
+        // moved, which saves a material write each frame.
+        if (halfCircle && (firstUpdate || transform.position != prevpos))
         {
             halfCirlceRenderer = halfCircle.GetComponent<Renderer>();
             halfCirlceRenderer.sharedMaterial.SetVector("_CirclePos", transform.position + Vector3.up * 0.005f);
