@@ -13,6 +13,15 @@ public class MusicDoubleJump : MonoBehaviour
     {
         jumpBeat.onBeat += DoJump;
         preJumpBeat.onBeat += PreJump;
+        if (terminateBeat)
+            terminateBeat.onBeat += Terminate;
+    }
+
+    void Terminate()
+    {
+        // The section is over: no further pre-jump sounds or jumps.
+        jumpBeat.onBeat -= DoJump;
+        preJumpBeat.onBeat -= PreJump;
     }
 
     void PreJump()
