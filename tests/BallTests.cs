@@ -168,10 +168,14 @@ public class BallTests : World
     {
         GameObject go = Level.Active(Block("Receiver", Vector3.zero, typeof(BallHitReturn), typeof(HoldSwitch), typeof(Shot)));
         Shot shot = go.GetComponent<Shot>();
+        EngineHost.Frame();
+        Color off = ColorOf(go);
         go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
         go.GetComponent<BallHitReturn>().onlyPlayerBalls = true;
         go.GetComponent<BallHitReturn>().BulletHit(new RaycastHit(), shot);
         go.GetComponent<HoldSwitch>().BulletHit(new RaycastHit(), shot);
+        Assert.Equal(off, ColorOf(go));
+        Assert.Equal(Vector3.zero, shot.transform.position);
     }
 
     [Fact]
