@@ -58,11 +58,11 @@ public class LaserMover : MonoBehaviour {
 
 		Globals.beatMaster.onBeatReset+=Reset;
 
-		//Set the position of the move object
-		(objectToMove ? objectToMove : gameObject).transform.position=target1.transform.position;
-
 		if(objectToMove==null)
 			objectToMove=gameObject;
+
+		//Set the position of the move object
+		objectToMove.transform.position=target1.transform.position;
 
 		objectToMoveTransform = objectToMove.transform;
 		rigidBody2D=objectToMove.GetComponent<Rigidbody2D>();
