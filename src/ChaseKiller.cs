@@ -77,9 +77,9 @@ public class ChaseKiller : MonoBehaviour
 	{
 		timer = Mathf.Max(0f, timer - Time.deltaTime);
 		// With startTime 1, after 0.25 s the timer is 0.75 and the fade is 0.25.
-		float num = 1f - timer / startTime;
-		killer.GetComponent<Renderer>().material.color = Color.Lerp(startColor, activatedColor, num);
-		if (num >= 1f)
+		float fadeFrac = 1f - timer / startTime;
+		killer.GetComponent<Renderer>().material.color = Color.Lerp(startColor, activatedColor, fadeFrac);
+		if (fadeFrac >= 1f)
 		{
 			currentState = MovingState;
 		}
@@ -87,28 +87,28 @@ public class ChaseKiller : MonoBehaviour
 
 	private void MovingState()
 	{
-		Vector3 vector = targetPivot.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
-		float num = moveSpeed * Time.deltaTime;
+		Vector3 toTarget = targetPivot.transform.position - base.transform.position;
+		float magnitude = toTarget.magnitude;
+		float step = moveSpeed * Time.deltaTime;
 		// The final step is clamped to land exactly on the target. Turning off at the destination
 		// clears the state after DoneState is set.
-		if (num > magnitude)
+		if (step > magnitude)
 		{
-			num = magnitude;
+			step = magnitude;
 			currentState = DoneState;
 			if (turnOffAtDestination)
 			{
 				OnTurnOffKiller();
 			}
 		}
-		Vector3 vector2 = base.transform.position + vector.normalized * num;
-		if ((bool)GetComponent<Rigidbody>())
+		Vector3 newPos = base.transform.position + toTarget.normalized * step;
+		if (GetComponent<Rigidbody>())
 		{
-			GetComponent<Rigidbody>().MovePosition(vector2);
+			GetComponent<Rigidbody>().MovePosition(newPos);
 		}
 		else
 		{
-			base.transform.position = vector2;
+			base.transform.position = newPos;
 		}
 	}
 
