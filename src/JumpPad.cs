@@ -81,7 +81,7 @@ public class JumpPad : MonoBehaviour
 
   private void OnTriggerEnter(Collider collider)
   {
-    if ((bool)collider.attachedRigidbody && (bool)collider.attachedRigidbody.GetComponent<MyCharacterController>())
+    if (collider.attachedRigidbody && collider.attachedRigidbody.GetComponent<MyCharacterController>())
     {
       playerCollidersInside++;
       UpdateState();
@@ -90,7 +90,7 @@ public class JumpPad : MonoBehaviour
 
   private void OnTriggerExit(Collider collider)
   {
-    if ((bool)collider.attachedRigidbody && (bool)collider.attachedRigidbody.GetComponent<MyCharacterController>())
+    if (collider.attachedRigidbody && collider.attachedRigidbody.GetComponent<MyCharacterController>())
     {
       playerCollidersInside--;
       if (playerCollidersInside == 0)

@@ -39,7 +39,7 @@ public class LaserBeam : MonoBehaviour
 		{
 			beatListener = sharedBeatListener.GetComponent<BeatListener>();
 		}
-		if ((bool)beatListener)
+		if (beatListener)
 		{
 			beatListener.onBeat += OnBeat;
 		}
@@ -111,7 +111,7 @@ public class LaserBeam : MonoBehaviour
 	{
 		isEnabled = true;
 		renderer.material = startMaterial;
-		if ((bool)killer)
+		if (killer)
 		{
 			killer.SetKillerEnabled(true);
 		}
@@ -130,7 +130,7 @@ public class LaserBeam : MonoBehaviour
 	{
 		isEnabled = false;
 		renderer.material = offMaterial;
-		if ((bool)killer)
+		if (killer)
 		{
 			killer.SetKillerEnabled(false);
 		}

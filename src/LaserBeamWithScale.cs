@@ -39,7 +39,7 @@ public class LaserBeamWithScale : MonoBehaviour
 	{
 		killer = GetComponent<Killer>();
 		renderer = GetComponent<Renderer>();
-		if ((bool)optionalStopBeat)
+		if (optionalStopBeat)
 		{
 			optionalStopBeat.onBeat += OnStopBeat;
 		}
@@ -110,7 +110,7 @@ public class LaserBeamWithScale : MonoBehaviour
 		{
 			isEnabled = true;
 			renderer.enabled = true;
-			if ((bool)killer)
+			if (killer)
 			{
 				killer.SetKillerEnabled(true);
 			}
@@ -131,7 +131,7 @@ public class LaserBeamWithScale : MonoBehaviour
 		}
 		isEnabled = false;
 		renderer.enabled = false;
-		if ((bool)killer)
+		if (killer)
 		{
 			killer.SetKillerEnabled(false);
 		}

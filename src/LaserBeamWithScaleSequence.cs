@@ -34,11 +34,11 @@ public class LaserBeamWithScaleSequence : MonoBehaviour
 		beatListener = GetComponent<BeatListener>();
 		beatListener.onBeat += OnBeatTimer;
 		Globals.beatMaster.onBeatReset += OnReset;
-		if ((bool)optionalStopBeat)
+		if (optionalStopBeat)
 		{
 			optionalStopBeat.onBeat += OnStop;
 		}
-		if ((bool)outline)
+		if (outline)
 		{
 			startColor = outline.material.color;
 		}
