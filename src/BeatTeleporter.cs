@@ -12,7 +12,7 @@ public class BeatTeleporter : MonoBehaviour
 	/// teleportCounter counts beats down to the jump; with teleportCount 2 the player is moved on
 	/// the second beat after activation.
 	/// </summary>
-	private int teleportCounter = 2;
+	private int teleportCounter = teleportCount;
 	private float teleportCooldown = 0f;
 	private Color startColor;
 	private ScreenFlash teleportFlash;
@@ -129,8 +129,7 @@ public class BeatTeleporter : MonoBehaviour
 			// after each blink.
 			colorFrac = Mathf.InverseLerp(0f, blinkTime, blinkTimer);
 		}
-		Color colorA = Color.white;
-		Color lerpColor = Color.Lerp(startColor, colorA, colorFrac);
+		Color lerpColor = Color.Lerp(startColor, Color.white, colorFrac);
 		GetComponent<Renderer>().material.color = lerpColor;
 	}
 
