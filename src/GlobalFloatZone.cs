@@ -37,7 +37,7 @@ public class GlobalFloatZone : MonoBehaviour, IFloatPlayer
 		soonOffBeat.onBeat += OnSoonOffBeat;
 
 		// On respawn, a zone that was about to turn off is switched off at once.
-		Globals.player.GetComponent<MyCharacterController>().Respawned += OnKilled;
+		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawn;
 		terminateBeat.onBeat += Terminate;
 		key.keyUsedEvent += Terminate;
 
@@ -55,7 +55,7 @@ public class GlobalFloatZone : MonoBehaviour, IFloatPlayer
 		isSoonOff = true;
 	}
 
-	void OnKilled()
+	void OnRespawn()
 	{
 		if (isSoonOff)
 		{
