@@ -48,8 +48,8 @@ public class LaserBeamSegment : MonoBehaviour {
         enableBlinkTimer = enableBlinkTime;
     }
 
-    public void SetSegmentInUse(bool b) {
-        segmentInUse = b;
+    public void SetSegmentInUse(bool inUse) {
+        segmentInUse = inUse;
     }
 
     void OnTriggerEnter(Collider coll){
@@ -87,18 +87,16 @@ public class LaserBeamSegment : MonoBehaviour {
             enableBlinkTimer -= Time.deltaTime;
             // Timer 0.2 gives white and 0.1 gives halfway; at zero or below the value clamps to 1,
             // leaving the start colour.
-            float val = Mathf.InverseLerp(enableBlinkTime, 0, enableBlinkTimer);
-            GetComponent<Renderer>().material.color = Color.Lerp(Color.white, startColor, val);
+            float blinkFrac = Mathf.InverseLerp(enableBlinkTime, 0, enableBlinkTimer);
+            GetComponent<Renderer>().material.color = Color.Lerp(Color.white, startColor, blinkFrac);
 
         } else {
             //fade out much quicker when turning off
             enableBlinkTimer -= Time.deltaTime*2.5f;
             // At 2.5 times the speed the fade lasts 0.2 / 2.5 = 0.08 s.
-            float val = Mathf.InverseLerp(enableBlinkTime, 0, enableBlinkTimer);
+            float blinkFrac = Mathf.InverseLerp(enableBlinkTime, 0, enableBlinkTimer);
            
-            Color start = startColor;
-            
-            GetComponent<Renderer>().material.color = Color.Lerp(start, offColor, val);
+            GetComponent<Renderer>().material.color = Color.Lerp(startColor, offColor, blinkFrac);
         }
         
     }
