@@ -49,16 +49,16 @@ public class CameraScroll : MonoBehaviour {
         timer += Time.deltaTime;
 
         // Scroll speed ramps from zero to full over the first two seconds.
-        float frac = Mathf.InverseLerp(0f, 2f, timer);
+        float speedFrac = Mathf.InverseLerp(0f, 2f, timer);
 
         Vector3 pos = cameraTarget.transform.position;
-        pos.x += speed * Time.deltaTime * frac;
+        pos.x += speed * Time.deltaTime * speedFrac;
         pos.y = Globals.player.transform.position.y;
 
         // Killers widen from zero to their start x scale over half a second.
-        float frac2 = Mathf.InverseLerp(0f, 0.5f, timer);
+        float widenFrac = Mathf.InverseLerp(0f, 0.5f, timer);
         Vector3 scale = killerStartScale;
-        scale.x *= frac2;
+        scale.x *= widenFrac;
 
         killerLeft.transform.localScale = scale;
         killerRight.transform.localScale = scale;
