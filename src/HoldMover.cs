@@ -101,12 +101,12 @@ public class HoldMover : MonoBehaviour
         GetComponent<Renderer>().material.color = readyColor;
     }
 
-    void MoveToTarget(GameObject t)
+    void MoveToTarget(GameObject target)
     {
         myState = MyState.moving;
 
         startPos = objectToMove.transform.position;
-        Vector3 diff = objectToMove.transform.position - t.transform.position;
+        Vector3 diff = objectToMove.transform.position - target.transform.position;
 
         // The duration comes from the distance; 6 units at speed 3 takes 2 s. If the distance is
         // zero the ratio below divides by zero.
@@ -126,8 +126,6 @@ public class HoldMover : MonoBehaviour
             target = target2.transform.position;
 
         timer += Time.deltaTime;
-
-        Vector3 currentPos = objectToMove.transform.position;
 
         // The ratio is clamped to 1, so the last step lands exactly on the target even when the
         // timer overshoots.

@@ -116,10 +116,10 @@ public class LaserMover : MonoBehaviour {
 	/// Leg duration is distance over moveSpeed. A 6-unit gap at speed 3 takes 2 s of beat time. A
 	/// zero distance gives a duration of 0.
 	/// </summary>
-	void MoveToTarget(GameObject t)
+	void MoveToTarget(GameObject target)
 	{
 		moveStartPos = objectToMoveTransform.position;
-		Vector3 moveDistance = objectToMoveTransform.position-t.transform.position;
+		Vector3 moveDistance = objectToMoveTransform.position-target.transform.position;
 		timeToReachTarget = moveDistance.magnitude/moveSpeed;
 		timer=0.0f;
 	}
@@ -143,7 +143,6 @@ public class LaserMover : MonoBehaviour {
 		// Progress runs on the beat master's clock, so movement stays in step with the music.
 		timer+=Globals.beatMaster.deltaTime;
 		
-		Vector3 oldPos = objectToMoveTransform.position;
 		// The fraction is capped at 1, so a late frame can never overshoot the target.
 		Vector3 newPos = Vector3.Lerp(moveStartPos,target,Mathf.Min(1.0f,timer/timeToReachTarget));
 		
