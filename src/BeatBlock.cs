@@ -54,10 +54,10 @@ public class BeatBlock : MonoBehaviour {
             optionalStopBeat.onBeat += OnStopBeat;
         }
 
-		// Subscribed only when resetOnDeath is set; Killed restores the start state without a
+		// Subscribed only when resetOnDeath is set; OnRespawn restores the start state without a
 		// blink or collision test.
 		if(resetOnDeath)
-			player.Respawned += Killed;
+			player.Respawned += OnRespawn;
 
 		// killer setup
 		if(killerBlockOnEnable){
@@ -98,7 +98,7 @@ public class BeatBlock : MonoBehaviour {
 		myRenderer.enabled = true;
     }
 
-	void Killed(){
+	void OnRespawn(){
 		if(!startEnabled){
 			isEnabled = false;
 			myCollider2D.isTrigger = true;
