@@ -249,22 +249,22 @@ public class JumpBlock : MonoBehaviour
 
 		// The multiplier is 1 with no float zone, 0.5 when the zone is off and 0 when it is on.
 		// The zone's state is read before it is toggled below.
-		float jumpVelocityToUse=1.0f;
+		float jumpVelocityScale=1.0f;
 		if(floatZonePad)
 		{
 			//If float zone isn't on, make jump lower
 			if(!floatZonePad.IsON())
 			{
-				jumpVelocityToUse=0.5f;
+				jumpVelocityScale=0.5f;
 			}
 			//If float zone is on, make jump 0 strength
 			else
 			{
-				jumpVelocityToUse=0.0f;
+				jumpVelocityScale=0.0f;
 			}
 		}
 		
-		player.SetVelocity(newVelocity+jumpDir*jumpVelocity*jumpVelocityToUse);
+		player.SetVelocity(newVelocity+jumpDir*jumpVelocity*jumpVelocityScale);
 
 
 		if(floatZonePad!=null)
