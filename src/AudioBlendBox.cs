@@ -55,8 +55,7 @@ public class AudioBlendBox : MonoBehaviour {
             {
                 AudioSource audio = sources[i];
                 // Every source on this object gets the same volume.
-                float volume = volumeCurve.Evaluate(blendAxis);
-                audio.volume = volume;
+                audio.volume = volumeCurve.Evaluate(blendAxis);
             }
         }
     }
