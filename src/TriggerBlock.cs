@@ -19,19 +19,19 @@ public abstract class TriggerBlock : MonoBehaviour
 
 	private void OnTriggerEnter(Collider collider)
 	{
-		PlayerReflectionBullet component = collider.GetComponent<PlayerReflectionBullet>();
-		if ((bool)component)
+		PlayerReflectionBullet bullet = collider.GetComponent<PlayerReflectionBullet>();
+		if (bullet)
 		{
-			bulletsInZone.Add(component);
+			bulletsInZone.Add(bullet);
 		}
 	}
 
 	private void OnTriggerExit(Collider collider)
 	{
-		PlayerReflectionBullet component = collider.GetComponent<PlayerReflectionBullet>();
-		if ((bool)component)
+		PlayerReflectionBullet bullet = collider.GetComponent<PlayerReflectionBullet>();
+		if (bullet)
 		{
-			bulletsInZone.Remove(component);
+			bulletsInZone.Remove(bullet);
 		}
 	}
 
@@ -42,37 +42,37 @@ public abstract class TriggerBlock : MonoBehaviour
 
 	protected virtual void FixedUpdate()
 	{
-		List<PlayerReflectionBullet> list = new List<PlayerReflectionBullet>();
-		foreach (PlayerReflectionBullet item in bulletsInZone)
+		List<PlayerReflectionBullet> triggeredBullets = new List<PlayerReflectionBullet>();
+		foreach (PlayerReflectionBullet bullet in bulletsInZone)
 		{
-			bool flag = false;
-			if ((bool)item)
+			bool qualifies = false;
+			if (bullet)
 			{
-				Vector3 vector = base.transform.position - item.transform.position;
-				Vector3 vector2 = base.transform.position - item.GetLastFramePos();
+				Vector3 toCentre = base.transform.position - bullet.transform.position;
+				Vector3 lastToCentre = base.transform.position - bullet.GetLastFramePos();
 				// Qualifies when the vectors from the bullet's current and last-frame positions to
 				// the centre point within 90 degrees of each other.
-				if (Vector3.Dot(vector, vector2) > 0f)
+				if (Vector3.Dot(toCentre, lastToCentre) > 0f)
 				{
-					flag = true;
+					qualifies = true;
 				}
 			}
 			else
 			{
 				// Destroyed bullets also qualify, so BlockTrigger can receive a destroyed
 				// reference.
-				flag = true;
+				qualifies = true;
 			}
-			if (flag)
+			if (qualifies)
 			{
-				list.Add(item);
-				BlockTrigger(item);
+				triggeredBullets.Add(bullet);
+				BlockTrigger(bullet);
 			}
 		}
 		// Removal happens after the loop because changing the list inside foreach would throw.
-		foreach (PlayerReflectionBullet item2 in list)
+		foreach (PlayerReflectionBullet triggered in triggeredBullets)
 		{
-			bulletsInZone.Remove(item2);
+			bulletsInZone.Remove(triggered);
 		}
 	}
 }
