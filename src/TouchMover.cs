@@ -50,11 +50,11 @@ public class TouchMover : MonoBehaviour
 
 	private void Start()
 	{
-		BeatListener component = GetComponent<BeatListener>();
-		if ((bool)component)
+		BeatListener beatListener = GetComponent<BeatListener>();
+		if (beatListener)
 		{
-			component.onBeat += OnBeat;
-			component.onReset += Reset;
+			beatListener.onBeat += OnBeat;
+			beatListener.onReset += Reset;
 		}
 		base.transform.position = target1.transform.position;
 		if (objectToMove == null)
@@ -71,12 +71,12 @@ public class TouchMover : MonoBehaviour
 		{
 			gfx = gfxVertical;
 		}
-		if ((bool)gfx)
+		if (gfx)
 		{
-			Renderer[] componentsInChildren = gfx.GetComponentsInChildren<Renderer>();
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Renderer[] gfxRenderers = gfx.GetComponentsInChildren<Renderer>();
+			for (int i = 0; i < gfxRenderers.Length; i++)
 			{
-				componentsInChildren[i].enabled = true;
+				gfxRenderers[i].enabled = true;
 			}
 		}
 	}
@@ -111,21 +111,21 @@ public class TouchMover : MonoBehaviour
 			// Steps 5 per second toward the target blend, so a full 0 to 1 change takes 0.2 s.
 			colorBlend = Mathf.Clamp(colorBlend + Mathf.Sign(targetColorBlend - colorBlend) * Time.deltaTime * 5f, 0f, 1f);
 		}
-		Color color = Color.Lerp(Globals.colorChangeSystem.GetCurrentBlockColor(), GetComponent<Renderer>().material.color, colorBlend);
-		objectToMoveGfx.material.SetColor("_Color", color);
-		Color color2 = GetComponent<Renderer>().material.color;
-		color2.r = 1f - GetComponent<Renderer>().material.color.r;
-		color2.g = 1f - GetComponent<Renderer>().material.color.g;
-		color2.b = 1f - GetComponent<Renderer>().material.color.b;
-		Color color3 = Color.Lerp(Globals.colorChangeSystem.GetCurrentBlockColor(), color2, colorBlend);
+		Color blockColor = Color.Lerp(Globals.colorChangeSystem.GetCurrentBlockColor(), GetComponent<Renderer>().material.color, colorBlend);
+		objectToMoveGfx.material.SetColor("_Color", blockColor);
+		Color invertedColor = GetComponent<Renderer>().material.color;
+		invertedColor.r = 1f - GetComponent<Renderer>().material.color.r;
+		invertedColor.g = 1f - GetComponent<Renderer>().material.color.g;
+		invertedColor.b = 1f - GetComponent<Renderer>().material.color.b;
+		Color overlayColor = Color.Lerp(Globals.colorChangeSystem.GetCurrentBlockColor(), invertedColor, colorBlend);
 		// Overlay alpha is scaled to between 10% and 11% of the lerped colour's alpha.
-		color3.a *= Mathf.Lerp(0.1f, 0.11f, colorBlend);
-		if ((bool)gfx)
+		overlayColor.a *= Mathf.Lerp(0.1f, 0.11f, colorBlend);
+		if (gfx)
 		{
-			Renderer[] componentsInChildren = gfx.GetComponentsInChildren<Renderer>();
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Renderer[] gfxRenderers = gfx.GetComponentsInChildren<Renderer>();
+			for (int i = 0; i < gfxRenderers.Length; i++)
 			{
-				componentsInChildren[i].material.color = color3;
+				gfxRenderers[i].material.color = overlayColor;
 			}
 		}
 	}
@@ -137,12 +137,12 @@ public class TouchMover : MonoBehaviour
 		if (myState != MyState.moveDown || !(stateTimer < 0.5f))
 		{
 			Vector3 position = base.transform.position;
-			Vector3 position2 = target1.transform.position;
+			Vector3 targetPosition = target1.transform.position;
 			if (myState == MyState.moveUp)
 			{
-				position2 = target2.transform.position;
+				targetPosition = target2.transform.position;
 			}
-			position = Vector3.MoveTowards(position, position2, moveSpeed * Time.fixedDeltaTime);
+			position = Vector3.MoveTowards(position, targetPosition, moveSpeed * Time.fixedDeltaTime);
 			GetComponent<Rigidbody>().MovePosition(position);
 		}
 	}
@@ -175,10 +175,10 @@ public class TouchMover : MonoBehaviour
 
 	private void OnCollisionStay(Collision coll)
 	{
-		MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
+		MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
 		// Counts only when the player is above this pivot. The hit collider must have a parent for
 		// this check.
-		if (component.transform.position.y > base.transform.position.y && coll.collider.transform.parent.gameObject == Globals.player)
+		if (player.transform.position.y > base.transform.position.y && coll.collider.transform.parent.gameObject == Globals.player)
 		{
 			playerIsTouching = true;
 		}
