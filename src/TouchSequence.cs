@@ -45,12 +45,12 @@ public class TouchSequence : MonoBehaviour
 
 	private void Start()
 	{
-		if ((bool)StartSequenceSoundPrefab)
+		if (StartSequenceSoundPrefab)
 		{
-			GameObject gameObject = Object.Instantiate(StartSequenceSoundPrefab);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.position = base.transform.position;
-			startSequenceSound = gameObject.GetComponent<AudioSource>();
+			GameObject soundObject = Object.Instantiate(StartSequenceSoundPrefab);
+			soundObject.transform.parent = base.transform;
+			soundObject.transform.position = base.transform.position;
+			startSequenceSound = soundObject.GetComponent<AudioSource>();
 		}
 		startColor = GetComponent<Renderer>().material.color;
 		markerStartScale = sequenceMarker.transform.localScale;
@@ -69,10 +69,10 @@ public class TouchSequence : MonoBehaviour
 
 	private void OnCollisionStay(Collision coll)
 	{
-		MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
+		MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
 		// Activation needs the player grounded, above this block, and hitting with a collider
 		// whose parent is the player.
-		if (!isActive && component.IsOnGround() && component.transform.position.y > base.transform.position.y && coll.collider.transform.parent == Globals.player.transform)
+		if (!isActive && player.IsOnGround() && player.transform.position.y > base.transform.position.y && coll.collider.transform.parent == Globals.player.transform)
 		{
 			Activate();
 		}
@@ -104,7 +104,7 @@ public class TouchSequence : MonoBehaviour
 	{
 		if (isActive && !activeSoundPlayed)
 		{
-			if ((bool)startSequenceSound)
+			if (startSequenceSound)
 			{
 				PlaySound(startSequenceSound);
 			}
@@ -112,7 +112,7 @@ public class TouchSequence : MonoBehaviour
 		}
 		// Starts only after full charge and on an even beat index. Returning here keeps the
 		// starting beat out of beatIndex.
-		if (!isSequenceActive && timer >= startTime && !((float)index % 2f != 0f))
+		if (!isSequenceActive && timer >= startTime && !(index % 2f != 0f))
 		{
 			ActivateSequence();
 			return;
@@ -149,7 +149,7 @@ public class TouchSequence : MonoBehaviour
 			Deactivate();
 			goingBack = true;
 			sequenceMarker.transform.localScale = new Vector3(1f, 0.25f, 0.5f);
-			if ((bool)startSequenceSound)
+			if (startSequenceSound)
 			{
 				startSequenceSound.Stop();
 			}
@@ -168,21 +168,21 @@ public class TouchSequence : MonoBehaviour
 		}
 		if (goingBack)
 		{
-			Vector3 vector = base.transform.position - sequenceMarker.transform.position;
-			float magnitude = vector.magnitude;
-			float num = markerGoBackSpeed * Time.deltaTime;
+			Vector3 toStart = base.transform.position - sequenceMarker.transform.position;
+			float magnitude = toStart.magnitude;
+			float step = markerGoBackSpeed * Time.deltaTime;
 			// Step is clamped so the marker never overshoots. Its scale is restored once it is
 			// within 1 unit.
-			if (num >= magnitude)
+			if (step >= magnitude)
 			{
-				num = magnitude;
+				step = magnitude;
 			}
 			if (magnitude < 1f)
 			{
 				goingBack = false;
 				sequenceMarker.transform.localScale = markerStartScale;
 			}
-			sequenceMarker.transform.position += vector.normalized * num;
+			sequenceMarker.transform.position += toStart.normalized * step;
 		}
 	}
 
