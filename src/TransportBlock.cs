@@ -33,12 +33,12 @@ public class TransportBlock : MonoBehaviour
 		{
 			return;
 		}
-		Vector3 vector = targets[currentTarget].transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
-		float num = Time.fixedDeltaTime * moveSpeed;
+		Vector3 toTarget = targets[currentTarget].transform.position - base.transform.position;
+		float magnitude = toTarget.magnitude;
+		float step = Time.fixedDeltaTime * moveSpeed;
 		// Within one step of the target, advance to the next. The move below still runs, so the
 		// block lands exactly on the final target.
-		if (num >= magnitude)
+		if (step >= magnitude)
 		{
 			currentTarget++;
 			if (currentTarget >= targets.Count)
@@ -47,8 +47,8 @@ public class TransportBlock : MonoBehaviour
 				isActive = false;
 				base.gameObject.SetActive(false);
 			}
-			num = magnitude;
+			step = magnitude;
 		}
-		GetComponent<Rigidbody>().MovePosition(base.transform.position + vector.normalized * num);
+		GetComponent<Rigidbody>().MovePosition(base.transform.position + toTarget.normalized * step);
 	}
 }

@@ -30,10 +30,10 @@ public class TransportSystem : MonoBehaviour
 		SpawnBlock();
 	}
 
-	public void AddFreeBlock(GameObject obj)
+	public void AddFreeBlock(GameObject block)
 	{
-		freeBlocks.Add(obj);
-		activeBlocks.Remove(obj);
+		freeBlocks.Add(block);
+		activeBlocks.Remove(block);
 	}
 
 	private void SpawnBlock()
@@ -41,17 +41,17 @@ public class TransportSystem : MonoBehaviour
 		// The pool grows only when empty. The oldest freed block is reused first.
 		if (freeBlocks.Count == 0)
 		{
-			GameObject item = Object.Instantiate(transportBlockTemplate);
-			freeBlocks.Add(item);
+			GameObject newBlock = Object.Instantiate(transportBlockTemplate);
+			freeBlocks.Add(newBlock);
 		}
-		GameObject gameObject = freeBlocks[0];
+		GameObject block = freeBlocks[0];
 		freeBlocks.RemoveAt(0);
-		gameObject.SetActive(true);
-		gameObject.transform.position = startPosition.transform.position;
-		gameObject.GetComponent<TransportBlock>().StartTransportation();
-		activeBlocks.Add(gameObject);
+		block.SetActive(true);
+		block.transform.position = startPosition.transform.position;
+		block.GetComponent<TransportBlock>().StartTransportation();
+		activeBlocks.Add(block);
 		// colors must be non-empty. With 3 colours the order is 0,1,2,0.
-		gameObject.GetComponent<Renderer>().material.color = colors[colorIndex];
+		block.GetComponent<Renderer>().material.color = colors[colorIndex];
 		colorIndex++;
 		if (colorIndex >= colors.Count)
 		{
