@@ -121,8 +121,8 @@ public class PlayerReflectionBullet : Bullet
 
 		if (resetPosOnPlayerDeath)
 		{
-			MyCharacterController movement = Globals.player.GetComponent<MyCharacterController>();
-			movement.Respawned += PlayerRespawned;
+			MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
+			player.Respawned += PlayerRespawned;
 		}
 
 		Globals.beatMaster.onHighResBeat += OnBeat;
@@ -150,21 +150,21 @@ public class PlayerReflectionBullet : Bullet
 	public void SyncToGrid()
 	{
 		// Finds the shortest signed x offset between the ball and a 1.5-unit grid that moves with
-		// music time at worldBallSpeed. UpdateMovement applies it gradually. Example: pos1 0.2 and
-		// pos2 1.4 give dist 1.2, which is over 0.75, so dist becomes -0.3. C# % keeps the sign of
+		// music time at worldBallSpeed. UpdateMovement applies it gradually. Example: ballOffset 0.2 and
+		// gridOffset 1.4 give dist 1.2, which is over 0.75, so dist becomes -0.3. C# % keeps the sign of
 		// the left operand, so negative values give negative remainders.
 		float gridCycle = 1.5f;
-		float pos1 = pos.x % gridCycle;
-		float pos2 = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime * worldBallSpeed);
+		float ballOffset = pos.x % gridCycle;
+		float gridOffset = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime * worldBallSpeed);
 
 		if (velocity.x > 0){
-			pos2 = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime*worldBallSpeed) * worldBallSpeed % gridCycle;
+			gridOffset = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime*worldBallSpeed) * worldBallSpeed % gridCycle;
 		}
 		else{
-			pos2 = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime * worldBallSpeed) * -worldBallSpeed % gridCycle;
+			gridOffset = (Globals.musicTimeSinceLevelLoad + Time.fixedDeltaTime * worldBallSpeed) * -worldBallSpeed % gridCycle;
 		}
 
-		float dist = pos2 - pos1;
+		float dist = gridOffset - ballOffset;
 
 		if (Mathf.Abs(dist) > 0.5f * gridCycle)
 		{
@@ -283,18 +283,18 @@ public class PlayerReflectionBullet : Bullet
 
 		// The player's collider bounds are scaled by 1.0 for World balls and 1.35 for others, so
 		// collecting reaches further than killing.
-		Bounds b = Globals.player.transform.GetChild(0).GetComponent<Collider>().bounds;
+		Bounds playerBounds = Globals.player.transform.GetChild(0).GetComponent<Collider>().bounds;
 		if (ballType == BallType.World)
 		{
-			b.size = b.size * killDist;
+			playerBounds.size = playerBounds.size * killDist;
 		}
 		else
 		{
-			b.size = b.size * collectDist;
+			playerBounds.size = playerBounds.size * collectDist;
 		}
 
 
-		bool contains = b.Contains(pos);
+		bool contains = playerBounds.Contains(pos);
 
 		// The ball must first be outside the box before a hit counts, so a ball spawned inside the
 		// player is not collected at once and does not kill the player at once.
@@ -322,12 +322,12 @@ public class PlayerReflectionBullet : Bullet
 		{
 			returnTimer -= Time.deltaTime;
 
-			// pc runs from 1 to 0 over returnTime. In the first half the line stretches from the
+			// returnFrac runs from 1 to 0 over returnTime. In the first half the line stretches from the
 			// ball to the owner; in the second half it shrinks into the owner. The offset is
 			// capped at 15 units.
-			float pc = Mathf.InverseLerp(0, returnTime, returnTimer);
+			float returnFrac = Mathf.InverseLerp(0, returnTime, returnTimer);
 
-			if (pc <= 0)
+			if (returnFrac <= 0)
 			{
 				lineRenderer.enabled = false;
 				Globals.beatMaster.onHighResBeat -= OnBeat;
@@ -335,16 +335,16 @@ public class PlayerReflectionBullet : Bullet
 				return;
 			}
 
-			float pc1 = Mathf.Clamp(pc * 2, 0, 1);
-			float pc2 = Mathf.Clamp(pc * 2 - 1, 0, 1);
+			float startFrac = Mathf.Clamp(returnFrac * 2, 0, 1);
+			float endFrac = Mathf.Clamp(returnFrac * 2 - 1, 0, 1);
 
 			Vector3 offset = pos - owner.GetGameObject().transform.position;
 			if (offset.magnitude > 15)
 			{
 				offset = offset.normalized*15;
 			}
-			lineRenderer.SetPosition(0, owner.GetGameObject().transform.position + offset*pc1 + Vector3.back*0.6f);
-			lineRenderer.SetPosition(1, owner.GetGameObject().transform.position + offset*pc2 + Vector3.back*0.6f);
+			lineRenderer.SetPosition(0, owner.GetGameObject().transform.position + offset*startFrac + Vector3.back*0.6f);
+			lineRenderer.SetPosition(1, owner.GetGameObject().transform.position + offset*endFrac + Vector3.back*0.6f);
 		}
 	}
 
@@ -438,7 +438,7 @@ public class PlayerReflectionBullet : Bullet
 		UpdatePlayerHit();
 
 		RaycastHit[] hits = Physics.RaycastAll(ray, movementDir.magnitude*(1.99999f), ~layerMask);
-		RaycastHit _hit = MathUtil.GetClosestHit<IBulletReceiver>(hits);
+		RaycastHit closestHit = MathUtil.GetClosestHit<IBulletReceiver>(hits);
 
 		List<GameObject> hitObjects = new List<GameObject>();
 		foreach (RaycastHit hit in hits)
@@ -451,26 +451,26 @@ public class PlayerReflectionBullet : Bullet
 
 		bool removeBullet = false;
 
-		foreach (GameObject obj in hitObjects)
+		foreach (GameObject hitObject in hitObjects)
 		{
-			foreach (Component c in obj.GetComponents<Component>())
+			foreach (Component c in hitObject.GetComponents<Component>())
 			{
-                IBulletReceiver bp = c as IBulletReceiver;
-                if (bp != null)
+                IBulletReceiver receiver = c as IBulletReceiver;
+                if (receiver != null)
                 {
                     // Every receiver on every hit object is passed the closest receiver hit, not
                     // its own hit.
-                    bp.BulletHit(_hit, this);
+                    receiver.BulletHit(closestHit, this);
                 }
 
-                IBulletReceiverTrigger bpt = c as IBulletReceiverTrigger;
-                if (bpt != null)
+                IBulletReceiverTrigger triggerReceiver = c as IBulletReceiverTrigger;
+                if (triggerReceiver != null)
                 {
-                    bpt.BulletHit(_hit, this);
+                    triggerReceiver.BulletHit(closestHit, this);
                 }
 			}
 
-			if (obj.GetComponent<BulletRemover>())
+			if (hitObject.GetComponent<BulletRemover>())
 			{
 				removeBullet = true;
 			}
@@ -483,10 +483,10 @@ public class PlayerReflectionBullet : Bullet
 
 
 		//ignore hits with player for now
-		if (_hit.collider)
+		if (closestHit.collider)
 		{
 			bulletHasHit = true;
-			GameObject collisionGameObj = _hit.collider.gameObject;
+			GameObject collisionGameObj = closestHit.collider.gameObject;
 
 			//update dir of ball
 			velocity = -velocity;
@@ -494,7 +494,7 @@ public class PlayerReflectionBullet : Bullet
 			// Mirrors the part of the step past the surface. For a 0.2 step with the surface 0.15
 			// past oldPos, the hit distance is 0.35 and overshoot is 0.15, so pos moves back 0.1
 			// and ends 0.05 before the surface.
-			float overshoot = Mathf.Max(0, _hit.distance - movementDir.magnitude);
+			float overshoot = Mathf.Max(0, closestHit.distance - movementDir.magnitude);
 
 			float dist = movementDir.magnitude;
 			lastHitOvershoot = dist - overshoot;
