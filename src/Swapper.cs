@@ -71,14 +71,14 @@ public class Swapper : MonoBehaviour {
             animationState.speed = 0;
         }
 
-        player.Respawned += OnPlayerKilled;
+        player.Respawned += OnPlayerRespawned;
     }
 
     /// <summary>
     /// On respawn the primary is enabled and the secondary disabled, so the pair returns to its
     /// start.
     /// </summary>
-    void OnPlayerKilled()
+    void OnPlayerRespawned()
     {        
         if (swapActivated)
         {           
@@ -152,12 +152,12 @@ public class Swapper : MonoBehaviour {
         }
     }
 
-    public void SetToSecondarySwapper(GameObject obj)
+    public void SetToSecondarySwapper(GameObject primarySwapper)
     {
         // Disabling is put off to the first update so Start on both swappers has run first.
         firstFrameDisable = true;
      
-        otherSwapper = obj;
+        otherSwapper = primarySwapper;
         otherSwapper_swapperComponent = otherSwapper.GetComponent<Swapper>();
 
         otherSwapper_animationState = otherSwapper_swapperComponent.animationObject[otherSwapper_swapperComponent.animationObject.clip.name];
@@ -165,12 +165,10 @@ public class Swapper : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-        update_fixedUpdate();      
+        UpdateSwap();      
 
         if (swapActivated)
         {
-            Color c = Color.white;
-            c.a = 1 - timer / swapTime;
             materialInstance.SetColor("_Color",Color.Lerp(Globals.colorChangeSystem.GetCurrentBlockColor(),Color.white,1-timer/swapTime));
 
             otherSwapper_animationState.speed = 0;
@@ -243,7 +241,7 @@ public class Swapper : MonoBehaviour {
         }
     }
 
-    void update_fixedUpdate()
+    void UpdateSwap()
     {
         if (firstFrameDisable)
         {
