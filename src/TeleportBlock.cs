@@ -64,10 +64,10 @@ public class TeleportBlock : MonoBehaviour
 
         if (teleportStartSoundPrefab)
         {
-            GameObject teleBeatObj = Instantiate(teleportStartSoundPrefab);
-            teleBeatObj.transform.parent = transform;
-            teleBeatObj.transform.position = transform.position;
-            teleportStartSound = teleBeatObj.GetComponent<AudioSource>();
+            GameObject teleStartObj = Instantiate(teleportStartSoundPrefab);
+            teleStartObj.transform.parent = transform;
+            teleStartObj.transform.position = transform.position;
+            teleportStartSound = teleStartObj.GetComponent<AudioSource>();
         }
 
         if (teleportBeatSoundPrefab)
@@ -162,9 +162,9 @@ public class TeleportBlock : MonoBehaviour
     {
         if (teleportActive)
         {
-            Vector3 vec = target.transform.position - moverObject.transform.position;
-            vec.z = 0;
-            float dist = vec.magnitude;
+            Vector3 moverToTarget = target.transform.position - moverObject.transform.position;
+            moverToTarget.z = 0;
+            float dist = moverToTarget.magnitude;
             float moveLength = moveSpeed * Time.deltaTime;
             if (moveLength > dist)
             {
@@ -172,19 +172,19 @@ public class TeleportBlock : MonoBehaviour
             }
 
             Vector3 oldPos = moverObject.transform.position;
-            Vector3 newPos = moverObject.transform.position + vec.normalized * moveLength;
+            Vector3 newPos = moverObject.transform.position + moverToTarget.normalized * moveLength;
             newPos.z = oldPos.z;
             moverObject.transform.position = newPos;
 
             // The camera target is moved toward the target so the camera follows the trip.
-            Vector3 vec2 = target.transform.position - camTarget.transform.position;
-            float dist2 = vec2.magnitude;
-            float moveLength2 = moveSpeed * Time.deltaTime;
-            if (moveLength2 > dist2)
+            Vector3 camToTarget = target.transform.position - camTarget.transform.position;
+            float camDist = camToTarget.magnitude;
+            float camMoveLength = moveSpeed * Time.deltaTime;
+            if (camMoveLength > camDist)
             {
-                moveLength2 = dist2;
+                camMoveLength = camDist;
             }
-            camTarget.transform.position = camTarget.transform.position + vec2.normalized * moveLength2;
+            camTarget.transform.position = camTarget.transform.position + camToTarget.normalized * camMoveLength;
         }
     }
 
