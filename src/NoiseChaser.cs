@@ -19,10 +19,10 @@ public class NoiseChaser : MonoBehaviour {
 		// them, so the pool must stay at least that large or the indexing overruns.
 		for (int ii = 0; ii < 600; ii++)
 		{
-			GameObject g = (GameObject)GameObject.Instantiate(killerTemplate);
-			g.transform.parent = transform;
-			g.GetComponent<Renderer>().material.SetColor("_DeathColor", Color.white);
-			killers.Add(g.transform);
+			GameObject killer = GameObject.Instantiate(killerTemplate);
+			killer.transform.parent = transform;
+			killer.GetComponent<Renderer>().material.SetColor("_DeathColor", Color.white);
+			killers.Add(killer.transform);
 
 		}
 	}
@@ -46,10 +46,10 @@ public class NoiseChaser : MonoBehaviour {
 
 	void OnRespawned()
 	{
-		Vector3 pp = transform.position;
+		Vector3 position = transform.position;
 		// After a respawn the wall is placed 16 units behind the player on x, keeping its y and z.
-		pp.x = Globals.player.transform.position.x - 16f;
-		transform.position = pp;
+		position.x = Globals.player.transform.position.x - 16f;
+		transform.position = position;
 	}
 
 	void OnGenerateNoise()
@@ -57,9 +57,9 @@ public class NoiseChaser : MonoBehaviour {
 		if (killers.Count == 0)
 			return;
 
-		foreach(Transform k in killers)
+		foreach(Transform killer in killers)
 		{
-			k.position = Vector3.zero;
+			killer.position = Vector3.zero;
 		}
 		int index = 0;
 		// Rows further along (higher yy) get a lower lower bound, so fewer cells pass the > 1
@@ -68,18 +68,18 @@ public class NoiseChaser : MonoBehaviour {
 		{
 			for (int xx = 0; xx < 40; xx++)
 			{
-				Vector3 tp = transform.position + Vector3.up * 20.0f;
+				Vector3 cellPos = transform.position + Vector3.up * 20.0f;
 				
 
 
 				// yy steps left and xx steps down, 1.5 units per cell, starting 20 units above the
 				// chaser.
-				tp += Vector3.left * (float)yy * 1.5f;
-				tp += Vector3.down * (float)xx * 1.5f;
+				cellPos += Vector3.left * yy * 1.5f;
+				cellPos += Vector3.down * xx * 1.5f;
 
 				if (Random.Range(0.9f - 0.2f*yy, 2.0f) > 1f)
 			 	{
-			 		killers[index].position = tp; 
+			 		killers[index].position = cellPos; 
 		 		}
 		 		else
 		 		{
