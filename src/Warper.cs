@@ -33,7 +33,7 @@ public class Warper : MonoBehaviour {
 
         startColor = GetComponent<Renderer>().material.color;
 
-        warpSound = (GameObject)Instantiate(warpSoundPrefab);
+        warpSound = Instantiate(warpSoundPrefab);
         warpSound.transform.parent = transform;
         warpSound.transform.position = transform.position;
 
@@ -133,10 +133,10 @@ public class Warper : MonoBehaviour {
         timer += Time.fixedDeltaTime;
 
         Vector3 pos;
-        Vector3 vecV3 = new Vector3(moveVector.x, moveVector.y, 0);
+        Vector3 moveVector3 = new Vector3(moveVector.x, moveVector.y, 0);
         // The block oscillates along moveVector with a period of about 2.67 s, measured from when
         // initialization finishes.
-        pos = startPos + vecV3 * Mathf.Sin(0.75f*timer * Mathf.PI);
+        pos = startPos + moveVector3 * Mathf.Sin(0.75f*timer * Mathf.PI);
 
         
 
