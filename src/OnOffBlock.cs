@@ -54,7 +54,7 @@ public class OnOffBlock : MonoBehaviour, IBulletReceiverTrigger {
 		if( !reflectionBullet || bulletsInsideTrigger.Contains(reflectionBullet) )
 			return;
 
-		BlockTrigger(bullet as PlayerReflectionBullet);
+		BlockTrigger(reflectionBullet);
 		bulletsInsideTrigger.Add(reflectionBullet);
 
 
