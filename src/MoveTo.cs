@@ -88,13 +88,13 @@ public class MoveTo : MonoBehaviour
         currentTargetId = 1;
     }
 
-    void MoveToTarget(GameObject t)
+    void MoveToTarget(GameObject target)
     {
         myState = MyState.moving;
 
         startPos = objectToMove.transform.position;
 
-        Vector3 distanceVector = objectToMove.transform.position - t.transform.position;
+        Vector3 distanceVector = objectToMove.transform.position - target.transform.position;
         // Travel time comes from the distance at the call: 6 units at speed 3 take 2 seconds.
         timeToReachTarget = distanceVector.magnitude/moveSpeed;
         timer = 0;

@@ -226,10 +226,10 @@ public class Mover : MonoBehaviour,IGroundVelocity
 	}
 	
 	
-	void MoveToTarget(GameObject t)
+	void MoveToTarget(GameObject target)
 	{
 		moveStartPos = objectToMove.transform.position;
-		Vector3 moveDistance = objectToMove.transform.position-t.transform.position;
+		Vector3 moveDistance = objectToMove.transform.position-target.transform.position;
 		timeToReachTarget = moveDistance.magnitude/moveSpeed;
 		timer=0.0f;
 	}
@@ -267,8 +267,6 @@ public class Mover : MonoBehaviour,IGroundVelocity
 		
 		Vector3 oldPos = objectToMove.transform.position;
 		Vector3 newPos = Vector3.Lerp(moveStartPos,target,Mathf.Min(1.0f,timer/timeToReachTarget));
-
-		Vector2 pos2D = new Vector2(newPos.x,newPos.y);
 
 		objectToMove.transform.position = newPos;
 

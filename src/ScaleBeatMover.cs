@@ -173,10 +173,10 @@ public class ScaleBeatMover : MonoBehaviour, IGroundVelocity {
     /// <summary>
     /// Travel time comes from distance and speed, so a 10 unit gap at moveSpeed 5 takes 2 seconds.
     /// </summary>
-    void MoveToTarget(GameObject t)
+    void MoveToTarget(GameObject target)
     {
         moveStartPos = transform.position;
-        Vector3 distVec = transform.position - t.transform.position;
+        Vector3 distVec = transform.position - target.transform.position;
         timeToReachTarget = distVec.magnitude / moveSpeed;
 
         timer = 0;
