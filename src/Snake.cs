@@ -24,7 +24,6 @@ public class Snake : MonoBehaviour
 
         // Starts on the path node nearest to the block; setStartIndex, if not negative, takes
         // priority.
-        Transform minT = null;
         float minD = float.MaxValue;
         int minIndex = int.MaxValue;
         for(int i = 0; i < pathParent.GetChildCount(); i++)
@@ -34,7 +33,6 @@ public class Snake : MonoBehaviour
             if(nodeDist < minD)
             {
                 minD = nodeDist;
-                minT = pathNodeT;
                 minIndex = i;
             }
         }

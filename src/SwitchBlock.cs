@@ -54,8 +54,7 @@ public class SwitchBlock : MonoBehaviour, IWeaponLaserReceiver {
         triggerTimer = Mathf.Max(0, triggerTimer - Time.deltaTime);
         // triggerTimer counts down from 1, so the blend goes from the on colour to the start
         // colour.
-        Color c = Color.Lerp(onColor, startColor, 1 - triggerTimer);
-        SetColor(c);
+        SetColor(Color.Lerp(onColor, startColor, 1 - triggerTimer));
     }
 
     // Update is called once per frame
