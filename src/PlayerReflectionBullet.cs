@@ -358,20 +358,20 @@ public class PlayerReflectionBullet : Bullet
     {
         float dist = (Camera.main.transform.position - transform.position).magnitude;
 
-        MaterialSoundReflectionBall matComp = objectHit.GetComponentInChildren<MaterialSoundReflectionBall>();
+        MaterialSoundReflectionBall materialSound = objectHit.GetComponentInChildren<MaterialSoundReflectionBall>();
         bool playDefault = false;
-        if (matComp == null)
+        if (materialSound == null)
         {
             playDefault = true;
         }
         else
         {
-            if (matComp.playDefaultSound)
+            if (materialSound.playDefaultSound)
             {
                 playDefault = true;
             }
 
-            AudioSource matSound = matComp.gameObject.GetComponent<AudioSource>();
+            AudioSource matSound = materialSound.gameObject.GetComponent<AudioSource>();
             if (matSound)
             {
                 // A material sound plays only within its maxDistance + 20 of the camera; the
