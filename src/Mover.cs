@@ -176,7 +176,7 @@ public class Mover : MonoBehaviour,IGroundVelocity
 			
 			objectToMoveSharedMaterial.SetColor("_Color",blockColor);
 			
-			Color colorA = Globals.colorChangeSystem.GetCurrentBlockColor();
+			Color currentBlockColor = Globals.colorChangeSystem.GetCurrentBlockColor();
 			
 			Color invertedBlock=blockColor;
 			invertedBlock.r=1.0f-invertedBlock.r;
@@ -184,7 +184,7 @@ public class Mover : MonoBehaviour,IGroundVelocity
 			invertedBlock.b=1.0f-invertedBlock.b;
 
 			
-			Color lerpedColor = Color.Lerp(colorA,invertedBlock,colorBlend);
+			Color lerpedColor = Color.Lerp(currentBlockColor,invertedBlock,colorBlend);
 
 			lerpedColor.a*=Mathf.Lerp(0.1f,0.11f,colorBlend);
 						
