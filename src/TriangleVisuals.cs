@@ -143,19 +143,19 @@ public class TriangleVisuals : MonoBehaviour
 	{
 		Mesh mesh = GetComponent<MeshFilter>().mesh;
 
-		float y = -visualsWidth * 0.5f;
+		float x = -visualsWidth * 0.5f;
 		// The first box sits on the same baseline as the rest.
-		AddBoxToMesh(new Vector3(y, 0.0f), segmentWidth, 30.0f);
-		y += segmentWidth;
+		AddBoxToMesh(new Vector3(x, 0.0f), segmentWidth, 30.0f);
+		x += segmentWidth;
 		boxCount++;
 		currentHeights.Add(0.0f);
 
 		// With the defaults (width 100, segment 2) this makes about 50 more boxes, so 51 in all,
 		// each using 5 vertices.
-		while (y < visualsWidth * 0.5f)
+		while (x < visualsWidth * 0.5f)
 		{
-			AddBoxToMesh(new Vector3(y, 0.0f), segmentWidth, 30.0f);
-			y += segmentWidth;
+			AddBoxToMesh(new Vector3(x, 0.0f), segmentWidth, 30.0f);
+			x += segmentWidth;
 			boxCount++;
 			currentHeights.Add(0.0f);
 		}
@@ -176,13 +176,12 @@ public class TriangleVisuals : MonoBehaviour
 		AudioListener.GetSpectrumData(sampleArray, 0, FFTWindow.BlackmanHarris);
 		int binIndex = 0;
 
-		float t = 1.0f;
-		float base3 = 0.0f;
-		foreach (float f in sampleArray)
+		float baseIntensity = 0.0f;
+		foreach (float sample in sampleArray)
 		{
-			base3 += f;
+			baseIntensity += sample;
 		}
-		base3 *= 0.25f;
+		baseIntensity *= 0.25f;
 
 		for (int i = 0; i < boxCount; i++)
 		{
@@ -211,14 +210,14 @@ public class TriangleVisuals : MonoBehaviour
 			}
 			if (binTypeIndex == 3)
 			{
-				intensity = base3 * 0.33f;
+				intensity = baseIntensity * 0.33f;
 				intensity += sampleArray[10] * 10.0f;
 				intensity += sampleArray[25] * 15.0f;
 				intensity += sampleArray[55] * 15.0f;
 			}
 			if (binTypeIndex == 4)
 			{
-				intensity = base3 * 0.5f;
+				intensity = baseIntensity * 0.5f;
 				intensity += sampleArray[20] * 10.0f;
 				intensity += sampleArray[55] * 15.0f;
 				intensity += sampleArray[100] * 15.0f;
