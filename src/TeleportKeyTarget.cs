@@ -18,12 +18,12 @@ public class TeleportKeyTarget : MonoBehaviour
 
     MyCharacterController player;
     Collider2D playerCollider;
-    AudioSource staticLeyAudio_audioSource;
+    AudioSource staticKeyAudioSource;
     bool started = false;
     /// <summary>
     /// Flips on every beat, so the key shows on one beat and hides on the next.
     /// </summary>
-    bool enabled = false;
+    bool keyShown = false;
 
     void Start ()
     {
@@ -44,7 +44,7 @@ public class TeleportKeyTarget : MonoBehaviour
 
         key.keyCollectedEvent += KeyCollected;
 
-        staticLeyAudio_audioSource = staticKeyAudio.GetComponent<AudioSource>();
+        staticKeyAudioSource = staticKeyAudio.GetComponent<AudioSource>();
         staticKeyAudioStartPos = staticKeyAudio.transform.position;
         staticKeyStartParent = staticKeyAudio.transform.parent;
     }
@@ -65,7 +65,7 @@ public class TeleportKeyTarget : MonoBehaviour
             {
                 // Restores the static key audio to 0.7 volume when the player enters the unmute
                 // trigger.
-                staticLeyAudio_audioSource.volume = 1.0f * 0.7f;
+                staticKeyAudioSource.volume = 1.0f * 0.7f;
             }
         }
     }
@@ -78,7 +78,7 @@ public class TeleportKeyTarget : MonoBehaviour
         {
             if (!key.IsKeyCollected() && !key.IsKeyInUse())
             {
-                staticLeyAudio_audioSource.volume = 0.0f;
+                staticKeyAudioSource.volume = 0.0f;
             }
         }
     }
@@ -103,12 +103,12 @@ public class TeleportKeyTarget : MonoBehaviour
     {
         // Toggled before the collected check so the show/hide phase keeps alternating while the
         // key is held.
-        enabled = !enabled;
+        keyShown = !keyShown;
         if (key.IsKeyCollected() ||
             key.IsKeyInUse())
             return;
 
-        if (enabled)
+        if (keyShown)
         {
             // Positions are used in order and wrap round to the first.
             key.transform.position = teleportPositions[posIndex].position;
