@@ -35,7 +35,7 @@ public class UnmuteKeyOnNextBeatTrigger : MonoBehaviour {
 	{
 		if (IsCorrectProbe(coll))
 		{
-			DoStuff();
+			OnPlayerEntered();
 		}
 	}
 
@@ -44,7 +44,7 @@ public class UnmuteKeyOnNextBeatTrigger : MonoBehaviour {
 	/// <summary>
 	/// The old key variation mutes right away; the new key loop waits for the next beat.
 	/// </summary>
-	void DoStuff()
+	void OnPlayerEntered()
 	{
 		triggerEntered = true;
 		variationOldKey.Mute();
