@@ -28,9 +28,9 @@ public class PowerUp : MonoBehaviour
 		startPos = transform.localPosition;
 
 		// The sound object is parented to the pickup, so it is destroyed together with it.
-		GameObject g = (GameObject)(Instantiate(Resources.Load("Prefabs/Sounds/Player/PowerUp")));
-		g.transform.parent = transform;
-		powerUpSound = g.GetComponent<AudioSource>();
+		GameObject soundObject = (GameObject)(Instantiate(Resources.Load("Prefabs/Sounds/Player/PowerUp")));
+		soundObject.transform.parent = transform;
+		powerUpSound = soundObject.GetComponent<AudioSource>();
 		powerUpSound.transform.position = transform.position;
     }
     
