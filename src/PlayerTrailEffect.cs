@@ -68,15 +68,15 @@ public class PlayerTrailEffect : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-		float groundSpeed = player.GetVelocity().magnitude;
+		float speed = player.GetVelocity().magnitude;
 		// The timer counts down faster at higher speed. At speed 10 it loses 0.3 per frame, so a
 		// part spawns about every 3 to 4 frames.
-		timer -= groundSpeed * 0.03f;
+		timer -= speed * 0.03f;
 
-		Vector2 v = new Vector2(player.GetGroundVelocity().x, player.GetGroundVelocity().y);
+		Vector2 groundVelocity = new Vector2(player.GetGroundVelocity().x, player.GetGroundVelocity().y);
 		// The timer resets when the player is nearly still or moves only with the ground under it,
 		// so no trail is left while standing or riding a platform.
-		if(groundSpeed <= 0.5f || (player.GetVelocity() - v).magnitude <= 0.5f)
+		if(speed <= 0.5f || (player.GetVelocity() - groundVelocity).magnitude <= 0.5f)
 		{
 			timer = 1;
 		}
