@@ -41,24 +41,24 @@ public class ScreenColor : MonoBehaviour
         if (flashTimer > 0)
         {
             flashTimer -= Time.deltaTime;
-            Color c = baseColor;
+            Color targetColor = baseColor;
             float blend = 0f;
             if (currentFlash)
             {
-                c = currentFlash.flashColor;
+                targetColor = currentFlash.flashColor;
                 // The blend runs from 1 down to 0 over the flash, easing from the flash colour
                 // back to the base colour.
                 blend = Mathf.InverseLerp(0f, currentFlash.flashTime, flashTimer);
             }
-            Color fc = Color.Lerp(baseColor, c, blend);
+            Color blendedColor = Color.Lerp(baseColor, targetColor, blend);
 
-            fadeRenderer.material.color = fc;
+            fadeRenderer.material.color = blendedColor;
             // The quad is drawn only while the blended colour has some alpha.
-            if (fc.a <= 0 && fadeRenderer.enabled)
+            if (blendedColor.a <= 0 && fadeRenderer.enabled)
             {
                 fadeRenderer.enabled = false;
             }
-            else if (fc.a > 0 && fadeRenderer.enabled == false)
+            else if (blendedColor.a > 0 && fadeRenderer.enabled == false)
             {
                 fadeRenderer.enabled = true;
             }
