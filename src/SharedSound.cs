@@ -17,7 +17,7 @@ public class SharedSound : MonoBehaviour {
 
 	float startVolume;
 
-	List<SharedSoundEmitter> objects = new List<SharedSoundEmitter>();
+	List<SharedSoundEmitter> emitters = new List<SharedSoundEmitter>();
 
 	// Use this for initialization
 	void Start () {
@@ -26,7 +26,7 @@ public class SharedSound : MonoBehaviour {
 
 	public void AddSoundEmitterObject(GameObject soundObject)
 	{
-		objects.Add (soundObject.GetComponent<SharedSoundEmitter> ());
+		emitters.Add (soundObject.GetComponent<SharedSoundEmitter> ());
 	}
 
 	// Update is called once per frame
@@ -49,13 +49,13 @@ public class SharedSound : MonoBehaviour {
 		float fractionLeft = 0;
 		float fractionRight = 0;
 
-		for (int i = 0; i < objects.Count; ++i) 
+		for (int i = 0; i < emitters.Count; ++i) 
 		{
-			SharedSoundEmitter obj = objects [i];
-			if (!obj.GetEmitterActive())
+			SharedSoundEmitter emitter = emitters [i];
+			if (!emitter.GetEmitterActive())
 				continue;
 
-			float dist = (origin - obj.transform.position).magnitude;
+			float dist = (origin - emitter.transform.position).magnitude;
 
 			// Full strength inside minDistance, silent beyond maxDistance. With the defaults,
 			// distance 30 gives 0.5.
@@ -66,8 +66,8 @@ public class SharedSound : MonoBehaviour {
 				// Each weight is 1 on one side of the camera and fades to 0 panWidth into the
 				// other side. Example: emitter 5 to the right, panWidth 10, strength 1 gives left
 				// 1 and right 0.5.
-				fractionLeft = Mathf.Max (fractionLeft, Mathf.InverseLerp (origin.x-panWidth, origin.x, obj.transform.position.x)*valueFraction);
-				fractionRight = Mathf.Max (fractionRight, Mathf.InverseLerp (origin.x+panWidth, origin.x, obj.transform.position.x)*valueFraction);
+				fractionLeft = Mathf.Max (fractionLeft, Mathf.InverseLerp (origin.x-panWidth, origin.x, emitter.transform.position.x)*valueFraction);
+				fractionRight = Mathf.Max (fractionRight, Mathf.InverseLerp (origin.x+panWidth, origin.x, emitter.transform.position.x)*valueFraction);
 			}
 
 			totalFraction += valueFraction;
@@ -90,13 +90,13 @@ public class SharedSound : MonoBehaviour {
 		}
 
 		{
-            float leftBak = fractionLeft;
-            float rightBack = fractionRight;
+            float leftBackup = fractionLeft;
+            float rightBackup = fractionRight;
 
             // A mirrored camera swaps the weights so panning matches the flipped view.
             if (Globals.Camera.GetComponent<CameraScript> ().IsCameraMirrored ()) {
-				fractionLeft = rightBack;
-				fractionRight = leftBak;
+				fractionLeft = rightBackup;
+				fractionRight = leftBackup;
 			}
 
 			// Continuing the example, 0.5 maps to 0.75, giving panStereo 0.5. With both weights 0
