@@ -59,9 +59,9 @@ public class PlayerSpriteState : MonoBehaviour {
 		}
 	}
 
-	public void SetEnabled(bool b)
+	public void SetEnabled(bool enable)
 	{
-		isEnabled = b;
+		isEnabled = enable;
 		
 		if (isEnabled)
 		{

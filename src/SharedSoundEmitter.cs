@@ -25,9 +25,9 @@ public class SharedSoundEmitter : MonoBehaviour {
 	/// <summary>
 	/// Inactive emitters are skipped, adding no volume or pan.
 	/// </summary>
-	public void SetEmitterActive(bool b)
+	public void SetEmitterActive(bool active)
 	{
-		emitterIsActive = b;
+		emitterIsActive = active;
 	}
 
 	public bool GetEmitterActive()
