@@ -140,8 +140,7 @@ public class TitleScreen : Savepoint {
 		// Caches one ColorChange array per scheme so BGColorChange can index them by colorIndex
 		// without searching the hierarchy each beat.
 		for(int i = 0; i < colorSchemes.Count; i++){
-			ColorChange[] cArray = colorSchemes[i].GetComponentsInChildren<ColorChange>();
-			colorSchemeArrays.Add(cArray);
+			colorSchemeArrays.Add(colorSchemes[i].GetComponentsInChildren<ColorChange>());
 		}
 
 	}
@@ -236,19 +235,18 @@ public class TitleScreen : Savepoint {
             // Mute Sounds that would make sounds during the "Kill" at the Intro
             for (int sm = 0; sm < soundsToMute.Count; sm++)
             {
-                AudioSync tempSoundmute = soundsToMute[sm];
-                tempSoundmute.Mute();
+                soundsToMute[sm].Mute();
             }
 
             // Matches materials by name, so the sphere's ColorChange entries take the grey
             // scheme's target colours only where a grey entry shares a material name.
-            foreach (ColorChange gcc in greyColorScheme.GetComponentsInChildren<ColorChange>())
+            foreach (ColorChange greyChange in greyColorScheme.GetComponentsInChildren<ColorChange>())
             {
-                foreach (ColorChange cc in colorSphere.GetColorChanges())
+                foreach (ColorChange sphereChange in colorSphere.GetColorChanges())
                 {
-                    if (gcc.sharedMaterial.name == cc.sharedMaterial.name)
+                    if (greyChange.sharedMaterial.name == sphereChange.sharedMaterial.name)
                     {
-                        cc.targetColorMaterial = gcc.targetColorMaterial;
+                        sphereChange.targetColorMaterial = greyChange.targetColorMaterial;
                     }
                 }
             }
@@ -263,12 +261,12 @@ public class TitleScreen : Savepoint {
 	void BGColorChange(){
 		if(colorChangesTerminated) return;
 		for(int i = 0; i < colorSchemeArrays[colorIndex].Length; i++){
-			ColorChange cc = colorSchemeArrays[colorIndex][i];
-			foreach(ColorChange cc2 in colorSphere.GetColorChanges())
+			ColorChange schemeChange = colorSchemeArrays[colorIndex][i];
+			foreach(ColorChange sphereChange in colorSphere.GetColorChanges())
 			{
-				if(cc.sharedMaterial.name == cc2.sharedMaterial.name)
+				if(schemeChange.sharedMaterial.name == sphereChange.sharedMaterial.name)
 				{
-					cc2.targetColorMaterial = cc.targetColorMaterial;
+					sphereChange.targetColorMaterial = schemeChange.targetColorMaterial;
 				}
 			}
 		}
@@ -405,9 +403,9 @@ public class TitleScreen : Savepoint {
 		// At 1.5 units per second the turn lasts about 0.67 s; the curve output drives a 0 to 90
 		// degree Y rotation.
 		rotateTimer += Time.deltaTime * 1.5f;
-		Vector3 startRot = logo.transform.localRotation.eulerAngles;
-		startRot.y = Mathf.InverseLerp(0f, 1f, rotateSmoothCurve.Evaluate(rotateTimer)) * 90f;
-		logo.transform.localRotation = Quaternion.Euler(startRot);
+		Vector3 angles = logo.transform.localRotation.eulerAngles;
+		angles.y = Mathf.InverseLerp(0f, 1f, rotateSmoothCurve.Evaluate(rotateTimer)) * 90f;
+		logo.transform.localRotation = Quaternion.Euler(angles);
 		if(rotateTimer >= 1f){
 			myState = new MyState(ScaleState);
 			// Sets the respawn timer half a second short of its full value, and keeps doing so at
@@ -419,18 +417,18 @@ public class TitleScreen : Savepoint {
 
 	void ScaleState(){
 		scaleTimer += Time.deltaTime * 2f;
-		Vector3 startScale = logoStartScale;
+		Vector3 scale = logoStartScale;
 		// scaleTimer moves at 2 per second but the state ends at 2, so it runs about one second;
 		// the logo squashes to 36% height and rises 5.25 units as the curve is evaluated.
-		startScale.y = Mathf.Lerp(logoStartScale.y, logoStartScale.y * 0.36f, rotateSmoothCurve.Evaluate(scaleTimer));
-		logo.transform.localScale = startScale;
+		scale.y = Mathf.Lerp(logoStartScale.y, logoStartScale.y * 0.36f, rotateSmoothCurve.Evaluate(scaleTimer));
+		logo.transform.localScale = scale;
 
-		Vector3 startMove = startPos;
-		startMove = Vector3.Lerp(startPos, startPos + Vector3.up * 5.25f, rotateSmoothCurve.Evaluate(scaleTimer));
-		logo.transform.position = startMove;
+		Vector3 position = startPos;
+		position = Vector3.Lerp(startPos, startPos + Vector3.up * 5.25f, rotateSmoothCurve.Evaluate(scaleTimer));
+		logo.transform.position = position;
 
 		if(scaleTimer >= 2f){
-			startSlamPos = startMove;
+			startSlamPos = position;
 			myState = new MyState(SlamDownState);
 			colorChangesTerminated = true;
 			myPlayer.GetComponent<Death>().SetTimer(myPlayer.GetComponent<Death>().timeUntilRespawn- 0.5f);
@@ -441,8 +439,7 @@ public class TitleScreen : Savepoint {
 		// At 8 per second this state lasts an eighth of a second, while the logo closes on the
 		// target at 30 units per second.
 		slamTimer += Time.deltaTime * 8f;
-		Vector3 startMove = Vector3.MoveTowards(logo.transform.position, slamTarget.transform.position, Time.deltaTime * 30f);
-		logo.transform.position = startMove;
+		logo.transform.position = Vector3.MoveTowards(logo.transform.position, slamTarget.transform.position, Time.deltaTime * 30f);
 		if(slamTimer >= 1f){
 			myState = new MyState(NoiseState);
 			// Control is resumed before Kill so the kill and respawn go through the normal player
@@ -450,8 +447,8 @@ public class TitleScreen : Savepoint {
 			myPlayer.ResumeControl();
 			myPlayer.Kill();
 			myPlayer.GetComponent<Death>().SetTimer(myPlayer.GetComponent<Death>().timeUntilRespawn- 0.5f);
-			PlayerAudio pa = Globals.player.GetComponentInChildren<PlayerAudio>();
-			pa.SetPlayRespawnTimer(pa.GetPlayRespawnTimer() + 0.4f);
+			PlayerAudio playerAudio = Globals.player.GetComponentInChildren<PlayerAudio>();
+			playerAudio.SetPlayRespawnTimer(playerAudio.GetPlayRespawnTimer() + 0.4f);
 			colorSphere.SetCurrentRadius(0f);
 			startSlamScale = logo.transform.localScale;
 			logo.SetActive(false);
@@ -498,12 +495,11 @@ public class TitleScreen : Savepoint {
 
 		float totalValue = 0f;
 		for(int i = 0; i < sampleArray.Length; i++){
-			float value = sampleArray[i];
-			totalValue += value;
+			totalValue += sampleArray[i];
 		}
 		float breakValue = breakFadeInCurve.Evaluate(calmTimer);
-		float bgColor = Mathf.InverseLerp(0f, 1f, totalValue);
-		background.GetComponent<Renderer>().material.color = Color.Lerp(Color.black, Color.white, bgColor * breakValue);
+		float brightness = Mathf.InverseLerp(0f, 1f, totalValue);
+		background.GetComponent<Renderer>().material.color = Color.Lerp(Color.black, Color.white, brightness * breakValue);
 	}
 	
 	// Update is called once per frame
