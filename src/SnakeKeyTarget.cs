@@ -6,8 +6,7 @@ public class SnakeKeyTarget : MonoBehaviour
 
 	void Start ()
     {
-        var beat = GetComponent<BeatListener>();
-        beat.onBeat += OnBeat;
+        GetComponent<BeatListener>().onBeat += OnBeat;
     }
 	
 	/// <summary>

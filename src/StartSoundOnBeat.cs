@@ -9,8 +9,7 @@ public class StartSoundOnBeat : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        BeatListener listener = GetComponent<BeatListener>();
-        listener.onBeat += OnBeat;
+        GetComponent<BeatListener>().onBeat += OnBeat;
     }
 
     void OnBeat()

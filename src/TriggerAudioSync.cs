@@ -13,8 +13,7 @@ public class TriggerAudioSync : MonoBehaviour {
 	// Use this for initialization
 	void Start () 
 	{
-		MyCharacterController myc = Globals.player.GetComponent<MyCharacterController>();
-		playerCollider2D = myc.colliderObject.GetComponent<Collider2D>();
+		playerCollider2D = Globals.player.GetComponent<MyCharacterController>().colliderObject.GetComponent<Collider2D>();
 	}
 	
 	void OnTriggerEnter2D( Collider2D collider ) 
