@@ -6,7 +6,7 @@ public class SequenceKeyTarget : MonoBehaviour
     public Transform stepsParent;
     public float timePerStep;
 
-    int stepCount = 0;
+    int stepIndex = 0;
     bool moveRight = false;
     int steps = 0;
     Transform[] stepsChildren;
@@ -16,8 +16,7 @@ public class SequenceKeyTarget : MonoBehaviour
 
     void Start ()
     {
-        var beat = GetComponent<BeatListener>();
-        beat.onBeat += OnBeat;
+        GetComponent<BeatListener>().onBeat += OnBeat;
 
         // Steps are read once at start; children added later are not visited.
         steps = stepsParent.GetChildCount();
@@ -36,7 +35,7 @@ public class SequenceKeyTarget : MonoBehaviour
         if (!key.IsKeyCollected())
             key.overridedMoveSpeed = 18.0f;
         timer = timePerStep;
-        stepCount = 0;
+        stepIndex = 0;
         doneMoving = false;
     }
 	
@@ -63,18 +62,18 @@ public class SequenceKeyTarget : MonoBehaviour
 
             if (!doneMoving)
             {
-                int index = stepCount;
+                int index = stepIndex;
                 // moveRight is never set here, so the walk always runs from child 0 upward.
                 if (moveRight)
-                    index = steps - stepCount - 1;
+                    index = steps - stepIndex - 1;
                 transform.position = stepsChildren[index].position;
                 // The key snaps to the target only at step 0; after that it follows by its own
                 // movement.
                 if (index == 0 && !key.IsKeyCollected())
                     key.transform.position = transform.position;
-                stepCount++;
+                stepIndex++;
                 timer = timePerStep;
-                if (stepCount >= steps)
+                if (stepIndex >= steps)
                 {
                     doneMoving = true;
                 }
