@@ -148,13 +148,13 @@ public class ScalerKey : MonoBehaviour
 
     void UpdateMove()
     {
-        const float modefier = 3.5f;
+        const float moveRate = 3.5f;
     
         // On a warp beat the target sinks to 6 units below currentUpPos at 3.5 per second, about
         // 0.29 s, then rises back at the same rate.
         if (targetMove >= 1.0f)
         {
-            currentMove = Mathf.MoveTowards(currentMove, 1.0f, Time.deltaTime * modefier);
+            currentMove = Mathf.MoveTowards(currentMove, 1.0f, Time.deltaTime * moveRate);
             if (currentMove >= 1.0f)
             {
                 targetMove = 0.0f;
@@ -162,7 +162,7 @@ public class ScalerKey : MonoBehaviour
         }
         else
         {
-            currentMove = Mathf.MoveTowards(currentMove, 0.0f, Time.deltaTime * modefier);
+            currentMove = Mathf.MoveTowards(currentMove, 0.0f, Time.deltaTime * moveRate);
         }
 
         keyTarget.transform.position = currentUpPos + Vector3.down * currentMove * 6.0f;
