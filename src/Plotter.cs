@@ -30,8 +30,7 @@ class CircularBuffer {
 
     public float Get(int index) {
         // Index 0 is always the oldest stored value.
-        int i = (idxFirst + index) % capacity;
-        return data[i];
+        return data[(idxFirst + index) % capacity];
     }
 }
 
@@ -89,7 +88,7 @@ public class Plotter : MonoBehaviour {
             float xPos;
             // Tick marks every 1% of screen width match the 100-sample history.
             for (int i = 0, l = PLOT_BUFFER_CAPACITY; i < l; i++) {
-                xPos = (float)i / 100f;
+                xPos = (float)i / PLOT_BUFFER_CAPACITY;
                 GL.Vertex3(xPos, 0f, -1f);
                 GL.Vertex3(xPos, 0.05f, -1f);
             }
@@ -111,7 +110,7 @@ public class Plotter : MonoBehaviour {
                 // values give count - 1 segments.
                 for (int j = 0, l = buf.count - 1; j < l; j++) {
                     GL.Vertex3(x, y, -1f);
-                    x = (float)(j + 1) / 100f;
+                    x = (float)(j + 1) / PLOT_BUFFER_CAPACITY;
                     y = (buf.Get(j + 1) - min) * magInv;
                     GL.Vertex3(x, y, -1f);
                 }
