@@ -51,7 +51,7 @@ public class ResolutionHandler
             Resolution[] allResolutions = Screen.resolutions;
             // The last entry in Screen.resolutions is taken as the native resolution.
             Resolution nativeResolution = allResolutions[allResolutions.Length - 1];
-            float nativeAspectRatio = (float)nativeResolution.width / (float)nativeResolution.height;
+            float nativeAspectRatio = (float)nativeResolution.width / nativeResolution.height;
 
             // Entering fullscreen
             if (isFullScreen) {
@@ -101,10 +101,10 @@ public class ResolutionHandler
                 }
                 else {
                     // First time
-                    int height = (int)((float)nativeResolution.height * 0.7f);
+                    int height = (int)(nativeResolution.height * 0.7f);
                     // Fallback window is 70% of native height at native aspect, e.g. 1920x1080
                     // gives 1344x756.
-                    int width = (int)((float)height * nativeAspectRatio);
+                    int width = (int)(height * nativeAspectRatio);
                     Screen.SetResolution(width, height, false);
                 }
             }
@@ -140,7 +140,7 @@ public class ResolutionHandler
 
     static void UpdateCameraDrawRect() {
         // Height is never zero here in practice; a zero height would give an infinite ratio.
-        float aspectRatio = (float)width / (float)height;
+        float aspectRatio = (float)width / height;
 
         float closestAspect = -1f;
         float absDiffFromAspect9 = Mathf.Abs(aspectRatio - aspect_16_9);
