@@ -48,13 +48,11 @@ public class ScaleBeatBlockSoundBox : MonoBehaviour {
 			{
 				for(int i=0;i<audioToMute.Count;i++)
 				{
-					AudioSource audio = audioToMute[i];
-					audio.mute=true;
+					audioToMute[i].mute=true;
 				}
 				for(int i=0;i<audioToUnmute.Count;i++)
 				{
-					AudioSource audio = audioToUnmute[i];
-					audio.mute=false;
+					audioToUnmute[i].mute=false;
 				}
 				soundMuted=true;
 			}
@@ -68,14 +66,12 @@ public class ScaleBeatBlockSoundBox : MonoBehaviour {
 		{
 			for(int i=0;i<audioToMute.Count;i++)
 			{
-				AudioSource audio = audioToMute[i];
-				audio.mute=false;
+				audioToMute[i].mute=false;
 			}
 			
 			for(int i=0;i<audioToUnmute.Count;i++)
 			{
-				AudioSource audio = audioToUnmute[i];
-				audio.mute=true;
+				audioToUnmute[i].mute=true;
 			}
 
 			soundMuted=false;
