@@ -68,20 +68,17 @@ public class SaveLoad {
 	static SaveDataHelper saveDataHelper = new SaveDataHelper("140", "TeldatoGames"); // WARNING: must be unique for each Unity project or progress will be shared between projects
 
 	public static void Save() {
-        string filePath = saveDataHelper.GetSaveFilePath();
-		DoSave(filePath, SaveMode.Sync);
+		DoSave(saveDataHelper.GetSaveFilePath(), SaveMode.Sync);
 	}
 
     public static void SaveAsync()
     {
-        string filePath = saveDataHelper.GetSaveFilePath();
-        DoSave(filePath, SaveMode.Async);
+        DoSave(saveDataHelper.GetSaveFilePath(), SaveMode.Async);
     }
 
     public static bool DoesSaveFileExist()
     {
-        string filePath = saveDataHelper.GetSaveFilePath();
-        if (File.Exists(filePath))
+        if (File.Exists(saveDataHelper.GetSaveFilePath()))
         {
             return true;
         }
@@ -129,8 +126,7 @@ public class SaveLoad {
     }
 
 	public static void Load() {
-		string filePath = saveDataHelper.GetSaveFilePath(); // default file
-		Load(filePath);
+		Load(saveDataHelper.GetSaveFilePath()); // default file
 	}
 
 	/// <summary>

@@ -50,8 +50,7 @@ public static class WindowPosUtility {
     public static Handle GetHandle() {
         // Finds the window by its title, which is assumed to equal the product name; a zero handle
         // results if none matches.
-        IntPtr windowHandle = WindowPosUtility.FindWindow(null, Application.productName);
-        return new Handle(windowHandle);
+        return new Handle(WindowPosUtility.FindWindow(null, Application.productName));
     }
 
     public static void SetPosition(Handle handle, int x, int y) {
