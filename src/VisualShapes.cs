@@ -166,10 +166,9 @@ public class VisualShapes : VisualPlayer
 	{
 		for (int j = 0; j < renderersInChildren.Length; j++)
 		{
-			Renderer rnd = renderersInChildren[j];
 			// Renderer.material creates a per-renderer material copy, so the tint doesn't leak to
 			// shared materials.
-			rnd.material.color = c;
+			renderersInChildren[j].material.color = c;
 		}
 
 		currentColor = c;
@@ -323,7 +322,7 @@ public class VisualShapes : VisualPlayer
 
 			// Velocity relative to the moving ground, so riding a platform doesn't read as
 			// running.
-			Vector2 rel = player.GetVelocity() - new Vector2(player.GetGroundVelocity().x, player.GetGroundVelocity().y);
+			Vector2 relativeVelocity = player.GetVelocity() - new Vector2(player.GetGroundVelocity().x, player.GetGroundVelocity().y);
 			
 			bool standingIdle = false;
 			// Already grounded: idle when pushing into a wall or when forced movement has almost
@@ -334,12 +333,12 @@ public class VisualShapes : VisualPlayer
 					standingIdle = true;
 				if (PlayerInput.GetHorizontalStick() > 0.33f && player.IsTouchingWallRight())
 					standingIdle = true;
-				if (player.IsForceMoveActive() && Mathf.Abs(rel.x) < 0.1f)
+				if (player.IsForceMoveActive() && Mathf.Abs(relativeVelocity.x) < 0.1f)
 					standingIdle = true;
 			}
 			else
 			{
-				if (Mathf.Abs(rel.x) < 4f)
+				if (Mathf.Abs(relativeVelocity.x) < 4f)
 					standingIdle = true;
 			}
 			
