@@ -69,16 +69,16 @@ public class SavepointGfx : MonoBehaviour
 		newScale.y *= Mathf.Lerp(scaleCurve.Evaluate(timer), Mathf.Lerp(scaleCurve.Evaluate(timer * 1.5f), 1f, 0.85f), activeTimer);
 		transform.localScale = newScale;
 
-        float upsideDown = 1f;
+        float verticalFactor = 1f;
         if (savepoint.upsideDown)
         {
             // Upside-down markers move down, at 0.4 of the distance: at full activity 3.6 units
             // instead of 9.
-            upsideDown = -0.4f;
+            verticalFactor = -0.4f;
         }
 
         Vector3 newPos = startPos;
-		newPos += Vector3.up * activeTimer * 9f * upsideDown;
+		newPos += Vector3.up * activeTimer * 9f * verticalFactor;
 		transform.position = newPos;
 	}
 }
