@@ -25,13 +25,13 @@ public class VisualJumpRotation : MonoBehaviour
 	{
 		player = Globals.player.GetComponent<MyCharacterController>();
 		player.Respawned += OnRespawned;
-		player.ResetVisualRotEvent += OnResetVisalRot;
+		player.ResetVisualRotEvent += OnResetVisualRot;
 		playerVisualShapes = player.visualPlayer.GetComponent<VisualShapes>();
 
 		SetIdleState();
 	}
 
-	void OnResetVisalRot()
+	void OnResetVisualRot()
 	{
 		SetIdleState();	
 	}
