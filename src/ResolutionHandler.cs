@@ -101,11 +101,11 @@ public class ResolutionHandler
                 }
                 else {
                     // First time
-                    int height = (int)(nativeResolution.height * 0.7f);
+                    int fallbackHeight = (int)(nativeResolution.height * 0.7f);
                     // Fallback window is 70% of native height at native aspect, e.g. 1920x1080
                     // gives 1344x756.
-                    int width = (int)(height * nativeAspectRatio);
-                    Screen.SetResolution(width, height, false);
+                    int fallbackWidth = (int)(fallbackHeight * nativeAspectRatio);
+                    Screen.SetResolution(fallbackWidth, fallbackHeight, false);
                 }
             }
         }
@@ -157,15 +157,15 @@ public class ResolutionHandler
         Camera camera = Camera.main;
         if (aspectRatio > closestAspect) {
             // Vertical black bars
-            float width = closestAspect / aspectRatio;
-            float extend = (1f - width) * 0.5f;
-            rect = new Rect(extend, 0, width, 1);
+            float viewWidth = closestAspect / aspectRatio;
+            float extend = (1f - viewWidth) * 0.5f;
+            rect = new Rect(extend, 0, viewWidth, 1);
         }
         else if (aspectRatio < closestAspect) {
             // Horizontal black bars
-            float height = aspectRatio / closestAspect;
-            float extend = (1f - height) * 0.5f;
-            rect = new Rect(0, extend, 1, height);
+            float viewHeight = aspectRatio / closestAspect;
+            float extend = (1f - viewHeight) * 0.5f;
+            rect = new Rect(0, extend, 1, viewHeight);
         }
         else {
             rect = new Rect(0, 0, 1, 1);
