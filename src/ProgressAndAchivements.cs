@@ -13,7 +13,7 @@ public static class ProgressAndAchivements
 	private const int LEVEL_PROGRESS_MIRROR_2_OVER = 6;
 	private const int LEVEL_PROGRESS_MIRROR_3_OVER = 7;
 
-	private static void GrantAchievement(string s)
+	private static void GrantAchievement(string achievementId)
 	{
 	}
 
