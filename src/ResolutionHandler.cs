@@ -51,7 +51,7 @@ public class ResolutionHandler
             Resolution[] allResolutions = Screen.resolutions;
             // The last entry in Screen.resolutions is taken as the native resolution.
             Resolution nativeResolution = allResolutions[allResolutions.Length - 1];
-            float nativeAspectRatio = (float)nativeResolution.width / (float)nativeResolution.height;
+            float nativeAspectRatio = (float)nativeResolution.width / nativeResolution.height;
 
             // Entering fullscreen
             if (isFullScreen) {
@@ -101,11 +101,11 @@ public class ResolutionHandler
                 }
                 else {
                     // First time
-                    int height = (int)((float)nativeResolution.height * 0.7f);
+                    int fallbackHeight = (int)(nativeResolution.height * 0.7f);
                     // Fallback window is 70% of native height at native aspect, e.g. 1920x1080
                     // gives 1344x756.
-                    int width = (int)((float)height * nativeAspectRatio);
-                    Screen.SetResolution(width, height, false);
+                    int fallbackWidth = (int)(fallbackHeight * nativeAspectRatio);
+                    Screen.SetResolution(fallbackWidth, fallbackHeight, false);
                 }
             }
         }
@@ -140,7 +140,7 @@ public class ResolutionHandler
 
     static void UpdateCameraDrawRect() {
         // Height is never zero here in practice; a zero height would give an infinite ratio.
-        float aspectRatio = (float)width / (float)height;
+        float aspectRatio = (float)width / height;
 
         float closestAspect = -1f;
         float absDiffFromAspect9 = Mathf.Abs(aspectRatio - aspect_16_9);
@@ -157,15 +157,15 @@ public class ResolutionHandler
         Camera camera = Camera.main;
         if (aspectRatio > closestAspect) {
             // Vertical black bars
-            float width = closestAspect / aspectRatio;
-            float extend = (1f - width) * 0.5f;
-            rect = new Rect(extend, 0, width, 1);
+            float viewWidth = closestAspect / aspectRatio;
+            float extend = (1f - viewWidth) * 0.5f;
+            rect = new Rect(extend, 0, viewWidth, 1);
         }
         else if (aspectRatio < closestAspect) {
             // Horizontal black bars
-            float height = aspectRatio / closestAspect;
-            float extend = (1f - height) * 0.5f;
-            rect = new Rect(0, extend, 1, height);
+            float viewHeight = aspectRatio / closestAspect;
+            float extend = (1f - viewHeight) * 0.5f;
+            rect = new Rect(0, extend, 1, viewHeight);
         }
         else {
             rect = new Rect(0, 0, 1, 1);
