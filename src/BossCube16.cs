@@ -51,9 +51,9 @@ public class BossCube16 : BossCube  {
 	public override void Reset () {
 		// Destroyed bullets are skipped; the list is cleared afterwards.
 		for (int i=0;i<activeBullets.Count;i++) {
-			BulletBossBullet b = activeBullets[i];
-			if (b) {
-				b.DestroyBullet();
+			BulletBossBullet bullet = activeBullets[i];
+			if (bullet) {
+				bullet.DestroyBullet();
 			}
 		}
 		activeBullets.Clear();
@@ -92,11 +92,11 @@ public class BossCube16 : BossCube  {
 	}
 	
 	void UpdateMove () {
-		Vector3 dif = target - transform.position;
-		Vector3 targetvelocity = dif.normalized*speed;
+		Vector3 toTarget = target - transform.position;
+		Vector3 targetVelocity = toTarget.normalized*speed;
 		// Velocity steers toward speed in the target direction, changing by at most
 		// accel*deltaTime per step, so it never overshoots the wanted velocity.
-		Vector3 deltaVelocity = targetvelocity - currentVelocity;
+		Vector3 deltaVelocity = targetVelocity - currentVelocity;
 		float frameAccel = deltaVelocity.magnitude;
 		float frameMaxAccel = accel*Time.deltaTime;
 		if (frameMaxAccel > frameAccel) {
@@ -106,7 +106,7 @@ public class BossCube16 : BossCube  {
 		
 		// Within 0.5 units of the target, the cube turns to the other end, raised by 0.2 to 0.3
 		// units.
-		if (dif.magnitude < .5f) {
+		if (toTarget.magnitude < .5f) {
 			movingRight = !movingRight;
 			if (movingRight) target = rightPos.transform.position + new Vector3(0,UnityEngine.Random.Range(.2f,.3f),0);
 			else target = leftPos.transform.position + new Vector3(0,UnityEngine.Random.Range(.2f,.3f),0);
