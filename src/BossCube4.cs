@@ -135,12 +135,12 @@ public class BossCube4 : BossCube
 	
 	void StartCube()
 	{
-		Vector3 tempPos = startPosTransform.position;
+		Vector3 flatStartPos = startPosTransform.position;
 		// Flattened to z = 0 so movement toward targets stays in the play plane.
-		tempPos.z = 0.0f;
-		startPosition = tempPos;
+		flatStartPos.z = 0.0f;
+		startPosition = flatStartPos;
 		
-		transform.position = tempPos;
+		transform.position = flatStartPos;
 		target = transform.position;
 		
 		base.StartCube ();
@@ -324,20 +324,20 @@ public class BossCube4 : BossCube
 	
 	void UpdateMove ()
 	{
-		Vector3 fromTargetToCube = target - transform.position;
+		Vector3 toTarget = target - transform.position;
 		float maxSpeed = speed;
 		
 		if (evolved) {
 			evolvedTimer += Time.deltaTime;
-			float distToTarget = fromTargetToCube.magnitude;
+			float distToTarget = toTarget.magnitude;
 			// Evolved speed is 85% of a distance-based speed: 0.1 at the target up to 8 at 10+
 			// units away. E.g. speed 4 and 5 units away gives about 0.15*4 + 0.85*4.05 ≈ 4.04.
 			maxSpeed = Mathf.Lerp (maxSpeed, 
-			                       Mathf.Lerp (0.1f, 8.0f, Mathf.InverseLerp (0.0f, 10.0f, fromTargetToCube.magnitude)),
+			                       Mathf.Lerp (0.1f, 8.0f, Mathf.InverseLerp (0.0f, 10.0f, toTarget.magnitude)),
 			                       0.85f);
 		}
 		
-		Vector3 targetVelocity = fromTargetToCube.normalized * maxSpeed;
+		Vector3 targetVelocity = toTarget.normalized * maxSpeed;
 		Vector3 fromCurrentToTargetVelocity = targetVelocity - currentVelocity;
 		float currentAccel = fromCurrentToTargetVelocity.magnitude;
 		float deltaAccel = accel;
@@ -354,7 +354,7 @@ public class BossCube4 : BossCube
 		
 		// Only the unevolved cube picks a new idle point on arrival, within ±0.5 in x and
 		// -0.5..+0.25 in y of the start; the evolved cube waits for the move beat.
-		if (fromTargetToCube.magnitude < 0.4f && !evolved) {
+		if (toTarget.magnitude < 0.4f && !evolved) {
 			this.target = new Vector3 (Random.Range (startPosition.x - 0.5f, startPosition.x + 0.5f),
 			                           Random.Range (startPosition.y - 0.5f, startPosition.y + 0.25f), 
 			                           0.0f);

@@ -121,8 +121,8 @@ public class BossCube8 : BossCube
 	
 	void UpdateMove ()
 	{
-		Vector3 fromTargetToCube = target - transform.position;
-		Vector3 direction = fromTargetToCube.normalized;
+		Vector3 toTarget = target - transform.position;
+		Vector3 direction = toTarget.normalized;
 		Vector3 targetVelocity = direction * speed;
 		
 		Vector3 fromCurrentToTargetVelocity = targetVelocity - currentVelocity;
@@ -134,7 +134,7 @@ public class BossCube8 : BossCube
 		
 		currentVelocity += fromCurrentToTargetVelocity.normalized * deltaAccel;
 		
-		if (fromTargetToCube.magnitude < 0.2f) {
+		if (toTarget.magnitude < 0.2f) {
 			// The idle range is biased down and left: -0.5..+0.25 on both axes from the start
 			// point.
 			this.target = startPosition + new Vector3 (Random.Range (-0.5f, 0.25f),

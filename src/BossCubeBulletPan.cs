@@ -93,8 +93,8 @@ public class BossCubeBulletPan : BossCube
 	
 	void UpdateMove ()
 	{
-		Vector3 fromTargetToCube = target - transform.position;
-		Vector3 direction = fromTargetToCube.normalized;
+		Vector3 toTarget = target - transform.position;
+		Vector3 direction = toTarget.normalized;
 		Vector3 targetVelocity = direction * speed;
 		
 		Vector3 fromCurrentToTargetVelocity = targetVelocity - currentVelocity;
@@ -108,7 +108,7 @@ public class BossCubeBulletPan : BossCube
 		
 		// On reaching a side it switches direction and picks the other side, jittered -1..+0.5 in
 		// y.
-		if (fromTargetToCube.magnitude < 0.5f) {
+		if (toTarget.magnitude < 0.5f) {
 			movingRight = !movingRight;
 			if (movingRight) {
 				target = rightPos.transform.position + new Vector3 (0, Random.Range (-1, 0.5f), 0);

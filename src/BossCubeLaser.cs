@@ -130,11 +130,11 @@ public class BossCubeLaser : BossCube
 	
 	void UpdateMove ()
 	{
-		Vector3 fromTargetToCube = targetPos - transform.position;
-		Vector3 direction = fromTargetToCube.normalized;
-		Vector3 target = direction * speed;
+		Vector3 toTarget = targetPos - transform.position;
+		Vector3 direction = toTarget.normalized;
+		Vector3 targetVelocity = direction * speed;
 		
-		Vector3 fromCurrentToTargetVelocity = target - currentVelocity;
+		Vector3 fromCurrentToTargetVelocity = targetVelocity - currentVelocity;
 		float currentAccel = fromCurrentToTargetVelocity.magnitude;
 		float deltaAccel = accel * Time.deltaTime;
 		if (deltaAccel > currentAccel) {
@@ -143,7 +143,7 @@ public class BossCubeLaser : BossCube
 		
 		currentVelocity += fromCurrentToTargetVelocity.normalized * deltaAccel;
 		
-		if (fromTargetToCube.magnitude < 0.2f) {
+		if (toTarget.magnitude < 0.2f) {
 			targetPos = startPos + new Vector3 (Random.Range (-0.75f, 0.75f),
 			                                    Random.Range (-0.75f, 0.75f), 
 		                                        0.0f);
@@ -156,27 +156,27 @@ public class BossCubeLaser : BossCube
 	{
 		// rotate the laser beam
 		
-		Vector3 currentPos = transform.position;
+		Vector3 aimPoint = transform.position;
 		if (searchLeft) {
-			currentPos += new Vector3 (-1, -1, 0);
+			aimPoint += new Vector3 (-1, -1, 0);
 		} else {
-			currentPos += new Vector3 (1, -1, 0);
+			aimPoint += new Vector3 (1, -1, 0);
 		}
 		
 		// The aim point is a fixed diagonal beside the cube, so the clamp to maxWide only matters
 		// if that offset grows.
-		Vector3 fromShotorToAvatar = currentPos - transform.position;
-		if (fromShotorToAvatar.x < -maxWide) {
-			fromShotorToAvatar.x = -maxWide;
-		} else if (fromShotorToAvatar.x > maxWide) {
-			fromShotorToAvatar.x = maxWide;
+		Vector3 toAimPoint = aimPoint - transform.position;
+		if (toAimPoint.x < -maxWide) {
+			toAimPoint.x = -maxWide;
+		} else if (toAimPoint.x > maxWide) {
+			toAimPoint.x = maxWide;
 		}
-		fromShotorToAvatar.z = 0.0f;
+		toAimPoint.z = 0.0f;
 		
-		Vector3 directionToAvatar = fromShotorToAvatar.normalized;
+		Vector3 aimDir = toAimPoint.normalized;
 		
 		Vector3 dir = -transform.up;
-		float angle = (dir - directionToAvatar).magnitude;
+		float angle = (dir - aimDir).magnitude;
 		// Keeps turnSpeed / angle finite when the facing already matches the aim.
 		angle += 0.0000001f;
 		
@@ -189,7 +189,7 @@ public class BossCubeLaser : BossCube
 		
 		// Dividing by the remaining gap turns a fixed turn rate into a Slerp fraction; factors
 		// above 1 just snap to the target.
-		Vector3 correctDir = Vector3.Slerp (-transform.up, directionToAvatar, turnSpeed / angle);
+		Vector3 correctDir = Vector3.Slerp (-transform.up, aimDir, turnSpeed / angle);
 		
 		transform.rotation =
 			Quaternion.Euler (new Vector3 (0.0f, 0.0f, (Mathf.Atan2 (correctDir.y, correctDir.x) + 0.5f * Mathf.PI) * Mathf.Rad2Deg));
