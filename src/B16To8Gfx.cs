@@ -105,10 +105,10 @@ public class B16To8Gfx : BossGfx  {
 	/// reaches spreadDistance; the last step can overshoot by up to one frame's movement.
 	/// </summary>
 	void SpreadState () {
-		float d = spreadSpeed*Time.deltaTime;
-		leftChild.transform.position += Vector3.left*d;
-		rightChild.transform.position += Vector3.right*d;
-		currentSpreadDistance += d;
+		float step = spreadSpeed*Time.deltaTime;
+		leftChild.transform.position += Vector3.left*step;
+		rightChild.transform.position += Vector3.right*step;
+		currentSpreadDistance += step;
 		if (currentSpreadDistance >= spreadDistance) {
 			// Clearing the state first means Update stops calling it after Finish.
 			myState = null;

@@ -26,11 +26,11 @@ public abstract class BossGfx : MonoBehaviour
 		}
 	}
 	
-	public void EnableGfx(bool b)
+	public void EnableGfx(bool enable)
 	{
 		// Toggles only direct children; the object holding this component stays active.
 		for (int i = 0; i < gameObject.transform.GetChildCount(); ++i) {
-			transform.GetChild(i).gameObject.SetActive(b);
+			transform.GetChild(i).gameObject.SetActive(enable);
 		}
 	}
 }
