@@ -22,7 +22,7 @@ public class BossCube4CollisionHelper : MonoBehaviour, IWeaponLaserReceiver
 		}
 		
 		// On respawn the helper parks at its start and stops following until another cube evolves.
-		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRepawned;
+		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawned;
 		
 		startPosition = transform.position;
 	}
@@ -40,7 +40,7 @@ public class BossCube4CollisionHelper : MonoBehaviour, IWeaponLaserReceiver
 		cubeToTrack = cube;
 	}
 	
-	void OnRepawned()
+	void OnRespawned()
 	{
 		transform.position = startPosition;
 		isActive = false;

@@ -19,7 +19,7 @@ public class BossRotatersCollection: MonoBehaviour {
     
     void Start() {
         activateLasersBeat.onBeat += OnActivateLasers;
-        deactivateLasersBeat.onBeat += OnDectivateLasers;
+        deactivateLasersBeat.onBeat += OnDeactivateLasers;
         foreach (BossRotater r in bossRotaters1) {
             // Only the first wave is subscribed to hits; bossRotaters2 is not.
             r.bossHit += OnBossHit;
@@ -43,7 +43,7 @@ public class BossRotatersCollection: MonoBehaviour {
         }
     }
     
-    void OnDectivateLasers () {
+    void OnDeactivateLasers () {
         if (!isActive) return;
         foreach (BossRotater r in bossRotaters1) {
             r.DeactivateLaser();
