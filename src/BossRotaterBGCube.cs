@@ -25,7 +25,7 @@ public class BossRotaterBGCube: MonoBehaviour {
         
     }
 
-    public void SetSpawnCubesState (float delay, float rotationTime, float rotationAmount, float targetScale, Color c, Color killC) {
+    public void SetSpawnCubesState (float delay, float rotationTime, float rotationAmount, float targetScale, Color color, Color killColor) {
         this.delay = delay;
         this.rotationTime = rotationTime;
         this.rotationAmount = rotationAmount;
@@ -33,8 +33,8 @@ public class BossRotaterBGCube: MonoBehaviour {
         myState = SpawnCubesState;
         stateTimer = 0;
         transform.rotation = Quaternion.identity;
-        GetComponent<Renderer>().material.color = c;
-        GetComponent<Renderer>().material.SetColor("_DeathColor", killC);
+        GetComponent<Renderer>().material.color = color;
+        GetComponent<Renderer>().material.SetColor("_DeathColor", killColor);
         // Overrides the rotationAmount argument: spawning always turns 180 degrees.
         this.rotationAmount = 180;
         isSpawned = true;
@@ -107,14 +107,14 @@ public class BossRotaterBGCube: MonoBehaviour {
     void InitialRotationState () {
         if (stateTimer > delay) {
             float p = Mathf.InverseLerp(delay, delay+rotationTime, stateTimer);
-            float p2 = 1f;
+            float fadeIn = 1f;
             if (finalRotationActive) {
                 // Fade-in only applies to a final rotation, and only takes effect when the
                 // animation curve is used.
-                p2 = theEndFadeInCurve.Evaluate(p);
+                fadeIn = theEndFadeInCurve.Evaluate(p);
             }
             if (useAnimationCurve) {
-                p = rotationCurve.Evaluate(p)*p2;
+                p = rotationCurve.Evaluate(p)*fadeIn;
             }
             Vector3 eulers = transform.localRotation.eulerAngles;
             eulers.z = p * rotationAmount + finalRotationStartRot;
