@@ -72,8 +72,8 @@ public class BossRotatorAudio: MonoBehaviour {
         pattern.part2DoneEvent += Part2Done;
         pattern.part3DoneEvent += Part3Done;
         muteAllAttackBeat.onBeat += OnMuteAllAttackBeat;
-        foreach (DirectionCubeAttack d in directionCubes) {
-            d.attack += OnCubeAttack;
+        foreach (DirectionCubeAttack cube in directionCubes) {
+            cube.attack += OnCubeAttack;
         }
         pattern.attack += OnCubesSpawn;
         initialCube.spawn += OnInitialSpawn;
@@ -113,23 +113,23 @@ public class BossRotatorAudio: MonoBehaviour {
     }
 
     void OnCubesSpawn () {
-        int i = pattern.GetBossProgressIndex() - 1;
-        i = Mathf.Max(i, 0);
-        chords[i].Stop();
-        chords[i].Play();
+        int chordIndex = pattern.GetBossProgressIndex() - 1;
+        chordIndex = Mathf.Max(chordIndex, 0);
+        chords[chordIndex].Stop();
+        chords[chordIndex].Play();
     }
     
     void OnCubeAttack (DirectionCubeAttack cube) {
         // Retreat chords stay silent after the final part.
         if (part3IsDone) return;
-        int i = pattern.GetBossProgressIndex() - 1;
-        i = Mathf.Max(i, 0);
-        retreatChords[i].Stop();
-        retreatChords[i].Play();
-        if (i == 8) {
-            retreatChords[i].GetComponent<AudioSource>().volume = retreatStartVolume * 0.4f;
+        int chordIndex = pattern.GetBossProgressIndex() - 1;
+        chordIndex = Mathf.Max(chordIndex, 0);
+        retreatChords[chordIndex].Stop();
+        retreatChords[chordIndex].Play();
+        if (chordIndex == 8) {
+            retreatChords[chordIndex].GetComponent<AudioSource>().volume = retreatStartVolume * 0.4f;
         }else {
-            retreatChords[i].GetComponent<AudioSource>().volume = retreatStartVolume;
+            retreatChords[chordIndex].GetComponent<AudioSource>().volume = retreatStartVolume;
         }
     }
 
