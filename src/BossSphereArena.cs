@@ -233,7 +233,7 @@ public class BossSphereArena : MonoBehaviour
 
         foreach (var item in blocks)
         {
-            BossRotaterBGCube c = item.GetComponent<BossRotaterBGCube>();
+            BossRotaterBGCube bgCube = item.GetComponent<BossRotaterBGCube>();
             int index = count;
 
             // Wraps the index by repeated subtraction; with an empty materials list this loop
@@ -244,8 +244,8 @@ public class BossSphereArena : MonoBehaviour
             }
 
             Color col = materials[index].color;
-            Color col2 = materials[index].GetColor("_Color3");
-            c.SetSpawnCubesState(2.6f + count * 0.1f, 1.7f, -180,offset, col, col2);
+            Color deathColor = materials[index].GetColor("_Color3");
+            bgCube.SetSpawnCubesState(2.6f + count * 0.1f, 1.7f, -180,offset, col, deathColor);
 
             offset = Mathf.Max(0,offset - 3);
             count++;
@@ -284,7 +284,7 @@ public class BossSphereArena : MonoBehaviour
 
         foreach (var item in blocks)
         {
-            BossRotaterBGCube c = item.GetComponent<BossRotaterBGCube>();
+            BossRotaterBGCube bgCube = item.GetComponent<BossRotaterBGCube>();
             // Shifting every block by the shared colorBlinkIndex moves the whole colour pattern
             // one step per beat.
             int index = count + colorBlinkIndex;
@@ -296,9 +296,9 @@ public class BossSphereArena : MonoBehaviour
             }
 
             Color col = materials[index].color;
-            Color col2 = materials[index].GetColor("_Color3");
-            c.GetComponent<Renderer>().material.color = col;
-            c.GetComponent<Renderer>().material.SetColor("_DeathColor",col2);
+            Color deathColor = materials[index].GetColor("_Color3");
+            bgCube.GetComponent<Renderer>().material.color = col;
+            bgCube.GetComponent<Renderer>().material.SetColor("_DeathColor",deathColor);
 
             count++;
         }
@@ -406,9 +406,9 @@ public class BossSphereArena : MonoBehaviour
 
         foreach (var item in bgBlocks3)
         {
-            Vector3 v = item.transform.localRotation.eulerAngles;
-            v.z = 90;
-            item.transform.localRotation = Quaternion.Euler(v);
+            Vector3 eulers = item.transform.localRotation.eulerAngles;
+            eulers.z = 90;
+            item.transform.localRotation = Quaternion.Euler(eulers);
         }
 
         int count = 0;
@@ -420,28 +420,28 @@ public class BossSphereArena : MonoBehaviour
             
            
 
-            Transform t = bgBlocks3[i];
+            Transform block = bgBlocks3[i];
             // Duplicate cube ahead
-            GameObject go = GameObject.Instantiate(t.gameObject,t.position + t.right*t.localScale.x*0.501f,t.rotation) as GameObject;
+            GameObject rightCopy = GameObject.Instantiate(block.gameObject,block.position + block.right*block.localScale.x*0.501f,block.rotation) as GameObject;
 
             // Duplicate to back (mirror version)
-            GameObject go2 = GameObject.Instantiate(t.gameObject, t.position - t.right*t.localScale.x*0.501f, t.rotation) as GameObject;
+            GameObject leftCopy = GameObject.Instantiate(block.gameObject, block.position - block.right*block.localScale.x*0.501f, block.rotation) as GameObject;
 
-            go.transform.parent = t;
+            rightCopy.transform.parent = block;
             // Zero X scale keeps the copy hidden until the block's own animation widens it.
-            go.transform.localScale = new Vector3(0, 1, 1);
+            rightCopy.transform.localScale = new Vector3(0, 1, 1);
 
-            go.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
+            rightCopy.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
           
-            go.GetComponent<Renderer>().material.color = bgBlocks3[i-1].GetComponent<Renderer>().material.color;
+            rightCopy.GetComponent<Renderer>().material.color = bgBlocks3[i-1].GetComponent<Renderer>().material.color;
 
-            go.name = "RIGHT " + i;
+            rightCopy.name = "RIGHT " + i;
 
-            go2.transform.parent = t;
-            go2.transform.localScale = new Vector3(0, 1, 1);
-            go2.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
-            go2.GetComponent<Renderer>().material.color = bgBlocks3[i - 1].GetComponent<Renderer>().material.color;
-            go2.name = "LEFT : " + i;
+            leftCopy.transform.parent = block;
+            leftCopy.transform.localScale = new Vector3(0, 1, 1);
+            leftCopy.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
+            leftCopy.GetComponent<Renderer>().material.color = bgBlocks3[i - 1].GetComponent<Renderer>().material.color;
+            leftCopy.name = "LEFT : " + i;
 
             count++;
             flip = !flip;
@@ -502,12 +502,11 @@ public class BossSphereArena : MonoBehaviour
         endRotationTimer += Time.deltaTime;
         // At 0.09 per second the curve reaches 1 about 11 s after the timer passes zero.
         float t = EndRotationCurve.Evaluate(endRotationTimer * 0.09f);
-        Vector3 v = bgBlocks3Parent.transform.localRotation.eulerAngles;
-        v.x = t * 90;
-        bgBlocks3Parent.transform.localRotation = Quaternion.Euler(v);
+        Vector3 eulers = bgBlocks3Parent.transform.localRotation.eulerAngles;
+        eulers.x = t * 90;
+        bgBlocks3Parent.transform.localRotation = Quaternion.Euler(eulers);
 
-        Vector3 scl = Vector3.Lerp(new Vector3(1, 1, 0.2f), Vector3.one, t);
-        endCylinderRotater.localScale = scl;
+        endCylinderRotater.localScale = Vector3.Lerp(new Vector3(1, 1, 0.2f), Vector3.one, t);
 
         // Order of events on the timer: end camera at 32.5 s, progress saved after 36.5 s, menu
         // after 38 s.
