@@ -26,10 +26,10 @@ public class CoreLaserBeam : MonoBehaviour
 
         float t = beamAnimationCurve.Evaluate(timer); 
 
-        Vector3 v = startScale;
-        v.x = t * startScale.x;
+        Vector3 scale = startScale;
+        scale.x = t * startScale.x;
 
-        transform.localScale = v;
+        transform.localScale = scale;
 	}
 
     public void Shoot(Vector3 dir)
