@@ -147,9 +147,7 @@ public class DirectionCubeAttack : DirectionCube
             transform.localRotation = Quaternion.Euler(0, 0, -180);
         }
 
-        Vector3 v = Vector3.zero;
-
-        gfx.transform.localRotation = Quaternion.Euler(v);
+        gfx.transform.localRotation = Quaternion.Euler(Vector3.zero);
  
         if (startFlipSign < 0)
         {
@@ -175,9 +173,7 @@ public class DirectionCubeAttack : DirectionCube
         stateTimer += Time.deltaTime;
 
         // Reaches the spawn position after 0.5 s and then stays there.
-        Vector3 v = Vector3.Lerp(startPos, spawnPos, stateTimer * 2);
-
-        transform.localPosition = v;
+        transform.localPosition = Vector3.Lerp(startPos, spawnPos, stateTimer * 2);
     }
 
     void OnAttackBeat()

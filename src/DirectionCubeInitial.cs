@@ -154,9 +154,7 @@ public class DirectionCubeInitial : DirectionCube
         stateTimer += Time.deltaTime;
 
         // Takes 1/enterSceneSpeed seconds to arrive, so a speed of 2 arrives in 0.5 s.
-        Vector3 v = Vector3.Lerp(startPos, spawnPos, stateTimer * enterSceneSpeed);
-
-        transform.localPosition = v;
+        transform.localPosition = Vector3.Lerp(startPos, spawnPos, stateTimer * enterSceneSpeed);
     }
 	// Update is called once per frame
 	void Update ()

@@ -100,8 +100,7 @@ public class DirectionCubeReflector : DirectionCube {
     // Doubling the timer makes the entry take 0.5 seconds; Lerp clamps t, so the cube then stays
     // at spawnPos.
     float t = stateTimer * 2f;
-    Vector3 p = Vector3.Lerp(startPos, spawnPos, t);
-    transform.position = p;
+    transform.position = Vector3.Lerp(startPos, spawnPos, t);
   }
 
   private void Attack() {
@@ -117,8 +116,7 @@ public class DirectionCubeReflector : DirectionCube {
     float timeInterp = Mathf.InverseLerp(0f, 1f, stateTimer * 3f);
     // Stops 1.5 units short of the centre on the side it came from.
     Vector3 curTargetPos = arenaCenter.position - attackDir * 1.5f;
-    Vector3 p = Vector3.Lerp(startAttackPos, curTargetPos, timeInterp);
-    transform.position = p;
+    transform.position = Vector3.Lerp(startAttackPos, curTargetPos, timeInterp);
     if (timeInterp >= 1f) {
       if (attacked != null) {
         attacked(this);
