@@ -416,8 +416,8 @@ public class DirectionCubePattern : MonoBehaviour {
         previousAttackIndex -= dirIndexList.Count;
       }
       // special handle for phase 2
-      int numItToDec = Mathf.RoundToInt(GetNextRotationSign() * (GetRotationDegrees() / 90f));
-      previousAttackIndex -= numItToDec;
+      int indexShift = Mathf.RoundToInt(GetNextRotationSign() * (GetRotationDegrees() / 90f));
+      previousAttackIndex -= indexShift;
       if (previousAttackIndex >= dirIndexList.Count) {
         previousAttackIndex -= dirIndexList.Count;
       } else if (previousAttackIndex < 0) {
@@ -557,10 +557,10 @@ public class DirectionCubePattern : MonoBehaviour {
       return;
     }
     // add target rotation
-    Vector3 e = startRotation.eulerAngles;
+    Vector3 eulers = startRotation.eulerAngles;
     // Only the z angle is offset, so the rotation stays in the arena plane.
-    e.z += bgCubeRotTarget.GetComponent<BossRotaterBGCube>().GetCurrentRot();
-    transform.localRotation = Quaternion.Euler(e);
+    eulers.z += bgCubeRotTarget.GetComponent<BossRotaterBGCube>().GetCurrentRot();
+    transform.localRotation = Quaternion.Euler(eulers);
   }
 
   void Update () {
