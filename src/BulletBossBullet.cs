@@ -45,10 +45,9 @@ public class BulletBossBullet : MonoBehaviour {
             return;
         }
 
-        float checkY = myTransform.position.y;
         // Raises bulletRemoved so owners stop tracking the bullet, then sends it back to its start
         // position.
-        if (checkY > removeBulletY) {
+        if (myTransform.position.y > removeBulletY) {
             SelfDestroy();
             return;
         }
