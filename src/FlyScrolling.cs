@@ -132,15 +132,15 @@ public class FlyScrolling : MonoBehaviour
 		{
 			for(int i = 0; i < scrollingBlocks.Count; i++)
 			{
-				Transform b = scrollingBlocks[i];
+				Transform block = scrollingBlocks[i];
 
-				b.localPosition += Vector3.down * scrollSpeed * Time.deltaTime * scrollSpeedScale;
+				block.localPosition += Vector3.down * scrollSpeed * Time.deltaTime * scrollSpeedScale;
 
 				// A block that drops below the lowest start height jumps up by the full column
 				// height, so the column loops forever.
-				if(b.localPosition.y < minY)
+				if(block.localPosition.y < minY)
 				{
-					b.localPosition += Vector3.up * heightDiff;
+					block.localPosition += Vector3.up * heightDiff;
 				}
 			}
 		}
@@ -149,23 +149,23 @@ public class FlyScrolling : MonoBehaviour
 		{
 			for (int i = 0; i < masterMaterials.Count; i++)
 			{
-				Material m = masterMaterials[i];
+				Material masterMaterial = masterMaterials[i];
 
 				for(int j = 0; j < connectedMaterials[i].Count; j++)
 				{
-					Material m2 = connectedMaterials[i][j];
+					Material connectedMaterial = connectedMaterials[i][j];
 
 					// Copying from the master material keeps each per-block copy in step with the
 					// colour sphere, since the copies no longer share it.
-					m2.SetColor("_Color", m.GetColor("_Color"));
-					m2.SetColor("_Color2", m.GetColor("_Color2"));
+					connectedMaterial.SetColor("_Color", masterMaterial.GetColor("_Color"));
+					connectedMaterial.SetColor("_Color2", masterMaterial.GetColor("_Color2"));
 
-					m2.SetVector("_Center", m.GetVector("_Center"));
-					m2.SetFloat("_Radius", m.GetFloat("_Radius"));
-					m2.SetFloat("_Death", m.GetFloat("_Death"));
+					connectedMaterial.SetVector("_Center", masterMaterial.GetVector("_Center"));
+					connectedMaterial.SetFloat("_Radius", masterMaterial.GetFloat("_Radius"));
+					connectedMaterial.SetFloat("_Death", masterMaterial.GetFloat("_Death"));
 
-					m2.SetVector("_Center", m.GetVector("_Center"));
-					m2.SetFloat("_Radius", m.GetFloat("_Radius"));
+					connectedMaterial.SetVector("_Center", masterMaterial.GetVector("_Center"));
+					connectedMaterial.SetFloat("_Radius", masterMaterial.GetFloat("_Radius"));
 				}
 			}
 
@@ -182,16 +182,16 @@ public class FlyScrolling : MonoBehaviour
 				// One block per frame flips _Color3 between black and white, cycling through the
 				// blocks in order.
 				Renderer r = scrollingBlocks[swapColorIndex].GetComponent<Renderer>();
-				Color isEnabled = r.sharedMaterial.GetColor("_Color3");
-				if (isEnabled.r > 0.9f)
+				Color swapColor = r.sharedMaterial.GetColor("_Color3");
+				if (swapColor.r > 0.9f)
 				{
-					isEnabled = Color.black;
+					swapColor = Color.black;
 				}
 				else
 				{
-					isEnabled = Color.white;
+					swapColor = Color.white;
 				}
-				r.sharedMaterial.SetColor("_Color3", isEnabled);
+				r.sharedMaterial.SetColor("_Color3", swapColor);
 
 				swapColorIndex++;
 				if(swapColorIndex == scrollingBlocks.Count)
