@@ -366,18 +366,18 @@ public class GravityBossArena : MonoBehaviour {
 		if (roomRotTimer > 0.9f) {
 			boss.ResumeBossMovement();
 		}
-		float timer = 0f;
+		float squash = 0f;
 		// The squash timer rises from 0 to 1 over 0.4 s, then falls back to 0 (for rotation 2,
 		// from 1.41 to 1.87; otherwise from 1.55 to 2.12).
 		if (roomRotTimer < 0.4f) {
-			timer = Mathf.InverseLerp (0f, 0.4f, roomRotTimer);
+			squash = Mathf.InverseLerp (0f, 0.4f, roomRotTimer);
 		} else {
 			if(progressIndex == 4)
-			timer = Mathf.InverseLerp (1.87f, 1.41f, roomRotTimer);
+			squash = Mathf.InverseLerp (1.87f, 1.41f, roomRotTimer);
 			else
-			timer = Mathf.InverseLerp (2.12f, 1.55f, roomRotTimer);
+			squash = Mathf.InverseLerp (2.12f, 1.55f, roomRotTimer);
 		}
-		timer = rotCurve.Evaluate (timer);
+		squash = rotCurve.Evaluate (squash);
 
 		float timer_cubeRot = 0f;
 
@@ -411,12 +411,12 @@ public class GravityBossArena : MonoBehaviour {
 		// After 0.9 s, x holds near half width while y relaxes from 1.75 to 1.
 		if (progressIndex != 2) {
 			if (roomRotTimer < 0.9f) {
-				roomRotater.localScale = new Vector3 (Mathf.Lerp (1f, 0.51f, timer), 1f, 1f);
+				roomRotater.localScale = new Vector3 (Mathf.Lerp (1f, 0.51f, squash), 1f, 1f);
 			} else {
-				roomRotater.localScale = new Vector3 (0.51075f, Mathf.Lerp (1.75f, 1f, timer), 1f);
+				roomRotater.localScale = new Vector3 (0.51075f, Mathf.Lerp (1.75f, 1f, squash), 1f);
 			}
 		} else {
-			roomRotater.localScale = new Vector3 (Mathf.Lerp (1f, 0.51f, timer), 1f, 1f);
+			roomRotater.localScale = new Vector3 (Mathf.Lerp (1f, 0.51f, squash), 1f, 1f);
 		}
 		timer_cubeRot = rotCurve.Evaluate (roomRotTimer);
 		if (progressIndex == 2) {
@@ -456,7 +456,7 @@ public class GravityBossArena : MonoBehaviour {
 
 				// When the squash has ended and at least 1 s has passed, the room snaps upright
 				// and the phase's final pieces are applied.
-				if (timer <= 0f && roomRotTimer > 1f) {
+				if (squash <= 0f && roomRotTimer > 1f) {
 
 					roomRotater.rotation = Quaternion.identity;
 
@@ -491,16 +491,16 @@ public class GravityBossArena : MonoBehaviour {
 		if (roomRotTimer >= 0.4f && progressIndex == 2) {
 			// Outlines thicken to 1.2 as the squash ends and stay anchored to their target
 			// transforms; outline3 widens from 6.5 to 12 as the squash returns.
-			outline3.transform.localScale = new Vector3 (Mathf.Lerp (12f, 6.5f, 1f - timer), Mathf.Lerp (1f, 1.2f, 1f - timer), 10f);
+			outline3.transform.localScale = new Vector3 (Mathf.Lerp (12f, 6.5f, 1f - squash), Mathf.Lerp (1f, 1.2f, 1f - squash), 10f);
 			outline3.transform.position = targetOutline3.position + Vector3.up * outline3.transform.localScale.y * 0.5f;
 
-			outline1.transform.localScale = new Vector3 (6.5f, Mathf.Lerp (1f, 1.2f, 1f - timer), 10f);
+			outline1.transform.localScale = new Vector3 (6.5f, Mathf.Lerp (1f, 1.2f, 1f - squash), 10f);
 			Vector3 pos1 = targetOutline1.position;
 			pos1.x += 3.25f;
 			pos1.y -= 0.5f + (outline1.transform.localScale.y - 1f) * 0.5f;
 			outline1.transform.position = pos1;
 
-			outline2.transform.localScale = new Vector3 (6.5f, Mathf.Lerp (1f, 1.2f, 1f - timer), 10f);
+			outline2.transform.localScale = new Vector3 (6.5f, Mathf.Lerp (1f, 1.2f, 1f - squash), 10f);
 			Vector3 pos2 = targetOutline2.position;
 			pos2.x -= 3.25f;
 			pos2.y -= 0.5f + (outline2.transform.localScale.y - 1f) * 0.5f;
