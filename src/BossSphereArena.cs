@@ -73,7 +73,7 @@ public class BossSphereArena : MonoBehaviour
     float cylinderColorChangeTimer;
 
     bool startEndRotation;
-    int count;
+    int finalRotationBeatCount;
 
     bool endRotationActive;
     /// <summary>
@@ -386,10 +386,10 @@ public class BossSphereArena : MonoBehaviour
     {
         if (startEndRotation)
         {
-            count++;
+            finalRotationBeatCount++;
 
             // The final rotation begins on the second beat after part 3 ends.
-            if (count == 2)
+            if (finalRotationBeatCount == 2)
             {
                 startEndRotation = false;
 
