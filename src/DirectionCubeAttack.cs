@@ -215,8 +215,8 @@ public class DirectionCubeAttack : DirectionCube
             }
             // The hit check runs only once, at 2 s, and kills only within 1 unit (squared distance
             // below 1).
-            float dist = (transform.position - Globals.player.transform.position).sqrMagnitude;
-            if (dist < 1)
+            float sqrDist = (transform.position - Globals.player.transform.position).sqrMagnitude;
+            if (sqrDist < 1)
             {
                 if (!Globals.player.GetComponent<MyCharacterController>().IsDead())
                 { 
