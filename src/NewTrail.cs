@@ -59,30 +59,30 @@ public class NewTrail : MonoBehaviour
             // Renderers share these copies, one per alpha step, through sharedMaterial.
             Material material = new Material(this.trailProjectMaterial);
             Color color = material.color;
-            color.a = (float)i;
+            color.a = i;
             material.color = color;
             this.sharedMaterials.Add(material);
         }
-        for (int j = 0; j < 50; j++)
+        for (int j = 0; j < historySize; j++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.circleTemplate);
-            gameObject.transform.parent = base.transform;
-            gameObject.GetComponent<Renderer>().enabled = false;
-            this.circles.Add(gameObject.GetComponent<Renderer>());
+            GameObject circle = UnityEngine.Object.Instantiate<GameObject>(this.circleTemplate);
+            circle.transform.parent = base.transform;
+            circle.GetComponent<Renderer>().enabled = false;
+            this.circles.Add(circle.GetComponent<Renderer>());
         }
-        for (int k = 0; k < 50; k++)
+        for (int k = 0; k < historySize; k++)
         {
-            GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.squareTemplate);
-            gameObject2.transform.parent = base.transform;
-            gameObject2.GetComponent<Renderer>().enabled = false;
-            this.squares.Add(gameObject2.GetComponent<Renderer>());
+            GameObject square = UnityEngine.Object.Instantiate<GameObject>(this.squareTemplate);
+            square.transform.parent = base.transform;
+            square.GetComponent<Renderer>().enabled = false;
+            this.squares.Add(square.GetComponent<Renderer>());
         }
-        for (int l = 0; l < 50; l++)
+        for (int l = 0; l < historySize; l++)
         {
-            GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(this.triangleTemplate);
-            gameObject3.transform.parent = base.transform;
-            gameObject3.GetComponent<Renderer>().enabled = false;
-            this.triangles.Add(gameObject3.GetComponent<Renderer>());
+            GameObject triangle = UnityEngine.Object.Instantiate<GameObject>(this.triangleTemplate);
+            triangle.transform.parent = base.transform;
+            triangle.GetComponent<Renderer>().enabled = false;
+            this.triangles.Add(triangle.GetComponent<Renderer>());
         }
         this.shapeUsedIndex[0] = 0;
         this.shapeUsedIndex[1] = 0;
@@ -91,36 +91,36 @@ public class NewTrail : MonoBehaviour
 
     private void UpdateHistory()
     {
-        Vector3 vector = this.player.transform.position;
+        Vector3 position = this.player.transform.position;
         if (this.player.IsForceMoveActive())
         {
-            vector.z = this.visualPlayer.transform.position.z;
+            position.z = this.visualPlayer.transform.position.z;
         }
         if (this.followTargetTest)
         {
-            vector = this.followTargetTest.position;
+            position = this.followTargetTest.position;
         }
         float speed = 0f;
         if (!this.player.IsDead())
         {
-            Vector2 b = Vector2.zero;
+            Vector2 baseVelocity = Vector2.zero;
             if (this.visualPlayer.GetFlyScrollingSpeed() > 0f)
             {
                 speed = this.visualPlayer.GetFlyScrollingSpeed();
             }
             else
             {
-                speed = (this.player.GetVelocity() - b).magnitude;
+                speed = (this.player.GetVelocity() - baseVelocity).magnitude;
             }
         }
-        this.history.UpdateHistory(this.visualPlayer.GetCurrentShape(), vector, this.rotationPivot.localRotation.eulerAngles.z, speed, Time.deltaTime);
+        this.history.UpdateHistory(this.visualPlayer.GetCurrentShape(), position, this.rotationPivot.localRotation.eulerAngles.z, speed, Time.deltaTime);
         if (this.visualPlayer.GetFlyScrollingSpeed() > 0f)
         {
             this.scrollModeCount++;
-            float num = Mathf.Abs(this.history.GetPos(0).y - this.history.GetPos(1).y);
+            float scrollStep = Mathf.Abs(this.history.GetPos(0).y - this.history.GetPos(1).y);
             if (this.visualPlayer.GetFlyScrollingSpeed() > 0f)
             {
-                num = 0f;
+                scrollStep = 0f;
             }
             // While flying, older entries are shifted down by the scroll distance so the trail
             // moves with the level.
@@ -128,7 +128,7 @@ public class NewTrail : MonoBehaviour
             {
                 if (i < this.scrollModeCount)
                 {
-                    this.history.AddToPos(i, Vector3.down * num);
+                    this.history.AddToPos(i, Vector3.down * scrollStep);
                 }
                 this.history.AddToPos(i, Vector3.down * Time.deltaTime * this.visualPlayer.GetFlyScrollingSpeed() * 1f);
             }
@@ -155,10 +155,10 @@ public class NewTrail : MonoBehaviour
         for (int i = 0; i < this.sharedMaterials.Count; i++)
         {
             Color color = this.visualPlayer.GetColor();
-            color.a = (float)i / 255f;
+            color.a = i / 255f;
             this.sharedMaterials[i].color = color;
         }
-        float num = 0f;
+        float sampleTime = 0f;
         for (int j = 0; j < 3; j++)
         {
             List<Renderer> shapeList = this.GetShapeList(j);
@@ -176,53 +176,53 @@ public class NewTrail : MonoBehaviour
         this.shapeUsedIndex[0] = 0;
         this.shapeUsedIndex[1] = 0;
         this.shapeUsedIndex[2] = 0;
-        float num3 = 1f;
+        float alphaScale = 1f;
         if (Globals.colorChangeSystem.GetPreviousColorSphere())
         {
-            num3 = Globals.colorChangeSystem.GetPreviousColorSphere().trailAlphaScale;
+            alphaScale = Globals.colorChangeSystem.GetPreviousColorSphere().trailAlphaScale;
         }
         // The tail spans 0.25 s of history at speeds up to 8, shrinking linearly to 0.125 s at 12
         // and above; at speed 10 it is 0.25 * (1 - 0.5 * 0.5) = 0.1875 s.
-        while (num < 0.25f * (1f - 0.5f * Mathf.InverseLerp(8f, 12f, this.history.GetSpeed(0))))
+        while (sampleTime < tailTime * (1f - 0.5f * Mathf.InverseLerp(8f, 12f, this.history.GetSpeed(0))))
         {
-            float num5 = num;
-            int num6 = -1;
-            // Walk back through recorded frame durations until the target time is used up; num6
+            float remaining = sampleTime;
+            int frame = -1;
+            // Walk back through recorded frame durations until the target time is used up; frame
             // ends on the frame containing that moment and stays at least 0.
-            while (num5 >= 0f)
+            while (remaining >= 0f)
             {
-                num6++;
-                num5 -= this.history.GetDeltaTime(num6);
+                frame++;
+                remaining -= this.history.GetDeltaTime(frame);
             }
-            int num7 = num6;
-            int num8 = num6 + 1;
-            // Blend weight between frame num7 and the older frame num8, taken from how far into
-            // frame num7 the target time falls.
-            float num9 = 1f - Mathf.Abs(num5) / this.history.GetDeltaTime(num7);
-            if (num7 < 0)
+            int newerFrame = frame;
+            int olderFrame = frame + 1;
+            // Blend weight between frame newerFrame and the older frame olderFrame, taken from how far into
+            // frame newerFrame the target time falls.
+            float blend = 1f - Mathf.Abs(remaining) / this.history.GetDeltaTime(newerFrame);
+            if (newerFrame < 0)
             {
-                num7 = 0;
+                newerFrame = 0;
             }
-            int playerShape = (int)this.history.GetShape(num7);
-            List<Renderer> shapeList2 = this.GetShapeList(playerShape);
-            Vector3 position = this.history.GetPos(num7) * (1f - num9) + this.history.GetPos(num8) * num9;
+            int playerShape = (int)this.history.GetShape(newerFrame);
+            List<Renderer> shapeList = this.GetShapeList(playerShape);
+            Vector3 position = this.history.GetPos(newerFrame) * (1f - blend) + this.history.GetPos(olderFrame) * blend;
             position.z = 5f;
-            shapeList2[this.shapeUsedIndex[playerShape]].transform.position = position;
-            float num10 = this.history.GetRot(num7) * (1f - num9) + this.history.GetRot(num8) * num9;
-            Vector3 euler = new Vector3(0f, 0f, num10);
-            shapeList2[this.shapeUsedIndex[playerShape]].transform.localRotation = Quaternion.Euler(euler);
+            shapeList[this.shapeUsedIndex[playerShape]].transform.position = position;
+            float rotation = this.history.GetRot(newerFrame) * (1f - blend) + this.history.GetRot(olderFrame) * blend;
+            Vector3 euler = new Vector3(0f, 0f, rotation);
+            shapeList[this.shapeUsedIndex[playerShape]].transform.localRotation = Quaternion.Euler(euler);
             // Lerp clamps speed to 0..1, so any speed of 1 or more gives full alpha and a dead
             // player, recorded at speed 0, leaves no visible trail.
-            float num11 = Mathf.Lerp(0f, 1f, this.history.GetSpeed(num7));
-            float a = this.alpha * (1f - num / 0.25f) * num3 * num11;
-            shapeList2[this.shapeUsedIndex[playerShape]].enabled = true;
-            shapeList2[this.shapeUsedIndex[playerShape]].sharedMaterial = this.GetMaterialFromAlpha(a);
+            float speedAlpha = Mathf.Lerp(0f, 1f, this.history.GetSpeed(newerFrame));
+            float sampleAlpha = this.alpha * (1f - sampleTime / tailTime) * alphaScale * speedAlpha;
+            shapeList[this.shapeUsedIndex[playerShape]].enabled = true;
+            shapeList[this.shapeUsedIndex[playerShape]].sharedMaterial = this.GetMaterialFromAlpha(sampleAlpha);
             this.shapeUsedIndex[playerShape]++;
-            float num12 = Mathf.InverseLerp(9f, 15f, this.history.GetSpeed(0));
-            num12 = 1f - 0.5f * num12;
+            float spacingScale = Mathf.InverseLerp(9f, 15f, this.history.GetSpeed(0));
+            spacingScale = 1f - 0.5f * spacingScale;
             // Samples start 0.007 s apart at the head and widen to 0.035 s at the tail, and are
             // packed up to twice as densely as speed goes from 9 to 15.
-            num += Mathf.Lerp(0.007f, 0.035f, num / 0.25f) * num12;
+            sampleTime += Mathf.Lerp(timeStep, timeStep2, sampleTime / tailTime) * spacingScale;
         }
     }
 
@@ -230,9 +230,9 @@ public class NewTrail : MonoBehaviour
     {
         // Alpha is quantised to whole 1/255 steps, and anything above 9/255 uses the last
         // material; the default 0.02 rounds to 5, giving alpha 5/255.
-        int num = Mathf.RoundToInt(a * 255f);
-        num = Mathf.Min(num, this.sharedMaterials.Count - 1);
-        return this.sharedMaterials[num];
+        int index = Mathf.RoundToInt(a * 255f);
+        index = Mathf.Min(index, this.sharedMaterials.Count - 1);
+        return this.sharedMaterials[index];
     }
 
     private void Update()
@@ -240,12 +240,12 @@ public class NewTrail : MonoBehaviour
         this.UpdateHistory();
         // A short history is filled by recording 50 extra samples at once, so the render walk has
         // earlier frames to step back through.
-        if (this.history.CurrentHistorySize() >= 50)
+        if (this.history.CurrentHistorySize() >= historySize)
         {
             this.RenderHistory();
             return;
         }
-        for (int i = 0; i < 50; i++)
+        for (int i = 0; i < historySize; i++)
         {
             this.UpdateHistory();
         }
