@@ -6,10 +6,10 @@ public class GlobalBeatFSMEvents : MonoBehaviour {
 	{
 		// Avoid passing 0.5f as argument, instead try to calculate this by "0.5f == ((float) index) / 2f"
 		bool isTwoBeatsSinceLevelStart = false;
-		float b = index * 0.5f;
-		// True on even indices: index 4 gives b = 2.0 with no fraction; index 3 gives 1.5. The
+		float halfIndex = index * 0.5f;
+		// True on even indices: index 4 gives halfIndex = 2.0 with no fraction; index 3 gives 1.5. The
 		// result is not used.
-		if (b - Mathf.FloorToInt(b) == 0f)
+		if (halfIndex - Mathf.FloorToInt(halfIndex) == 0f)
 			isTwoBeatsSinceLevelStart = true;
 	}
 	
