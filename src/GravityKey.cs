@@ -20,8 +20,8 @@ public class GravityKey : MonoBehaviour
 	void Start () {
 		key.keyCollectedEvent += OnKeyCollected;
 		GetComponent<BeatListener>().onBeat += OnBeat;
-		MyCharacterController mcc = Globals.player.GetComponent<MyCharacterController>();
-		mcc.Respawned += OnRespawned;
+		MyCharacterController character = Globals.player.GetComponent<MyCharacterController>();
+		character.Respawned += OnRespawned;
 	}
 	
 	void OnBeat () {
@@ -54,9 +54,9 @@ public class GravityKey : MonoBehaviour
 		
 		Vector3 keyPos = keyLeft.position;
 		
-		float f = Mathf.InverseLerp(keyLeft.position.x, keyRight.position.x, Globals.player.transform.position.x);
+		float playerFraction = Mathf.InverseLerp(keyLeft.position.x, keyRight.position.x, Globals.player.transform.position.x);
 		// Mirrored: a player at the left end puts the key at the right end.
-		keyPos.x = Mathf.Lerp(keyLeft.position.x, keyRight.position.x, 1.0f-f);
+		keyPos.x = Mathf.Lerp(keyLeft.position.x, keyRight.position.x, 1.0f-playerFraction);
 		
 		const float moveTime = 0.300f;
 		const float keyMoveY = 4.900f;
