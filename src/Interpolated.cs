@@ -18,8 +18,7 @@ public class Interpolated<T>
         // The fraction of the current fixed step that has elapsed. For example, fixedDeltaTime
         // 0.02 with Time.time 0.01 past fixedTime gives 0.5.
         float interpolationFactor = (Time.time - Time.fixedTime) / Time.fixedDeltaTime;
-        var result = lerpFunc(previous, Current, interpolationFactor);
-        return result;
+        return lerpFunc(previous, Current, interpolationFactor);
     }
 
     /// <summary>
