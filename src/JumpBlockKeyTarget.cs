@@ -14,8 +14,8 @@ public class JumpBlockKeyTarget : MonoBehaviour {
 	float timer;
 
 	void Start () {
-		BeatListener beat = GetComponent<BeatListener>();
-		beat.onBeat += OnBeat;
+		BeatListener beatListener = GetComponent<BeatListener>();
+		beatListener.onBeat += OnBeat;
 	}
 	
 	void OnBeat () {
@@ -32,10 +32,10 @@ public class JumpBlockKeyTarget : MonoBehaviour {
 		key.overridedMoveSpeed = Mathf.Lerp(upSpeed,downSpeed,t);
 
 		// Slows the sink over the last two units before targetDown.
-		float f = Mathf.InverseLerp(0.0f,2.0f,(transform.position-targetDown.position).magnitude);
+		float slowDown = Mathf.InverseLerp(0.0f,2.0f,(transform.position-targetDown.position).magnitude);
 
 		if(timer>0.25f)
-			transform.position = Vector3.MoveTowards(transform.position,targetDown.position,downSpeed*Time.deltaTime*f);
+			transform.position = Vector3.MoveTowards(transform.position,targetDown.position,downSpeed*Time.deltaTime*slowDown);
 
 		// Once the key is carried or used, clearing the override makes GateKey use its default
 		// speed of 4.
