@@ -28,10 +28,10 @@ public class KeyFleeBehaviour : MonoBehaviour {
 	void IdleState () {
 		Vector3 diff = Globals.player.transform.position - keyTarget.transform.position;
 
-		float d = diff.sqrMagnitude;
+		float sqrDistance = diff.sqrMagnitude;
 
 		// Starts or resumes fleeing when the player comes within startDistance.
-		if(d <= startDistance*startDistance) {
+		if(sqrDistance <= startDistance*startDistance) {
 			myState = FleeState;
 		}
 	}
@@ -39,14 +39,14 @@ public class KeyFleeBehaviour : MonoBehaviour {
 	void FleeState () {
 		Vector3 diff = path[pathIndex].position - keyTarget.transform.position;
 		
-		float d = diff.sqrMagnitude;
+		float sqrDistance = diff.sqrMagnitude;
 
 		float fleeSpeed = 7.0f;
 
 		keyTarget.transform.position = Vector3.MoveTowards(keyTarget.transform.position, path[pathIndex].position, fleeSpeed*Time.deltaTime);
 
 		// Counts a node as reached within 0.05 units, which is 0.0025 squared.
-		if(d <= 0.0025000002f) {
+		if(sqrDistance <= 0.0025000002f) {
 			pathIndex++;
 
 			if(pathIndex >= path.Count) {
