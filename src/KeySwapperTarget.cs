@@ -24,14 +24,14 @@ public class KeySwapperTarget : MonoBehaviour {
 		if(!isActive)
 			return;
 
-		Vector3 v = swapper1.transform.position;
-		v.z = 0f;
-		keyTarget.transform.position = v;
+		Vector3 startPos = swapper1.transform.position;
+		startPos.z = 0f;
+		keyTarget.transform.position = startPos;
 		swapper1Enabled = true;
 
 		// The key itself moves back only if no savepoint was reached and it was not used.
 		if(isActive == true && key.GetLatestSavepointActivated() == null && !key.IsKeyInUse()) {
-			key.transform.position = v;
+			key.transform.position = startPos;
 		}
 	}
 
