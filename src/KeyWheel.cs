@@ -48,8 +48,8 @@ public class KeyWheel : MonoBehaviour {
 		
 		keyStartPos = key.transform.position;
 		
-		MyCharacterController mcc = Globals.player.GetComponent<MyCharacterController>();
-		mcc.Respawned += OnRespawned;
+		MyCharacterController character = Globals.player.GetComponent<MyCharacterController>();
+		character.Respawned += OnRespawned;
 		
 		key.SetRotationActive(false);
 		
@@ -147,11 +147,11 @@ public class KeyWheel : MonoBehaviour {
 		
 		currentFrac+=add*1f;
 		
-		Vector3 v = transform.localRotation.eulerAngles;
+		Vector3 euler = transform.localRotation.eulerAngles;
 		
-		v.z = -currentFrac*360f;
+		euler.z = -currentFrac*360f;
 		
-		transform.localRotation = Quaternion.Euler(v);
+		transform.localRotation = Quaternion.Euler(euler);
 	}
 	
 	void UpdateKeyPos () {
