@@ -21,9 +21,9 @@ public class Killer : MonoBehaviour {
         noOfPlayerProbesInside = 0;
     }
 
-    public void SetKillerEnabled(bool b) 
+    public void SetKillerEnabled(bool enable) 
     {   
-        isEnabled = b;        
+        isEnabled = enable;        
     }
 	
 	void FixedUpdate () {
