@@ -22,9 +22,9 @@ public class LevelSpawnEffects : MonoBehaviour
     {
         player = Globals.player.GetComponent<MyCharacterController>();
         GetComponent<Renderer>().enabled = false;
-        Vector3 s = new Vector3(30, 30, 1);
-        whiteScreen.transform.localScale = s;
-        startLocalScale = s;
+        Vector3 startScale = new Vector3(30, 30, 1);
+        whiteScreen.transform.localScale = startScale;
+        startLocalScale = startScale;
     }
     
     void StartEffects()
