@@ -19,9 +19,9 @@ public class LevelsManager : MonoBehaviour {
     }
 
     // Sets the previousLevel, this is used when the level is reloaded after death for knowing which level to reload
-    public void SetPreviousLevel(string s)
+    public void SetPreviousLevel(string levelName)
     {
-        previousLevel = s;
+        previousLevel = levelName;
     }
 
     // Returns the previousLevel
@@ -42,8 +42,7 @@ public class LevelsManager : MonoBehaviour {
             DisablePreviousCheckPoint();
            
         }
-        Savepoint savepoint = savepoints[currentCheckPoint];
-        return savepoint; // Return the savepoint at ID [currentCheckPoint]
+        return savepoints[currentCheckPoint]; // Return the savepoint at ID [currentCheckPoint]
     }
 
     // This sets the correct id for the checkPoint we currently are at
@@ -130,10 +129,10 @@ public class LevelsManager : MonoBehaviour {
         int currentIndex = 0;
 
         // The first item in the list, is always the spawnPoint
-        SpawnPoint temSp = levelsFolder.GetComponentInChildren<SpawnPoint>();
+        SpawnPoint spawnPoint = levelsFolder.GetComponentInChildren<SpawnPoint>();
         // The spawn point always takes id 0, so checkpoint index 0 means the start of the scene.
-        savepoints.Add(temSp);
-        temSp.SetGlobalSavepointID(currentIndex);
+        savepoints.Add(spawnPoint);
+        spawnPoint.SetGlobalSavepointID(currentIndex);
         currentIndex++;
 
         // Now add all savepoints from the level to the savepoint list
