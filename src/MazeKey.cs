@@ -46,9 +46,9 @@ public class MazeKey : MonoBehaviour
         if (disableOutline)
             disableOutline.onBeat += OnDisableOutline;
 
-        foreach(var t in outlines)
+        foreach(var outline in outlines)
         {
-            t.gameObject.SetActive(false);
+            outline.gameObject.SetActive(false);
         }
     }
 	
@@ -78,16 +78,16 @@ public class MazeKey : MonoBehaviour
         if (deactiveThisTurn)
             return;
 
-        var r = blocks[index].GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < r.Length; i++)
+        var renderers = blocks[index].GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < renderers.Length; i++)
         {
-            r[i].enabled = true;
+            renderers[i].enabled = true;
         }
 
-        var c = blocks[index].GetComponentsInChildren<Collider>();
-        for (int i = 0; i < c.Length; i++)
+        var colliders = blocks[index].GetComponentsInChildren<Collider>();
+        for (int i = 0; i < colliders.Length; i++)
         {
-            c[i].isTrigger = false;
+            colliders[i].isTrigger = false;
         }
         
         // Remembered so the disable beat hides the block just shown, even though index has already
@@ -111,16 +111,16 @@ public class MazeKey : MonoBehaviour
         if (deactiveThisTurn)
             return;
 
-        var r = blocks[previousIndex].GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < r.Length; i++)
+        var renderers = blocks[previousIndex].GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < renderers.Length; i++)
         {
-            r[i].enabled = false;
+            renderers[i].enabled = false;
         }
 
-        var c = blocks[previousIndex].GetComponentsInChildren<Collider>();
-        for (int i = 0; i < c.Length; i++)
+        var colliders = blocks[previousIndex].GetComponentsInChildren<Collider>();
+        for (int i = 0; i < colliders.Length; i++)
         {
-            c[i].isTrigger = true;
+            colliders[i].isTrigger = true;
         }
     }
 
