@@ -97,9 +97,9 @@ public class MenuSystem : MonoBehaviour {
         colorSphere.GateRendererDown.material.SetColor("_ColorDown", colorDown.color);
 
         // Every ColorChange under the sphere gets the up material as its target.
-        foreach (ColorChange colorc in colorSphere.GetComponentsInChildren<ColorChange>())
+        foreach (ColorChange colorChange in colorSphere.GetComponentsInChildren<ColorChange>())
         {
-            colorc.targetColorMaterial = colorUp;
+            colorChange.targetColorMaterial = colorUp;
         }
     }
     
@@ -368,8 +368,8 @@ public class MenuSystem : MonoBehaviour {
         {
             // 1.122462 is the twelfth root of two squared, a two-semitone rise, so the ambient
             // tracks shift up a whole tone as isActive goes from 0 to 1.
-            ambientTrack1.pitch = Mathf.Lerp(1f, 1.122462f, (float)invertColorsEffect.isActive);
-            ambientTrack2.pitch = Mathf.Lerp(1f, 1.122462f, (float)invertColorsEffect.isActive);
+            ambientTrack1.pitch = Mathf.Lerp(1f, 1.122462f, invertColorsEffect.isActive);
+            ambientTrack2.pitch = Mathf.Lerp(1f, 1.122462f, invertColorsEffect.isActive);
         }
     }
 	
