@@ -173,11 +173,11 @@ public class OLDVisualPlayerSprites : VisualPlayer
         MyCharacterController controller = Globals.player.GetComponent<MyCharacterController>();
         foreach (Renderer r in currentSpriteState.GetComponentsInChildren<Renderer>())
         {
-			Vector2 p = r.GetComponent<Renderer>().material.mainTextureScale;
+			Vector2 textureScale = r.GetComponent<Renderer>().material.mainTextureScale;
 			// A negative x texture scale mirrors the sprite, and the sign is the opposite of the
 			// facing value.
-			p.x = controller.GetFacing() * -1;
-			r.GetComponent<Renderer>().material.mainTextureScale = p;
+			textureScale.x = controller.GetFacing() * -1;
+			r.GetComponent<Renderer>().material.mainTextureScale = textureScale;
         }
     }
     
