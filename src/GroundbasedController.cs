@@ -70,7 +70,7 @@ public abstract class GroundbasedController : MonoBehaviour
         bossLayer = LayerMask.NameToLayer("Boss");
 
         // Half the child edge collider's world height, read before its points are rewritten below.
-        height = ((Collider2D)transform.GetChild(0).GetComponent<EdgeCollider2D>()).bounds.extents.y;
+        height = transform.GetChild(0).GetComponent<EdgeCollider2D>().bounds.extents.y;
         layerMover = LayerMask.NameToLayer("Mover");
 
         edgeColl = transform.GetChild(0).GetComponent<EdgeCollider2D>();
@@ -210,7 +210,7 @@ public abstract class GroundbasedController : MonoBehaviour
     /// Phase 1 resolves floor and ceiling, phase 2 walls, phase 3 both; other values only kill,
     /// note swappers and test nothing else.
     /// </summary>
-    protected void CollectCollisions(int index)
+    protected void CollectCollisions(int phase)
     {
         int playerMask = 1 << playerLayer;
         int bossMask = 1 << bossLayer;
@@ -220,7 +220,7 @@ public abstract class GroundbasedController : MonoBehaviour
         float custLeftPadding  = 1;
         float custRightPadding = 1;
 
-        if (index == 1)
+        if (phase == 1)
         {
             // In phase 1 the box is slightly narrower and taller, so side walls are missed while
             // floor and ceiling just outside the box are still caught.
@@ -257,7 +257,7 @@ public abstract class GroundbasedController : MonoBehaviour
 
             if (dot > 0.5f)
             {
-                if ((index == 1) || (index == 3))
+                if ((phase == 1) || (phase == 3))
                 {
                     noOfGroundCollisions++;
                     ResolveUp(hits[i]);
@@ -278,7 +278,7 @@ public abstract class GroundbasedController : MonoBehaviour
                     }
                 }
             }
-            if ((index == 1) || (index == 3))
+            if ((phase == 1) || (phase == 3))
             {
                 // A normal within about 75 degrees of straight down counts as ceiling. Slopes
                 // between 60 and 75 degrees count as both ground and wall.
@@ -294,13 +294,13 @@ public abstract class GroundbasedController : MonoBehaviour
             // A right-facing normal means a wall on the left, pushed out to the right.
             if (Vector3.Dot(norm, Vector3.right) > 0.25f)
             {
-                if ((index == 2) || (index == 3))
+                if ((phase == 2) || (phase == 3))
                 {
                     // Not pushed if the same collider was already resolved vertically this frame,
                     // so standing on a block does not throw the character sideways off it.
                     ResolveRight(hits[i]);
 
-                    if (index == 3)
+                    if (phase == 3)
                     {
                         wallResolvedInIndex3Phase = true;
                     }
@@ -317,11 +317,11 @@ public abstract class GroundbasedController : MonoBehaviour
 
             if (Vector3.Dot(norm, Vector3.left) > 0.25f)
             {
-                if ((index == 2) || (index == 3))
+                if ((phase == 2) || (phase == 3))
                 {
                     ResolveLeft(hits[i]);
 
-                    if (index == 3)
+                    if (phase == 3)
                     {
                         wallResolvedInIndex3Phase = true;
                     }
@@ -378,14 +378,14 @@ public abstract class GroundbasedController : MonoBehaviour
     private void ResolveLeft(RaycastHit2D hit)
     {
 
-        int indexR = hit.collider.gameObject.GetInstanceID();
+        int hitId = hit.collider.gameObject.GetInstanceID();
 
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
         for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
-            if (verticalResolveCollIds[i] == indexR)
+            if (verticalResolveCollIds[i] == hitId)
             {
                 hitAlreadyTaken = true;
             }
@@ -411,14 +411,14 @@ public abstract class GroundbasedController : MonoBehaviour
     private void ResolveRight(RaycastHit2D hit)
     {
 
-        int indexR = hit.collider.gameObject.GetInstanceID();
+        int hitId = hit.collider.gameObject.GetInstanceID();
 
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
         for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
-            if (verticalResolveCollIds[i] == indexR)
+            if (verticalResolveCollIds[i] == hitId)
             {
                 hitAlreadyTaken = true;
             }
