@@ -62,62 +62,62 @@ public class PlayerHistory : MonoBehaviour {
 		// Index 0 is the newest entry. With size 50 and cycleIndex 10, index 0 maps to slot 11 and
 		// index 45 maps to 56 - 50 = 6. During fill cycleIndex + 1 is 50, so index maps to itself.
 		// Index must be below CurrentHistorySize.
-		int startIndex = index + (cycleIndex+1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex+1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		posHistory[startIndex] += addition;
+		posHistory[slot] += addition;
 	}
 
 	public Vector3 GetPos(int index)
 	{
-		int startIndex = index + (cycleIndex+1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex+1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		return posHistory[startIndex];
+		return posHistory[slot];
 	}
 
 	public float GetRot(int index)
 	{
-		int startIndex = index + (cycleIndex+1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex+1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		return rotHistory[startIndex];
+		return rotHistory[slot];
 	}
 
 	public VisualShapes.PlayerShapes GetShape(int index)
 	{
-		int startIndex = index + (cycleIndex + 1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex + 1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		return shapeHistory[startIndex];
+		return shapeHistory[slot];
 	}
 
 	public float GetSpeed(int index)
 	{
-		int startIndex = index + (cycleIndex + 1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex + 1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		return speedHistory[startIndex];
+		return speedHistory[slot];
 	}
 
 	public float GetDeltaTime(int index)
 	{
-		int startIndex = index + (cycleIndex + 1);
-		if (startIndex > PlayerHistory.historySize - 1)
+		int slot = index + (cycleIndex + 1);
+		if (slot > PlayerHistory.historySize - 1)
 		{
-			startIndex -= PlayerHistory.historySize;
+			slot -= PlayerHistory.historySize;
 		}
-		return deltaTimeHistory[startIndex];
+		return deltaTimeHistory[slot];
 	}
 
 	// Update is called once per frame
