@@ -21,16 +21,16 @@ public class GlobalsSounds : MonoBehaviour {
         }
 
         if (presentInNewLevel) {
-            bool passesStillPlaying = false;
+            bool anyStillPlaying = false;
             for (int i = 0; i < sources.Count; i++) {
                 AudioSource source = sources[i];
                 // A source at volume 0 counts as finished.
                 if (source.isPlaying && source.volume > 0) {
-                    passesStillPlaying = true;
+                    anyStillPlaying = true;
                 }
             }
 
-            if (!passesStillPlaying) {
+            if (!anyStillPlaying) {
                 Destroy(gameObject);
             }
         }
