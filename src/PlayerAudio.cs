@@ -119,9 +119,9 @@ public class PlayerAudio : MonoBehaviour
         return playRespawnTimer;
     }
 
-    public void SetPlayRespawnTimer(float t)
+    public void SetPlayRespawnTimer(float seconds)
     {
-        playRespawnTimer = t;
+        playRespawnTimer = seconds;
     }
 
     private Vector2 prevVelocity = new Vector2();
