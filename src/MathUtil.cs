@@ -9,14 +9,14 @@ public abstract class MathUtil : MonoBehaviour {
     /// </summary>
     public static RaycastHit GetClosestHit<T>(RaycastHit[] hits)
     {
-        RaycastHit res = new RaycastHit();
+        RaycastHit closest = new RaycastHit();
         float minDistance = float.MaxValue;
         for (int i=0;i<hits.Length;i++) {
             var hit = hits[i];
             bool canCollide = false;
             if (hit.collider.isTrigger) {
-                foreach (var c in hit.collider.GetComponents<Component>()) {
-                    if (c is T) {
+                foreach (var component in hit.collider.GetComponents<Component>()) {
+                    if (component is T) {
                         canCollide = true;
                     }
                 }
@@ -27,11 +27,11 @@ public abstract class MathUtil : MonoBehaviour {
             // The strict less-than keeps the earlier of two equally distant hits.
             if (canCollide && hit.distance < minDistance)
             {
-                res = hit;
+                closest = hit;
                 minDistance = hit.distance;
             }
         }
-        return res;
+        return closest;
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ public abstract class MathUtil : MonoBehaviour {
     /// </summary>
     public static RaycastHit2D GetClosestHit2D(RaycastHit2D[] hits)
     {
-        RaycastHit2D res = new RaycastHit2D();
+        RaycastHit2D closest = new RaycastHit2D();
         float minDistance = float.MaxValue;
         for (int i = 0; i < hits.Length; i++)
         {
@@ -53,12 +53,12 @@ public abstract class MathUtil : MonoBehaviour {
 
             if (canCollide && hit.distance < minDistance)
             {
-                res = hit;
+                closest = hit;
                 minDistance = hit.distance;
             }
         }
 
-        return res;
+        return closest;
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ public abstract class MathUtil : MonoBehaviour {
     /// </summary>
     public static RaycastHit2D GetClosestHit2DNONAllic(RaycastHit2D[] hits, int hitCount)
     {
-        RaycastHit2D res = new RaycastHit2D();
+        RaycastHit2D closest = new RaycastHit2D();
         float minDistance = float.MaxValue;
         for (int i = 0; i < hitCount; i++)
         {
@@ -80,12 +80,12 @@ public abstract class MathUtil : MonoBehaviour {
 
             if (canCollide && hit.distance < minDistance)
             {
-                res = hit;
+                closest = hit;
                 minDistance = hit.distance;
             }
         }
 
-        return res;
+        return closest;
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ public abstract class MathUtil : MonoBehaviour {
     /// </summary>
     public static RaycastHit GetClosestHit(RaycastHit[] hits) 
 	{
-		RaycastHit res = new RaycastHit();
+		RaycastHit closest = new RaycastHit();
 		float minDistance = float.MaxValue;
 		for (int i=0;i<hits.Length;i++) {
 		    var hit = hits[i];
@@ -106,12 +106,12 @@ public abstract class MathUtil : MonoBehaviour {
 
 		    if (canCollide && hit.distance < minDistance)
 		    {
-		        res = hit;
+		        closest = hit;
                 minDistance = hit.distance;
 		    }
 		}
 
-		return res;    
+		return closest;    
 	}
 
     /// <summary>
@@ -119,7 +119,7 @@ public abstract class MathUtil : MonoBehaviour {
     /// </summary>
     public static RaycastHit GetClosestHitNONAlloc(RaycastHit[] hits, int hitCount)
     {
-		RaycastHit res = new RaycastHit();
+		RaycastHit closest = new RaycastHit();
 		float minDistance = float.MaxValue;
 		for (int i=0;i<hitCount;i++) {
 		    var hit = hits[i];
@@ -131,11 +131,11 @@ public abstract class MathUtil : MonoBehaviour {
 
 		    if (canCollide && hit.distance < minDistance)
 		    {
-		        res = hit;
+		        closest = hit;
                 minDistance = hit.distance;
 		    }
 		}
 
-		return res;    
+		return closest;    
 	}
 }
