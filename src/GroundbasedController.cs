@@ -104,8 +104,8 @@ public abstract class GroundbasedController : MonoBehaviour
         int bossMask = 1 << bossLayer;
         int layerMask = playerMask | bossMask; ;
 
-        float custLeftPadding  =  1;
-        float custRightPadding =  1;
+        float widthScale  =  1;
+        float heightScale =  1;
 
         // Two downward rays at 48% of the width either side of the pre-move x, each as long as 49%
         // of the height, catch floor the box may have passed into.
@@ -217,20 +217,20 @@ public abstract class GroundbasedController : MonoBehaviour
         int layerMask = playerMask | bossMask; ;
         
         //Required boundary padding in boxcast
-        float custLeftPadding  = 1;
-        float custRightPadding = 1;
+        float widthScale  = 1;
+        float heightScale = 1;
 
         if (phase == 1)
         {
             // In phase 1 the box is slightly narrower and taller, so side walls are missed while
             // floor and ceiling just outside the box are still caught.
-            custLeftPadding  = 0.98f;
-            custRightPadding = 1.01f;
+            widthScale  = 0.98f;
+            heightScale = 1.01f;
         }
         
         // Zero-distance cast returns every collider overlapping the box at its current position.
         int result = Physics2D.BoxCastNonAlloc(new Vector2(transform.position.x, transform.position.y),
-            new Vector2(colliderScale.x * custLeftPadding, colliderScale.y * custRightPadding), 0,
+            new Vector2(colliderScale.x * widthScale, colliderScale.y * heightScale), 0,
                 Vector2.zero, hits, 0f, ~layerMask);
 
         for (int i = 0; i < result; i++)
