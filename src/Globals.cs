@@ -86,8 +86,8 @@ public class Globals : MonoBehaviour {
     void Update() {
 	    if (Input.GetKeyDown(KeyCode.F10)) {
 		    // F10 switches quality level 0 to 1. Any other current level switches to 0.
-		    int qLevel = QualitySettings.GetQualityLevel();
-		    if (qLevel == 0) {
+		    int qualityLevel = QualitySettings.GetQualityLevel();
+		    if (qualityLevel == 0) {
 			    QualitySettings.SetQualityLevel(1);
 		    } else {
 			    QualitySettings.SetQualityLevel(0);
