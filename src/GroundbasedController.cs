@@ -109,10 +109,10 @@ public abstract class GroundbasedController : MonoBehaviour
 
         // Two downward rays at 48% of the width either side of the pre-move x, each as long as 49%
         // of the height, catch floor the box may have passed into.
-        int resultLeft  = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x - colliderScale.x * 0.48f, transform.position.y),
+        int hitCountLeft  = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x - colliderScale.x * 0.48f, transform.position.y),
             Vector2.down, hits, colliderScale.y * 0.49f, ~layerMask);
 
-        for (int i = 0; i < resultLeft; i++)
+        for (int i = 0; i < hitCountLeft; i++)
         {
 
             // Triggers never push the character; a killer trigger kills the player and the rest
@@ -161,10 +161,10 @@ public abstract class GroundbasedController : MonoBehaviour
 
         // Same test from the right edge; it runs after the left loop, so a left-side push has
         // already moved transform.position.y.
-        int resultRight = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x + colliderScale.x * 0.48f, transform.position.y),
+        int hitCountRight = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x + colliderScale.x * 0.48f, transform.position.y),
             Vector2.down, hits, colliderScale.y * 0.49f, ~layerMask);
 
-        for (int i = 0; i < resultRight; i++)
+        for (int i = 0; i < hitCountRight; i++)
         {
             if (hits[i].collider.isTrigger)
             {
@@ -229,11 +229,11 @@ public abstract class GroundbasedController : MonoBehaviour
         }
         
         // Zero-distance cast returns every collider overlapping the box at its current position.
-        int result = Physics2D.BoxCastNonAlloc(new Vector2(transform.position.x, transform.position.y),
+        int hitCount = Physics2D.BoxCastNonAlloc(new Vector2(transform.position.x, transform.position.y),
             new Vector2(colliderScale.x * widthScale, colliderScale.y * heightScale), 0,
                 Vector2.zero, hits, 0f, ~layerMask);
 
-        for (int i = 0; i < result; i++)
+        for (int i = 0; i < hitCount; i++)
         {
             if (hits[i].collider.isTrigger)
             {
