@@ -70,7 +70,7 @@ public abstract class GroundbasedController : MonoBehaviour
         bossLayer = LayerMask.NameToLayer("Boss");
 
         // Half the child edge collider's world height, read before its points are rewritten below.
-        height = ((Collider2D)transform.GetChild(0).GetComponent<EdgeCollider2D>()).bounds.extents.y;
+        height = transform.GetChild(0).GetComponent<EdgeCollider2D>().bounds.extents.y;
         layerMover = LayerMask.NameToLayer("Mover");
 
         edgeColl = transform.GetChild(0).GetComponent<EdgeCollider2D>();
@@ -104,15 +104,15 @@ public abstract class GroundbasedController : MonoBehaviour
         int bossMask = 1 << bossLayer;
         int layerMask = playerMask | bossMask; ;
 
-        float custLeftPadding  =  1;
-        float custRightPadding =  1;
+        float widthScale  =  1;
+        float heightScale =  1;
 
         // Two downward rays at 48% of the width either side of the pre-move x, each as long as 49%
         // of the height, catch floor the box may have passed into.
-        int resultLeft  = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x - colliderScale.x * 0.48f, transform.position.y),
+        int hitCountLeft  = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x - colliderScale.x * 0.48f, transform.position.y),
             Vector2.down, hits, colliderScale.y * 0.49f, ~layerMask);
 
-        for (int i = 0; i < resultLeft; i++)
+        for (int i = 0; i < hitCountLeft; i++)
         {
 
             // Triggers never push the character; a killer trigger kills the player and the rest
@@ -161,10 +161,10 @@ public abstract class GroundbasedController : MonoBehaviour
 
         // Same test from the right edge; it runs after the left loop, so a left-side push has
         // already moved transform.position.y.
-        int resultRight = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x + colliderScale.x * 0.48f, transform.position.y),
+        int hitCountRight = Physics2D.RaycastNonAlloc(new Vector2(playerPosBeforeMove.x + colliderScale.x * 0.48f, transform.position.y),
             Vector2.down, hits, colliderScale.y * 0.49f, ~layerMask);
 
-        for (int i = 0; i < resultRight; i++)
+        for (int i = 0; i < hitCountRight; i++)
         {
             if (hits[i].collider.isTrigger)
             {
@@ -210,30 +210,30 @@ public abstract class GroundbasedController : MonoBehaviour
     /// Phase 1 resolves floor and ceiling, phase 2 walls, phase 3 both; other values only kill,
     /// note swappers and test nothing else.
     /// </summary>
-    protected void CollectCollisions(int index)
+    protected void CollectCollisions(int phase)
     {
         int playerMask = 1 << playerLayer;
         int bossMask = 1 << bossLayer;
         int layerMask = playerMask | bossMask; ;
         
         //Required boundary padding in boxcast
-        float custLeftPadding  = 1;
-        float custRightPadding = 1;
+        float widthScale  = 1;
+        float heightScale = 1;
 
-        if (index == 1)
+        if (phase == 1)
         {
             // In phase 1 the box is slightly narrower and taller, so side walls are missed while
             // floor and ceiling just outside the box are still caught.
-            custLeftPadding  = 0.98f;
-            custRightPadding = 1.01f;
+            widthScale  = 0.98f;
+            heightScale = 1.01f;
         }
         
         // Zero-distance cast returns every collider overlapping the box at its current position.
-        int result = Physics2D.BoxCastNonAlloc(new Vector2(transform.position.x, transform.position.y),
-            new Vector2(colliderScale.x * custLeftPadding, colliderScale.y * custRightPadding), 0,
+        int hitCount = Physics2D.BoxCastNonAlloc(new Vector2(transform.position.x, transform.position.y),
+            new Vector2(colliderScale.x * widthScale, colliderScale.y * heightScale), 0,
                 Vector2.zero, hits, 0f, ~layerMask);
 
-        for (int i = 0; i < result; i++)
+        for (int i = 0; i < hitCount; i++)
         {
             if (hits[i].collider.isTrigger)
             {
@@ -257,7 +257,7 @@ public abstract class GroundbasedController : MonoBehaviour
 
             if (dot > 0.5f)
             {
-                if ((index == 1) || (index == 3))
+                if ((phase == 1) || (phase == 3))
                 {
                     noOfGroundCollisions++;
                     ResolveUp(hits[i]);
@@ -278,7 +278,7 @@ public abstract class GroundbasedController : MonoBehaviour
                     }
                 }
             }
-            if ((index == 1) || (index == 3))
+            if ((phase == 1) || (phase == 3))
             {
                 // A normal within about 75 degrees of straight down counts as ceiling. Slopes
                 // between 60 and 75 degrees count as both ground and wall.
@@ -294,13 +294,13 @@ public abstract class GroundbasedController : MonoBehaviour
             // A right-facing normal means a wall on the left, pushed out to the right.
             if (Vector3.Dot(norm, Vector3.right) > 0.25f)
             {
-                if ((index == 2) || (index == 3))
+                if ((phase == 2) || (phase == 3))
                 {
                     // Not pushed if the same collider was already resolved vertically this frame,
                     // so standing on a block does not throw the character sideways off it.
                     ResolveRight(hits[i]);
 
-                    if (index == 3)
+                    if (phase == 3)
                     {
                         wallResolvedInIndex3Phase = true;
                     }
@@ -317,11 +317,11 @@ public abstract class GroundbasedController : MonoBehaviour
 
             if (Vector3.Dot(norm, Vector3.left) > 0.25f)
             {
-                if ((index == 2) || (index == 3))
+                if ((phase == 2) || (phase == 3))
                 {
                     ResolveLeft(hits[i]);
 
-                    if (index == 3)
+                    if (phase == 3)
                     {
                         wallResolvedInIndex3Phase = true;
                     }
@@ -378,14 +378,14 @@ public abstract class GroundbasedController : MonoBehaviour
     private void ResolveLeft(RaycastHit2D hit)
     {
 
-        int indexR = hit.collider.gameObject.GetInstanceID();
+        int hitId = hit.collider.gameObject.GetInstanceID();
 
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
         for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
-            if (verticalResolveCollIds[i] == indexR)
+            if (verticalResolveCollIds[i] == hitId)
             {
                 hitAlreadyTaken = true;
             }
@@ -411,14 +411,14 @@ public abstract class GroundbasedController : MonoBehaviour
     private void ResolveRight(RaycastHit2D hit)
     {
 
-        int indexR = hit.collider.gameObject.GetInstanceID();
+        int hitId = hit.collider.gameObject.GetInstanceID();
 
         bool hitAlreadyTaken = false;
 
         //See if already an up-down correction has been made for that collider
         for (int i = 0; i <= verticalResolveCollIndex && i < MAX_COLL; i++)
         {
-            if (verticalResolveCollIds[i] == indexR)
+            if (verticalResolveCollIds[i] == hitId)
             {
                 hitAlreadyTaken = true;
             }
