@@ -135,11 +135,11 @@ public class GateKey : MonoBehaviour {
 	}
 
 	void PlaySound(AudioSource source) {
-		Vector3 v = Globals.player.transform.position - this.transform.position;
+		Vector3 toPlayer = Globals.player.transform.position - this.transform.position;
 		
 		// Sounds are skipped when the player is 30 units or more away; squared lengths are
 		// compared to avoid a square root.
-		if(v.sqrMagnitude<30.0f*30.0f)
+		if(toPlayer.sqrMagnitude<30.0f*30.0f)
 			source.Play();
 	}
 
@@ -219,12 +219,12 @@ public class GateKey : MonoBehaviour {
 	}
 
 	void Respawned () {
-		Vector3 v = transform.position;
+		Vector3 respawnPos = transform.position;
 		// Keeps the depth recorded at death so a depth change during the death sequence is undone.
-		v.z = zBeforeKill;
+		respawnPos.z = zBeforeKill;
 		
 		if(!keyRespawnPositioningDisabled)
-			myTransform.position = v;
+			myTransform.position = respawnPos;
 		
 		gfxRotationNode_Transform.localRotation = Quaternion.identity;
 		
@@ -274,13 +274,13 @@ public class GateKey : MonoBehaviour {
 			// Moves 0.9 per second, so a full turn from 0 to 1 takes about 1.1 seconds.
 			saveRotation = Mathf.MoveTowards(saveRotation, 1.0f, Time.deltaTime * 0.9f);
 			
-			float val = saveRotationCurve.Evaluate(saveRotation);
+			float turn = saveRotationCurve.Evaluate(saveRotation);
 			
-			Vector3 v = Vector3.zero;
+			Vector3 euler = Vector3.zero;
 			
-			v.x = val * 360.0f;
+			euler.x = turn * 360.0f;
 			
-			saveRotationNode.transform.localRotation = Quaternion.Euler(v);
+			saveRotationNode.transform.localRotation = Quaternion.Euler(euler);
 			
 			if(saveRotation>=1.0f)
 				saveRotationActive=false;
@@ -338,20 +338,20 @@ public class GateKey : MonoBehaviour {
 		
 		// Pins the key at the keyhole on the used-key depth; UpdateFixedUpdate keeps it there from
 		// now on.
-		Vector3 v = keyHolePos;
-		v.z = zCoordAfterUse;
-		myTransform.position = v;
+		Vector3 pinnedPos = keyHolePos;
+		pinnedPos.z = zCoordAfterUse;
+		myTransform.position = pinnedPos;
 	}
 	
-	public void SetRotationActive (bool b) {
-		rotationActive = b;
+	public void SetRotationActive (bool active) {
+		rotationActive = active;
 	}
 
 	void UpdateMove(Vector3 target,float speed) {
-		Vector3 v = target - transform.position;
+		Vector3 direction = target - transform.position;
 		
-		float m = v.magnitude;
-		v.Normalize();
+		float distance = direction.magnitude;
+		direction.Normalize();
 
 		float minimumSpeed = 0.05f;
 
@@ -360,40 +360,40 @@ public class GateKey : MonoBehaviour {
 
 		// Speed scales with distance: at 0 units it is minimumSpeed*speed, and from 8 units on it
 		// is 8*speed, e.g. 32 per second at speed 4.
-		float vel = Mathf.Lerp(minimumSpeed*speed,speed*8.0f,Mathf.InverseLerp(0.0f,8.0f,m))*Time.deltaTime;
+		float step = Mathf.Lerp(minimumSpeed*speed,speed*8.0f,Mathf.InverseLerp(0.0f,8.0f,distance))*Time.deltaTime;
 
 
 		// Caps the step so the key never overshoots the target and jitters around it.
-		if(vel>=m)
-			vel = m;
+		if(step>=distance)
+			step = distance;
 		
-		myTransform.position = myTransform.position + v * vel;
+		myTransform.position = myTransform.position + direction * step;
 		
 		if(gfxRotationNode && rotationActive)
 		{
-			Vector3 re = gfxRotationNode.transform.localRotation.eulerAngles;
+			Vector3 euler = gfxRotationNode.transform.localRotation.eulerAngles;
 			
 			// Maps angles into -180..180 so the lerp below turns the short way round.
-			if(re.z>180.0f)
-				re.z-=360.0f;
-			else if(re.z<-180.0f)
-				re.z+=360.0f;
+			if(euler.z>180.0f)
+				euler.z-=360.0f;
+			else if(euler.z<-180.0f)
+				euler.z+=360.0f;
 			
-			if(re.x>180.0f)
-				re.x-=360.0f;
-			else if(re.x<-180.0f)
-				re.x+=360.0f;
+			if(euler.x>180.0f)
+				euler.x-=360.0f;
+			else if(euler.x<-180.0f)
+				euler.x+=360.0f;
 			
 			// Tilt follows this frame's movement: a step of 0.25 or more in one direction gives a
 			// target of 90 degrees before the clamps.
-			re.x = Mathf.Lerp(re.x, (Mathf.InverseLerp(-0.25f, 0.25f, v.y*vel*0.85f)-0.5f)*180.0f, 0.2f);
-			re.z = Mathf.Lerp(re.z, (Mathf.InverseLerp(-0.25f, 0.25f, v.x*vel*1.0f)-0.5f)*180.0f, 0.2f);
+			euler.x = Mathf.Lerp(euler.x, (Mathf.InverseLerp(-0.25f, 0.25f, direction.y*step*0.85f)-0.5f)*180.0f, 0.2f);
+			euler.z = Mathf.Lerp(euler.z, (Mathf.InverseLerp(-0.25f, 0.25f, direction.x*step*1.0f)-0.5f)*180.0f, 0.2f);
 			
-			re.x = Mathf.Clamp(re.x, -30.0f, 30.0f);
-			re.z = Mathf.Clamp(re.z, -40.0f, 40.0f);
+			euler.x = Mathf.Clamp(euler.x, -30.0f, 30.0f);
+			euler.z = Mathf.Clamp(euler.z, -40.0f, 40.0f);
 			
 			if(!killedAndYetNotRespawned)
-				gfxRotationNode.transform.localRotation = Quaternion.Euler(re);
+				gfxRotationNode.transform.localRotation = Quaternion.Euler(euler);
 		}
 	}
 
@@ -430,7 +430,7 @@ public class GateKey : MonoBehaviour {
 			if(keyCollected == true)
 				followStartUp = Mathf.Min(1.0f, followStartUp+Time.deltaTime);
 
-			float ds = Mathf.Abs(player.GetFacing() - facingFraction);
+			float facingGap = Mathf.Abs(player.GetFacing() - facingFraction);
 
 			Vector3 idleTargetPos;
 			
@@ -457,10 +457,10 @@ public class GateKey : MonoBehaviour {
 				if(player.GetFacing() > 0.0f) {
 					// Turns toward the facing side faster the farther it is from it and the faster
 					// the player runs; a standing player leaves it unchanged.
-					facingFraction = Mathf.Min(1.0f,facingFraction+Time.deltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
+					facingFraction = Mathf.Min(1.0f,facingFraction+Time.deltaTime*2.0f*facingGap*Mathf.Abs(player.GetVelocity().x)*0.25f);
 				}
 				else {
-					facingFraction = Mathf.Max(-1.0f,facingFraction-Time.deltaTime*2.0f*ds*Mathf.Abs(player.GetVelocity().x)*0.25f);
+					facingFraction = Mathf.Max(-1.0f,facingFraction-Time.deltaTime*2.0f*facingGap*Mathf.Abs(player.GetVelocity().x)*0.25f);
 				}
 			}
 
