@@ -128,23 +128,23 @@ public class Death : MonoBehaviour
                 beatSynced = false;
                 waitForBeatSync = false;
 
-                Vector3 p = Globals.Camera.transform.position;
+                Vector3 cameraPos = Globals.Camera.transform.position;
                 var pos = spawnPos;
-                var l_savePoint = Globals.levelsManager.GetSavepoint();
+                var savepoint = Globals.levelsManager.GetSavepoint();
 
-                if (l_savePoint.spawnPlayerOnGround)
+                if (savepoint.spawnPlayerOnGround)
                 {
                     pos = player.GetProperGroundSpawnPos(spawnPos, true);
                 }
 
-                p.x = pos.x + cameraScript.GetCurrentOffset().x;
+                cameraPos.x = pos.x + cameraScript.GetCurrentOffset().x;
                 // Vertical camera position is only moved when the camera is not locked, even
                 // partly.
                 if(cameraScript.GetLockFraction() <= 0)
-                    p.y = pos.y + cameraScript.GetCurrentOffset().y;
-                Globals.Camera.transform.position = p;
+                    cameraPos.y = pos.y + cameraScript.GetCurrentOffset().y;
+                Globals.Camera.transform.position = cameraPos;
                 cameraScript.Pause();
-                player.RespawnPlayerCharacter(spawnPos, l_savePoint.spawnPlayerOnGround);
+                player.RespawnPlayerCharacter(spawnPos, savepoint.spawnPlayerOnGround);
                 player.SetVisible(false);
                 player.SetAlpha(0);
 
@@ -204,7 +204,7 @@ public class Death : MonoBehaviour
                 mod.UpdateDeathMod(Mathf.InverseLerp(timeUntilRespawn, 0f, timer));
              }
 
-             var lerp = Mathf.InverseLerp(timeUntilRespawn - 0.01f, 0f, timer);
+             var growFraction = Mathf.InverseLerp(timeUntilRespawn - 0.01f, 0f, timer);
 
              //Reset color...
 
@@ -214,8 +214,8 @@ public class Death : MonoBehaviour
              var scale = player.transform.localScale;
              // The player grows from 1 to 100 times size as the timer falls; the slightly earlier
              // start point means growth starts at once.
-             scale.x = Mathf.Lerp(1, 100, lerp);
-             scale.y = Mathf.Lerp(1, 100, lerp);
+             scale.x = Mathf.Lerp(1, 100, growFraction);
+             scale.y = Mathf.Lerp(1, 100, growFraction);
              player.transform.localScale = scale;
 
              //Reposition deathboy, so that it doesn't clip through camera...
