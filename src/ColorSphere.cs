@@ -87,9 +87,9 @@ public class ColorSphere : MonoBehaviour
         player = Globals.player.GetComponent<MyCharacterController>();
 
         // Collects the ColorChange children once, and GetColorChanges returns this same list.
-        foreach (var v in this.GetComponentsInChildren<ColorChange>())
+        foreach (var colorChange in this.GetComponentsInChildren<ColorChange>())
         {
-            colorChanges.Add(v);
+            colorChanges.Add(colorChange);
         }
 
         startPos = transform.position;
@@ -152,11 +152,11 @@ public class ColorSphere : MonoBehaviour
         timer = 0;
         GateRendererUp.material.SetFloat("_UseMasking", 1f);
 
-        Color c = player.visualPlayer.GetColor();
+        Color playerColor = player.visualPlayer.GetColor();
         Color newColor = Color.white;
         // Flips the player to the opposite shade: a red channel above 0.9 counts as white and
         // gives black, anything else gives white.
-        if (c.r > 0.9f)
+        if (playerColor.r > 0.9f)
         {
             newColor = Color.black;
         }
@@ -299,10 +299,10 @@ public class ColorSphere : MonoBehaviour
 
         if (GateAnmation)
         {
-            Color c = player.visualPlayer.GetColor();
-            Color gateColor = c;
+            Color playerColor = player.visualPlayer.GetColor();
+            Color gateColor = playerColor;
             Color gameColor = Color.white;
-            if (c.r > 0.9f)
+            if (playerColor.r > 0.9f)
             {
                 gameColor = Color.black;
             }
@@ -386,17 +386,17 @@ public class ColorSphere : MonoBehaviour
         chargeScale = Mathf.Min(1f, chargeScale + Time.deltaTime * 0.4f);
         // Radius wobbles with the distort curve and shrinks by 1.25 per second. Example: at timer
         // 1 with a curve value of 0 and chargeScale 0.4, the radius is start minus 1.25.
-        float r = chargeStartRadius + distortCurve.Evaluate(timer) * chargeScale * 1.5f - timer * 1.25f;
+        float chargeRadius = chargeStartRadius + distortCurve.Evaluate(timer) * chargeScale * 1.5f - timer * 1.25f;
         if (GateAnmation == null)
         {
-            currentRadius = r;
+            currentRadius = chargeRadius;
         }
-        startExpandRadius = r;
+        startExpandRadius = chargeRadius;
         if (GateAnmation)
         {
             // The gate mesh scales in proportion to the charge radius, so it needs
             // chargeStartRadius to be non-zero.
-            float scale = GateSphereStartRadius * (r / chargeStartRadius);
+            float scale = GateSphereStartRadius * (chargeRadius / chargeStartRadius);
             Vector3 newScale = GateAnmation.transform.localScale;
             newScale.x = scale;
             newScale.y = scale;
