@@ -51,22 +51,22 @@ public class CameraZone : MonoBehaviour {
             fraction += Time.deltaTime / (currentBlendTime);
             fraction = Mathf.Min(1f, fraction);
             // Ease-in-out curve: 0 at fraction 0, 0.5 at 0.5, 1 at 1.
-            float sinTemp = (Mathf.Sin(-(Mathf.PI/2f) + fraction * Mathf.PI) + 1f) * 0.5f;
+            float easedFraction = (Mathf.Sin(-(Mathf.PI/2f) + fraction * Mathf.PI) + 1f) * 0.5f;
 
             if (useAnimationCurve)
-                sinTemp = animationCurve.Evaluate(fraction);
+                easedFraction = animationCurve.Evaluate(fraction);
 
-            Vector3 interpolatedOffsetValue = Vector3.Lerp(startOffsetValue, targetOffsetValue, sinTemp);
+            Vector3 interpolatedOffsetValue = Vector3.Lerp(startOffsetValue, targetOffsetValue, easedFraction);
             cameraScript.SetCurrentOffset(interpolatedOffsetValue);
 
             if(lockTargetY != null) {
 
 
-                cameraScript.SetLockFraction(sinTemp);
+                cameraScript.SetLockFraction(easedFraction);
 
                 // When blending out the lock weight falls from 1 to 0 instead of rising.
                 if (blendingOut)
-                    cameraScript.SetLockFraction(1f - sinTemp);
+                    cameraScript.SetLockFraction(1f - easedFraction);
                 
             }
 
