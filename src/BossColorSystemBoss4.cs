@@ -137,9 +137,9 @@ public class BossColorSystemBoss4 : MonoBehaviour {
 			ColorChange current = colorLists[index][i];
 			List<ColorChange> sphereColorList = colorSphere.GetColorChanges();
 			for (int j=0;j<sphereColorList.Count;j++) {
-				ColorChange sc = sphereColorList[j];
-				if (sc.sharedMaterial == current.sharedMaterial) {
-					sc.targetColorMaterial = current.targetColorMaterial;
+				ColorChange sphereColorChange = sphereColorList[j];
+				if (sphereColorChange.sharedMaterial == current.sharedMaterial) {
+					sphereColorChange.targetColorMaterial = current.targetColorMaterial;
 				}
 			}
 		}
@@ -152,11 +152,11 @@ public class BossColorSystemBoss4 : MonoBehaviour {
 		
 		// Background layer 3 blends over the first 0.5 s; at 0.6 s every background copy snaps to
 		// the target palette.
-		float collerFrac = Mathf.InverseLerp(0,.5f,colorChangeTimer);
+		float bg3Frac = Mathf.InverseLerp(0,.5f,colorChangeTimer);
 		
 		if (!allBGColorsChanged) {
 			_instance_BGColorChange3.color = Color.Lerp(colorFolders[colorChangeCount-1].GetChild(3).GetComponent<ColorChange>().targetColorMaterial.color,
-				colorFolders[colorChangeCount].GetChild(3).GetComponent<ColorChange>().targetColorMaterial.color, collerFrac);
+				colorFolders[colorChangeCount].GetChild(3).GetComponent<ColorChange>().targetColorMaterial.color, bg3Frac);
 			if (colorChangeTimer > .6f) {
 				allBGColorsChanged = true;
 				_instance_BGColorChange3.color = colorFolders[colorChangeCount].GetChild(3).GetComponent<ColorChange>().targetColorMaterial.color;
@@ -168,16 +168,16 @@ public class BossColorSystemBoss4 : MonoBehaviour {
 		
 		// The wall blends from 0.4 s to 1.2 s, or from 0 to 0.75 s on the second change. At 0.8 s
 		// the normal timing gives a fraction of 0.5.
-		float bgFrac = Mathf.InverseLerp(.4f,1.2f,colorChangeTimer);
+		float wallFrac = Mathf.InverseLerp(.4f,1.2f,colorChangeTimer);
 		if (colorChangeCount == 2) {
-			bgFrac = Mathf.InverseLerp(0,.75f,colorChangeTimer);
+			wallFrac = Mathf.InverseLerp(0,.75f,colorChangeTimer);
 		}
 		
 		_instance_wallColorChange.color = Color.Lerp(colorFolders[colorChangeCount-1].GetChild(4).GetComponent<ColorChange>().targetColorMaterial.color,
-			colorFolders[colorChangeCount].GetChild(4).GetComponent<ColorChange>().targetColorMaterial.color, bgFrac);
+			colorFolders[colorChangeCount].GetChild(4).GetComponent<ColorChange>().targetColorMaterial.color, wallFrac);
 		
 		// The transition ends only when both the wall blend and the background snap are done.
-		if (bgFrac >= 1 && allBGColorsChanged) {
+		if (wallFrac >= 1 && allBGColorsChanged) {
 			colorchangeActive = false;
 		}
 	}
