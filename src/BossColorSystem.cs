@@ -105,9 +105,9 @@ public class BossColorSystem : MonoBehaviour {
 			ColorChange current = colorLists[index][i];
 			List<ColorChange> sphereColorList = colorSphere.GetColorChanges();
 			for (int j=0;j<sphereColorList.Count;j++) {
-				ColorChange sc = sphereColorList[j];
-				if (sc.sharedMaterial == current.sharedMaterial) {
-					sc.targetColorMaterial = current.targetColorMaterial;
+				ColorChange sphereColorChange = sphereColorList[j];
+				if (sphereColorChange.sharedMaterial == current.sharedMaterial) {
+					sphereColorChange.targetColorMaterial = current.targetColorMaterial;
 				}
 			}
 		}
