@@ -233,9 +233,9 @@ public class AudioSync : MonoBehaviour {
         }
     }
 
-    public void SetVolumeScale(float f)
+    public void SetVolumeScale(float scale)
     {
-        scaleFromOutside = f;
+        scaleFromOutside = scale;
         SetVolume(currentVolumeFraction);
     }
 
@@ -281,13 +281,13 @@ public class AudioSync : MonoBehaviour {
     /// <summary>
     /// A fade-in takes priority over a fade-out.
     /// </summary>
-    void UpdateFadeIn()
+    void UpdateFade()
     {
         if (fadingIn)
         {
             // Linear fade: a fadeInTime of 2 raises the fraction by 0.5 per second.
-            float volFraction = 1.0f / fadeInTime;
-            currentVolumeFraction = Mathf.Min(1, currentVolumeFraction + volFraction * Time.deltaTime);
+            float fractionPerSecond = 1.0f / fadeInTime;
+            currentVolumeFraction = Mathf.Min(1, currentVolumeFraction + fractionPerSecond * Time.deltaTime);
             SetVolume(currentVolumeFraction);
             if (currentVolumeFraction >= 1.0f)
             {
@@ -296,8 +296,8 @@ public class AudioSync : MonoBehaviour {
         }
         else if (fadingOut)
         {
-            float volFraction = 1.0f / fadeOutTime;
-            currentVolumeFraction = Mathf.Max(0, currentVolumeFraction - volFraction * Time.deltaTime);
+            float fractionPerSecond = 1.0f / fadeOutTime;
+            currentVolumeFraction = Mathf.Max(0, currentVolumeFraction - fractionPerSecond * Time.deltaTime);
             SetVolume(currentVolumeFraction);
             // Reaching zero ends the fade but leaves the sources unmuted and playing.
             if (currentVolumeFraction <= 0)
@@ -309,6 +309,6 @@ public class AudioSync : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-        UpdateFadeIn();
+        UpdateFade();
 	}
 }
