@@ -146,8 +146,8 @@ public class CameraScript : MonoBehaviour {
         return lockFrac;
     }
 
-    public void SetZoomHard(bool b) {
-        setZoomHard = b;
+    public void SetZoomHard(bool zoomHard) {
+        setZoomHard = zoomHard;
     }
 
     void Update() {
@@ -212,7 +212,7 @@ public class CameraScript : MonoBehaviour {
         }
     }
 
-    void OnApplicationFocus(bool b) {
+    void OnApplicationFocus(bool hasFocus) {
         Cursor.visible = false;
     }   
 }
