@@ -184,13 +184,13 @@ public class ColorChangeSystem : MonoBehaviour
 		ColorSphere closestSphere = null;
 		// The active sphere with the lowest beatLayer wins; on a tie the earlier one in the list
 		// stays.
-		int tier = int.MaxValue;
+		int lowestBeatLayer = int.MaxValue;
 		for(int i = 0; i < activeColorSpheres.Count; i++)
 		{
 			ColorSphere sphere = activeColorSpheres[i];
-			if(sphere.beatLayer < tier)
+			if(sphere.beatLayer < lowestBeatLayer)
 			{
-				tier = sphere.beatLayer;
+				lowestBeatLayer = sphere.beatLayer;
 				closestSphere = sphere;
 			}
 		}
