@@ -195,9 +195,9 @@ public class BoxVisuals : MonoBehaviour {
             // Reads the box's x from the list built at start, which never changes, so the curve
             // gives a fixed per-bar base.
             float distanceCurveVal = scaleCurve.Evaluate(vertices[i * 4].x * 0.25f);
-            float timeVal = 10f + distanceCurveVal * 10f + sample * 25;
+            float targetHeight = 10f + distanceCurveVal * 10f + sample * 25;
             // Smooths toward the target, moving 10% of the gap per frame.
-            currentHeights[i] = Mathf.Lerp(currentHeights[i], timeVal, 0.1f);
+            currentHeights[i] = Mathf.Lerp(currentHeights[i], targetHeight, 0.1f);
         }
     }
 
