@@ -144,9 +144,9 @@ public class BossGate : MonoBehaviour
         {
             GateKey key = attachedKeys[i];
 
-            var l_sources = key.GetComponentsInChildren<AudioSource>();
+            var sources = key.GetComponentsInChildren<AudioSource>();
 
-            foreach (AudioSource source in l_sources)
+            foreach (AudioSource source in sources)
             {
                 source.Stop();
             }
