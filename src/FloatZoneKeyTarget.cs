@@ -142,7 +142,7 @@ public class FloatZoneKeyTarget : MonoBehaviour
 	}	
 
 	bool moveSet = false;
-	float timer = 0.35f;
+	float timer = stillTime;
 	void OnMoveBeat()
 	{
 
