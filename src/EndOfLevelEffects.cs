@@ -38,10 +38,10 @@ public class EndOfLevelEffects : MonoBehaviour
             Vector3 newSize = beamObject.transform.localScale;
             newSize.x = size * beamWidth;
             beamObject.transform.localScale = newSize;
-            Color c = Color.white;
+            Color beamColor = Color.white;
             // Alpha follows the width, so the beam fades as it narrows.
-            c.a = size;
-            beamObject.GetComponent<Renderer>().material.color = c;
+            beamColor.a = size;
+            beamObject.GetComponent<Renderer>().material.color = beamColor;
             // The beam object is switched off the first time the curve reaches 0 or below.
             if (size <= 0f)
             {
