@@ -97,8 +97,7 @@ public class ColorSphereBossEffect : MonoBehaviour
                         currentScale.Add(0.01f);
                         gate.localScale = new Vector3(1.4f, 1.4f, 1.4f);
                     }
-                    Color c = Color.white;
-                    Globals.player.GetComponent<MyCharacterController>().visualPlayer.SetColor(c, 1f);
+                    Globals.player.GetComponent<MyCharacterController>().visualPlayer.SetColor(Color.white, 1f);
                 }
                 scaleGateTimer = nextGateTime;
             }
@@ -148,8 +147,8 @@ public class ColorSphereBossEffect : MonoBehaviour
             }
             for (int i = 0; i < bossGate.levelsToReplace.Count; i++)
             {
-                GameObject go = bossGate.levelsToReplace[i];
-                go.SetActive(false);
+                GameObject level = bossGate.levelsToReplace[i];
+                level.SetActive(false);
             }
             controlReleased = true;
         }
