@@ -52,8 +52,7 @@ public class EndOfDemoSign : MonoBehaviour {
         float frac = Mathf.InverseLerp(0.33f,0.66f, timer);
         frac = zoomAnimationCurve.Evaluate(frac);
 
-        Vector3 scale = Vector3.Lerp(startScale,targetScale,frac);
-        transform.localScale = scale;
+        transform.localScale = Vector3.Lerp(startScale,targetScale,frac);
 
         // The application quits after 10 s; this has no effect in the editor.
         if(timer > 10)
