@@ -87,9 +87,9 @@ public class Death : MonoBehaviour
         }
     }
 
-    public void SetTimer(float f)
+    public void SetTimer(float seconds)
     {
-        timer = f;
+        timer = seconds;
     }
 
     public void SkipBeatSync()
