@@ -154,7 +154,7 @@ public class WeaponLaser : Weapon
     startLaserColor = gfxLaser.GetComponent<Renderer>().material.color;
     startPos = base.transform.position;
     laserBeamStartWidth = gfxLaser.transform.localScale.x;
-    if ((bool)collectedLoopSound)
+    if (collectedLoopSound)
     {
       collectedSoundLoop = collectedLoopSound.GetComponent<AudioSource>();
     }
@@ -260,44 +260,44 @@ public class WeaponLaser : Weapon
 
   private void Shoot()
   {
-    float num = 1f;
+    float shootSign = 1f;
     // Past the halfway point of the ceiling flip the beam points down; shootCeilingSign keeps that
     // sign for the sphere placement in Update.
     if (ceilingRotFrac > 0.5f)
     {
-      num = -1f;
+      shootSign = -1f;
     }
-    shootCeilingSign = num;
+    shootCeilingSign = shootSign;
     // The player layer is masked out so the cast never stops on the player.
-    int num2 = Physics.SphereCastNonAlloc(base.transform.position, laserBeamStartWidth, Vector3.up * num, hits, 20f, ~playerMask);
-    RaycastHit closestHitNONAlloc = MathUtil.GetClosestHitNONAlloc(hits, num2);
+    int hitCount = Physics.SphereCastNonAlloc(base.transform.position, laserBeamStartWidth, Vector3.up * shootSign, hits, 20f, ~playerMask);
+    RaycastHit closestHit = MathUtil.GetClosestHitNONAlloc(hits, hitCount);
     shootPos = base.transform.position;
-    if (closestHitNONAlloc.collider == null)
+    if (closestHit.collider == null)
     {
       // With nothing hit, the beam is drawn 100 units long, beyond the 20-unit cast range.
-      closestHitNONAlloc.distance = 100f;
+      closestHit.distance = 100f;
     }
     Vector3 localScale = gfxLaser.transform.localScale;
     // Beam length is the hit distance minus a 0.2 gap plus the beam width, e.g. a hit at 5 with
     // width 0.3 gives 5.1.
-    localScale.y = closestHitNONAlloc.distance - 0.2f + laserBeamStartWidth;
+    localScale.y = closestHit.distance - 0.2f + laserBeamStartWidth;
     gfxLaser.transform.localScale = localScale;
     // The beam mesh is centred halfway to the hit, pushed out a further 0.1 plus half the width so
     // it starts clear of the weapon.
-    Vector3 position = base.transform.position + num * Vector3.up * closestHitNONAlloc.distance * 0.5f + num * Vector3.up * (0.1f + laserBeamStartWidth * 0.5f);
+    Vector3 position = base.transform.position + shootSign * Vector3.up * closestHit.distance * 0.5f + shootSign * Vector3.up * (0.1f + laserBeamStartWidth * 0.5f);
     position.z = gfxLaser.transform.position.z;
     gfxLaser.transform.position = position;
     laserFraction = 1f;
     // Hit and miss events are exclusive; a hit on a non-boss collider counts as a miss but still
     // notifies receivers below.
-    if (closestHitNONAlloc.collider != null && closestHitNONAlloc.collider.gameObject.layer == bossLayer)
+    if (closestHit.collider != null && closestHit.collider.gameObject.layer == bossLayer)
     {
       shootAudioToPitch.pitch = 0.89f;
       if (hitEvent != null)
       {
         hitEvent();
       }
-      if ((bool)trailerAudioToStopOnHit)
+      if (trailerAudioToStopOnHit)
       {
         trailerAudioToStopOnHit.Stop();
       }
@@ -306,12 +306,12 @@ public class WeaponLaser : Weapon
     {
       missEvent();
     }
-    if (closestHitNONAlloc.collider != null)
+    if (closestHit.collider != null)
     {
       Component[] componentsInChildren;
       // Every component on the hit object and its children is offered the hit, so one object may
       // get several LaserHit calls.
-      componentsInChildren = closestHitNONAlloc.collider.gameObject.GetComponentsInChildren<Component>();
+      componentsInChildren = closestHit.collider.gameObject.GetComponentsInChildren<Component>();
       foreach (Component component in componentsInChildren)
       {
         IWeaponLaserReceiver weaponLaserReceiver = component as IWeaponLaserReceiver;
@@ -325,34 +325,34 @@ public class WeaponLaser : Weapon
 
   private void Shoot2D()
   {
-    float num = 1f;
+    float shootSign = 1f;
     if (ceilingRotFrac > 0.5f)
     {
-      num = -1f;
+      shootSign = -1f;
     }
-    shootCeilingSign = num;
-    int num2 = Physics2D.CircleCastNonAlloc(new Vector2(base.transform.position.x, base.transform.position.y), laserBeamStartWidth, Vector2.up * num, hits2D, 20f, ~playerMask);
-    RaycastHit2D closestHit2DNONAllic = MathUtil.GetClosestHit2DNONAllic(hits2D, num2);
+    shootCeilingSign = shootSign;
+    int hitCount = Physics2D.CircleCastNonAlloc(new Vector2(base.transform.position.x, base.transform.position.y), laserBeamStartWidth, Vector2.up * shootSign, hits2D, 20f, ~playerMask);
+    RaycastHit2D closestHit = MathUtil.GetClosestHit2DNONAllic(hits2D, hitCount);
     shootPos = base.transform.position;
-    if (closestHit2DNONAllic.collider == null)
+    if (closestHit.collider == null)
     {
-      closestHit2DNONAllic.distance = 100f;
+      closestHit.distance = 100f;
     }
     Vector3 localScale = gfxLaser.transform.localScale;
-    localScale.y = closestHit2DNONAllic.distance - 0.2f + laserBeamStartWidth;
+    localScale.y = closestHit.distance - 0.2f + laserBeamStartWidth;
     gfxLaser.transform.localScale = localScale;
-    Vector3 position = base.transform.position + num * Vector3.up * closestHit2DNONAllic.distance * 0.5f + num * Vector3.up * (0.1f + laserBeamStartWidth * 0.5f);
+    Vector3 position = base.transform.position + shootSign * Vector3.up * closestHit.distance * 0.5f + shootSign * Vector3.up * (0.1f + laserBeamStartWidth * 0.5f);
     position.z = gfxLaser.transform.position.z;
     gfxLaser.transform.position = position;
     laserFraction = 1f;
-    if (closestHit2DNONAllic.collider != null && closestHit2DNONAllic.collider.gameObject.layer == bossLayer)
+    if (closestHit.collider != null && closestHit.collider.gameObject.layer == bossLayer)
     {
       shootAudioToPitch.pitch = 0.89f;
       if (hitEvent != null)
       {
         hitEvent();
       }
-      if ((bool)trailerAudioToStopOnHit)
+      if (trailerAudioToStopOnHit)
       {
         trailerAudioToStopOnHit.Stop();
       }
@@ -361,10 +361,10 @@ public class WeaponLaser : Weapon
     {
       missEvent();
     }
-    if (closestHit2DNONAllic.collider != null)
+    if (closestHit.collider != null)
     {
       Component[] componentsInChildren;
-      componentsInChildren = closestHit2DNONAllic.collider.gameObject.GetComponentsInChildren<Component>();
+      componentsInChildren = closestHit.collider.gameObject.GetComponentsInChildren<Component>();
       foreach (Component component in componentsInChildren)
       {
         IWeaponLaserReceiver weaponLaserReceiver = component as IWeaponLaserReceiver;
@@ -378,7 +378,7 @@ public class WeaponLaser : Weapon
 
   private void OnBeat(int index)
   {
-    if (playPickUpSound && (bool)pickUpSound)
+    if (playPickUpSound && pickUpSound)
     {
       PlaySound(pickUpSound);
       playPickUpSound = false;
@@ -428,9 +428,9 @@ public class WeaponLaser : Weapon
   {
     if (!player.IsDead())
     {
-      Vector3 vector = myTransform.position - player.transform.position;
+      Vector3 offsetFromPlayer = myTransform.position - player.transform.position;
       // Pickup uses a box of 0.7 in x and y around the player, ignoring z.
-      if (Mathf.Abs(vector.x) < 0.7f && Mathf.Abs(vector.y) < 0.7f)
+      if (Mathf.Abs(offsetFromPlayer.x) < 0.7f && Mathf.Abs(offsetFromPlayer.y) < 0.7f)
       {
         Collect();
       }
@@ -459,8 +459,7 @@ public class WeaponLaser : Weapon
     {
       ceilingRotFrac = Mathf.MoveTowards(ceilingRotFrac, 0f, Time.deltaTime * 2f);
     }
-    float x = ceilingRotFrac * 180f;
-    animationNode.transform.parent.localRotation = Quaternion.Euler(x, 0f, 0f);
+    animationNode.transform.parent.localRotation = Quaternion.Euler(ceilingRotFrac * 180f, 0f, 0f);
     // While the pickup blink runs, the beam fade and sphere updates are skipped for that frame.
     if (collectBlink > 0f)
     {
@@ -470,9 +469,9 @@ public class WeaponLaser : Weapon
     }
     weaponRenderer.material.color = Color.Lerp(Color.black, Color.white, aimFraction);
     laserFraction -= Time.deltaTime;
-    Color white = startLaserColor;
-    white.a = Mathf.Max(0f, laserFraction);
-    gfxLaserRenderer.material.color = white;
+    Color laserColor = startLaserColor;
+    laserColor.a = Mathf.Max(0f, laserFraction);
+    gfxLaserRenderer.material.color = laserColor;
     Vector3 laserScale = gfxLaser.transform.localScale;
     // The width curve is sampled from 0 at the shot to 1 once laserFraction has run out one second
     // later.
@@ -506,32 +505,32 @@ public class WeaponLaser : Weapon
   private void UpdateFollowState()
   {
     weaponCollectedTime += Time.deltaTime;
-    float num = Mathf.Abs(player.GetFacing() - facingFraction);
+    float facingPace = Mathf.Abs(player.GetFacing() - facingFraction);
     if (weaponCollected)
     {
       followStartUp = Mathf.Min(1f, followStartUp + Time.deltaTime);
     }
-    Vector3 vector;
+    Vector3 currentTarget;
     // ceilingSign moves from 1 to -1 as the weapon flips, mirroring the float offset below the
     // player.
     float ceilingSign = Mathf.Lerp(1f, -1f, ceilingRotFrac);
     if (weaponCollected)
     {
-      vector = new Vector3(player.transform.position.x + facingFraction * floatOffset.x, player.transform.position.y + floatOffset.y * ceilingSign + Mathf.Sin(Time.time * 5f) * 0.2f, 0f);
+      currentTarget = new Vector3(player.transform.position.x + facingFraction * floatOffset.x, player.transform.position.y + floatOffset.y * ceilingSign + Mathf.Sin(Time.time * 5f) * 0.2f, 0f);
       if (player.GetFacing() > 0f)
       {
         // Turning speed scales with the gap between facing and facingFraction, so large turns
         // swing faster at first.
-        facingFraction = Mathf.Min(1f, facingFraction + Time.deltaTime * 2f * num);
+        facingFraction = Mathf.Min(1f, facingFraction + Time.deltaTime * 2f * facingPace);
       }
       else
       {
-        facingFraction = Mathf.Max(-1f, facingFraction - Time.deltaTime * 2f * num);
+        facingFraction = Mathf.Max(-1f, facingFraction - Time.deltaTime * 2f * facingPace);
       }
     }
     else
     {
-      vector = startPos;
+      currentTarget = startPos;
     }
     if (aimActive)
     {
@@ -541,39 +540,39 @@ public class WeaponLaser : Weapon
     {
       aimFraction = Mathf.Max(0f, aimFraction - 2f * Time.deltaTime);
     }
-    Vector3 vector2 = myTransform.position;
+    Vector3 positionNow = myTransform.position;
     // While charging, the weapon is pulled towards a point 1.33 above (or below) the player.
     Vector3 end = player.transform.position + Vector3.up * 1.33f * ceilingSign;
-    vector = Vector3.Lerp(vector, end, aimFraction);
+    currentTarget = Vector3.Lerp(currentTarget, end, aimFraction);
     // For the first half second after a shot the weapon is drawn back to where it fired, so the
     // beam stays lined up with it.
     if (laserFraction < 0.5f)
     {
       if (weaponCollected)
       {
-        vector2 = Vector3.Lerp(vector2, vector, Time.deltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
+        positionNow = Vector3.Lerp(positionNow, currentTarget, Time.deltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
       }
       else
       {
-        vector2 = Vector3.Lerp(vector2, vector, Time.deltaTime * 7.5f);
+        positionNow = Vector3.Lerp(positionNow, currentTarget, Time.deltaTime * 7.5f);
       }
     }
     else
     {
-      vector2 = Vector3.Lerp(vector2, shootPos, Time.deltaTime * 10.5f);
+      positionNow = Vector3.Lerp(positionNow, shootPos, Time.deltaTime * 10.5f);
     }
-    myTransform.position = vector2;
+    myTransform.position = positionNow;
   }
 
   private void UpdateEnterSceneState()
   {
     if (!enterScene)
     {
-      float num = Mathf.Abs(player.transform.position.x - myTransform.position.x);
-      float num2 = Mathf.Abs(player.transform.position.y - myTransform.position.y);
+      float distanceX = Mathf.Abs(player.transform.position.x - myTransform.position.x);
+      float distanceY = Mathf.Abs(player.transform.position.y - myTransform.position.y);
       // The entry move is triggered once, when the player is within startMoveDist horizontally and
       // 50 vertically.
-      if (num < startMoveDist && num2 < 50f)
+      if (distanceX < startMoveDist && distanceY < 50f)
       {
         enterScene = true;
       }
@@ -582,8 +581,8 @@ public class WeaponLaser : Weapon
     // Entry speed follows the curve by how far the weapon has travelled from its start height
     // towards the target.
     float t = Mathf.InverseLerp(startPos.y, enterSceneTarget.position.y, myTransform.position.y);
-    float num3 = enterSceneSpeedCurve.Evaluate(t) * 18f;
-    myTransform.position = Vector3.MoveTowards(myTransform.position, enterSceneTarget.position, num3 * Time.deltaTime);
+    float speed = enterSceneSpeedCurve.Evaluate(t) * 18f;
+    myTransform.position = Vector3.MoveTowards(myTransform.position, enterSceneTarget.position, speed * Time.deltaTime);
   }
 
   private void UpdateFixedUpdate()
