@@ -75,8 +75,8 @@ public class WeaponLaserInteractive : Weapon
 
   private void Start()
   {
-    MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
-    component.Respawned += Killed;
+    MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
+    player.Respawned += Killed;
     startPos = base.transform.position;
     Globals.beatMaster.onBeat += OnBeat;
     GetComponent<BeatListener>().onBeat += OnBeatListener;
@@ -84,17 +84,17 @@ public class WeaponLaserInteractive : Weapon
     {
       idleTarget = gameObject;
     }
-    if ((bool)pickUpSoundPrefab)
+    if (pickUpSoundPrefab)
     {
-      GameObject gameObject = UnityEngine.Object.Instantiate(pickUpSoundPrefab);
-      gameObject.transform.parent = base.transform;
-      gameObject.transform.position = base.transform.position;
-      pickUpSound = gameObject.GetComponent<AudioSource>();
+      GameObject pickUpSoundObj = UnityEngine.Object.Instantiate(pickUpSoundPrefab);
+      pickUpSoundObj.transform.parent = base.transform;
+      pickUpSoundObj.transform.position = base.transform.position;
+      pickUpSound = pickUpSoundObj.GetComponent<AudioSource>();
     }
     startColor = gfxNode.GetComponent<Renderer>().material.color;
     startLaserColor = gfxLaser.GetComponent<Renderer>().material.color;
     startPos = base.transform.position;
-    if ((bool)collectedLoopSound)
+    if (collectedLoopSound)
     {
       collectedSoundLoop = collectedLoopSound.GetComponent<AudioSource>();
     }
@@ -137,11 +137,11 @@ public class WeaponLaserInteractive : Weapon
   {
     Ray ray = new Ray(base.transform.position, Vector3.right * currentTargetFacing);
     int layer = LayerMask.NameToLayer("Player");
-    int num = 1 << layer;
+    int playerMask = 1 << layer;
     // The cast ignores the player layer and reaches 200 units; only a hit found by GetClosestHit
     // draws the beam.
-    RaycastHit[] array = Physics.SphereCastAll(ray, gfxLaser.transform.localScale.x, 200f, ~num);
-    RaycastHit closestHit = MathUtil.GetClosestHit<BossCube>(array);
+    RaycastHit[] hits = Physics.SphereCastAll(ray, gfxLaser.transform.localScale.x, 200f, ~playerMask);
+    RaycastHit closestHit = MathUtil.GetClosestHit<BossCube>(hits);
     shootPos = base.transform.position;
     if (closestHit.collider != null)
     {
@@ -168,7 +168,7 @@ public class WeaponLaserInteractive : Weapon
 
   private void OnBeat(int index)
   {
-    if (playPickUpSound && (bool)pickUpSound)
+    if (playPickUpSound && pickUpSound)
     {
       PlaySound(pickUpSound);
       playPickUpSound = false;
@@ -204,9 +204,9 @@ public class WeaponLaserInteractive : Weapon
       aimActive = true;
       aimTimer = 0f;
       chargeSound.Play();
-      MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
-      aimPos = Globals.player.transform.position + Vector3.up * 1f + Vector3.right * component.GetFacing();
-      aimFacing = component.GetFacing();
+      MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
+      aimPos = Globals.player.transform.position + Vector3.up * 1f + Vector3.right * player.GetFacing();
+      aimFacing = player.GetFacing();
     }
     else if (Input.GetKeyDown(KeyCode.X) && aimActive)
     {
@@ -219,9 +219,9 @@ public class WeaponLaserInteractive : Weapon
     UpdateInput();
     gfxNode.GetComponent<Renderer>().material.color = Color.Lerp(startColor, Color.white, aimFraction);
     laserFraction -= Time.deltaTime;
-    Color white = startLaserColor;
-    white.a = Mathf.Max(0f, laserFraction);
-    gfxLaser.GetComponent<Renderer>().material.color = white;
+    Color laserColor = startLaserColor;
+    laserColor.a = Mathf.Max(0f, laserFraction);
+    gfxLaser.GetComponent<Renderer>().material.color = laserColor;
     float horizontalStick = PlayerInput.GetHorizontalStick();
     // Stick input changes facing only when past 0.33 either way and only while not charging.
     if (!aimActive)
@@ -265,28 +265,28 @@ public class WeaponLaserInteractive : Weapon
       aimTimer += Time.deltaTime;
     }
     weaponCollectedTime += Time.deltaTime;
-    MyCharacterController component = Globals.player.GetComponent<MyCharacterController>();
-    float num = Mathf.Abs(component.GetFacing() - facingFraction);
+    MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
+    float facingPace = Mathf.Abs(player.GetFacing() - facingFraction);
     if (weaponCollected)
     {
       followStartUp = Mathf.Min(1f, followStartUp + Time.fixedDeltaTime);
     }
-    Vector3 vector;
+    Vector3 currentTarget;
     if (weaponCollected)
     {
-      vector = new Vector3(component.transform.position.x + facingFraction * floatOffset.x, component.transform.position.y + floatOffset.y + Mathf.Sin(Time.time * 5f) * 0.2f, 0f);
-      if (component.GetFacing() > 0f)
+      currentTarget = new Vector3(player.transform.position.x + facingFraction * floatOffset.x, player.transform.position.y + floatOffset.y + Mathf.Sin(Time.time * 5f) * 0.2f, 0f);
+      if (player.GetFacing() > 0f)
       {
-        facingFraction = Mathf.Min(1f, facingFraction + Time.fixedDeltaTime * 2f * num);
+        facingFraction = Mathf.Min(1f, facingFraction + Time.fixedDeltaTime * 2f * facingPace);
       }
       else
       {
-        facingFraction = Mathf.Max(-1f, facingFraction - Time.fixedDeltaTime * 2f * num);
+        facingFraction = Mathf.Max(-1f, facingFraction - Time.fixedDeltaTime * 2f * facingPace);
       }
     }
     else
     {
-      vector = startPos;
+      currentTarget = startPos;
     }
     if (aimActive)
     {
@@ -298,25 +298,24 @@ public class WeaponLaserInteractive : Weapon
     {
       aimFraction = Mathf.Max(0f, aimFraction - 2f * Time.deltaTime);
     }
-    Vector3 a = base.transform.position;
-    Vector3 b = aimPos;
-    vector = Vector3.Lerp(vector, b, aimFraction);
+    Vector3 positionNow = base.transform.position;
+    currentTarget = Vector3.Lerp(currentTarget, aimPos, aimFraction);
     if (laserFraction < 0.5f)
     {
       if (weaponCollected)
       {
-        a = Vector3.Lerp(a, vector, Time.fixedDeltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
+        positionNow = Vector3.Lerp(positionNow, currentTarget, Time.fixedDeltaTime * 7.5f * followStartUp * Mathf.Lerp(1f, 6f, aimFraction));
       }
       else
       {
-        a = Vector3.Lerp(a, vector, Time.fixedDeltaTime * 7.5f);
+        positionNow = Vector3.Lerp(positionNow, currentTarget, Time.fixedDeltaTime * 7.5f);
       }
     }
     else
     {
-      a = Vector3.Lerp(a, shootPos, Time.fixedDeltaTime * 10.5f);
+      positionNow = Vector3.Lerp(positionNow, shootPos, Time.fixedDeltaTime * 10.5f);
     }
-    base.transform.position = a;
+    base.transform.position = positionNow;
     if (weaponCollected)
     {
       // The collected weapon is turned 90 degrees to point along the current facing.
@@ -335,7 +334,7 @@ public class WeaponLaserInteractive : Weapon
 
   private void OnTriggerEnter(Collider coll)
   {
-    if (coll.attachedRigidbody != null && (bool)coll.attachedRigidbody.GetComponent<MyCharacterController>() && !coll.attachedRigidbody.GetComponent<MyCharacterController>().IsDead())
+    if (coll.attachedRigidbody != null && coll.attachedRigidbody.GetComponent<MyCharacterController>() && !coll.attachedRigidbody.GetComponent<MyCharacterController>().IsDead())
     {
       Collect();
     }
