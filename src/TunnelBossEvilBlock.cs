@@ -83,17 +83,17 @@ public class TunnelBossEvilBlock : MonoBehaviour {
 	}
 
 	void OnAttackBeat() {
-		bool attack = false;
+		bool attackNow = false;
 		if(myState == MyState.chasePlayer) {
-			attack = true;
+			attackNow = true;
 		}
 		if(myState == MyState.enterScene) {
 			// During entry, the cube only attacks once it is within 0.1 of its target height.
 			if(Mathf.Abs(transform.position.y - targetPos.y) < 0.1f) {
-				attack = true;
+				attackNow = true;
 			}
 		}
-		if(attack) {
+		if(attackNow) {
 			Attack();
 			attackIndex++;
 			preAttackActive = false;
