@@ -164,7 +164,7 @@ public class Level1BossSequence : MonoBehaviour {
                     cube.StartFadeOut();
                 }
 
-                nextWaveTimer = 2.0f;
+                nextWaveTimer = nextWaveTime;
                 setNextWave = true;
 
                 // Reached when the cleared wave is the last one, index 1 with two waves.
