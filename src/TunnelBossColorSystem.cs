@@ -144,11 +144,11 @@ public class TunnelBossColorSystem : MonoBehaviour {
 		}
 	}
 
-	void StartColorChange(int attackIndex)
+	void StartColorChange(int schemeIndex)
 	{
 		colorChangeActive = true;
 		colorChangeTimer = 0;
-		colorIndex = attackIndex;
+		colorIndex = schemeIndex;
 	}
 
 	int colorIndex;
