@@ -137,10 +137,10 @@ public class Level1BossSound : MonoBehaviour {
         shootRight.Mute();
     }
 
-    void OnWeaponPreShot (bool b) {
-        // The weapon loop is audible only before the first hit, and only on a pre-shot with b
+    void OnWeaponPreShot (bool charging) {
+        // The weapon loop is audible only before the first hit, and only on a pre-shot with charging
         // true.
-        if (!firstHit && b) {
+        if (!firstHit && charging) {
             weaponLoop.UnMute();
         } else {
             weaponLoop.Mute();

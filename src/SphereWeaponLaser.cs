@@ -3,7 +3,7 @@ using UnityEngine;
 public class SphereWeaponLaser : Weapon
 {
 	public delegate void WeaponEvent();
-	public delegate void WeaponEventBool( bool b );
+	public delegate void WeaponEventBool( bool charging );
 
 	public GameObject idleTarget;
 	public BeatListener shootBeatSlow;

@@ -129,7 +129,7 @@ public class WeaponLaser : Weapon
 
   public delegate void WeaponEvent();
 
-  public delegate void WeaponEventBool(bool b);
+  public delegate void WeaponEventBool(bool charging);
 
   private void Start()
   {
