@@ -118,28 +118,28 @@ public class SphereBossControls : MonoBehaviour
 		}
 	}
 
-	public void SetRotationMode(bool b)
+	public void SetRotationMode(bool active)
 	{
-		if (rotateModeActive == b)
+		if (rotateModeActive == active)
 			return;
 
-		rotateModeActive = b;
+		rotateModeActive = active;
 	}
 
-	public void SetSingleRotationOnlyMode(bool b)
+	public void SetSingleRotationOnlyMode(bool active)
 	{
-		if (singleRotationOnlyModeActive == b)
+		if (singleRotationOnlyModeActive == active)
 			return;
 
-		singleRotationOnlyModeActive = b;
+		singleRotationOnlyModeActive = active;
 	}
 
-	public void SetDoubleShotMode(bool b)
+	public void SetDoubleShotMode(bool active)
 	{
-		if (doubleShotActive == b)
+		if (doubleShotActive == active)
 			return;
 
-		doubleShotActive = b;
+		doubleShotActive = active;
 	}
 
 	public void SkipNextShot()
