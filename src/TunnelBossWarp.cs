@@ -41,15 +41,15 @@ public class TunnelBossWarp : MonoBehaviour
         // Only the first beat after the warp starts teleports the player; later beats do nothing.
         if (isStarted && !playerTeleported)
         {
-            var l_keys = beatSwitch.GetAttachedKeys();
+            var keys = beatSwitch.GetAttachedKeys();
 
-            for (int i = 0; i < l_keys.Count; i++)
+            for (int i = 0; i < keys.Count; i++)
             {
-                GateKey key = l_keys[i];
+                GateKey key = keys[i];
 
-                var l_rends = key.GetComponentsInChildren<Renderer>();
+                var keyRenderers = key.GetComponentsInChildren<Renderer>();
 
-                foreach (Renderer rend in l_rends)
+                foreach (Renderer rend in keyRenderers)
                 {
                     rend.enabled = false;
                 }
@@ -109,8 +109,8 @@ public class TunnelBossWarp : MonoBehaviour
                 float fraction = Mathf.InverseLerp(0, 2.0f, scaleTimer);
                 // Scale goes from 9 down to 1 as the fraction goes from 0 to 1, and scroll speed
                 // rises with it.
-                float s = Mathf.Lerp(9f, 1f, fraction);
-                scalePivot.localScale = new Vector3(s, s, 1);
+                float scale = Mathf.Lerp(9f, 1f, fraction);
+                scalePivot.localScale = new Vector3(scale, scale, 1);
                 flyScrolling.SetScrollSpeedScale(fraction);
                 if (fraction > 0.5f)
                 {
@@ -120,9 +120,9 @@ public class TunnelBossWarp : MonoBehaviour
                     {
                         for (int i = 0; i < objectsToNotRenderAfterWarp.Count; i++)
                         {
-                            GameObject obj = objectsToNotRenderAfterWarp[i];
-                            obj.GetComponent<Renderer>().enabled = false;
-                            obj.SetActive(false);
+                            GameObject objectToHide = objectsToNotRenderAfterWarp[i];
+                            objectToHide.GetComponent<Renderer>().enabled = false;
+                            objectToHide.SetActive(false);
                         }
 
                         backgroundColorChange.targetColorMaterial = menuGreyMaterial;
