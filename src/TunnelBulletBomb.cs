@@ -50,12 +50,12 @@ public class TunnelBulletBomb : MonoBehaviour
 
         // Bullets are destroyed from a copy of the list, so the walk never runs over the list
         // being torn down.
-        var tmp_bullets = new List<BulletBossBullet>();
+        var bulletsCopy = new List<BulletBossBullet>();
         foreach(var bullet in bullets)
         {
-            tmp_bullets.Add(bullet);
+            bulletsCopy.Add(bullet);
         }
-        foreach(var bullet in tmp_bullets)
+        foreach(var bullet in bulletsCopy)
         {
             GameObject.Destroy(bullet.gameObject);
         }
@@ -76,33 +76,33 @@ public class TunnelBulletBomb : MonoBehaviour
 
     public void Explode()
     {
-        GameObject tmpGameObj;
+        GameObject bulletObject;
 
         // The four bullets go along the diagonals, each normalized to length 1, e.g. (1,1,0)
         // becomes about (0.707,0.707,0).
-        tmpGameObj = GameObject.Instantiate(bulletTemplate) as GameObject;
-        tmpGameObj.transform.parent = bulletsParent;
-        tmpGameObj.transform.position = transform.position;
-        tmpGameObj.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(-1,-1,0).normalized);
-        bullets.Add(tmpGameObj.GetComponent<BulletBossBullet>());
+        bulletObject = GameObject.Instantiate(bulletTemplate);
+        bulletObject.transform.parent = bulletsParent;
+        bulletObject.transform.position = transform.position;
+        bulletObject.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(-1,-1,0).normalized);
+        bullets.Add(bulletObject.GetComponent<BulletBossBullet>());
 
-        tmpGameObj = GameObject.Instantiate(bulletTemplate) as GameObject;
-        tmpGameObj.transform.parent = bulletsParent;
-        tmpGameObj.transform.position = transform.position;
-        tmpGameObj.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(1,-1,0).normalized);
-        bullets.Add(tmpGameObj.GetComponent<BulletBossBullet>());
+        bulletObject = GameObject.Instantiate(bulletTemplate);
+        bulletObject.transform.parent = bulletsParent;
+        bulletObject.transform.position = transform.position;
+        bulletObject.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(1,-1,0).normalized);
+        bullets.Add(bulletObject.GetComponent<BulletBossBullet>());
 
-        tmpGameObj = GameObject.Instantiate(bulletTemplate) as GameObject;
-        tmpGameObj.transform.parent = bulletsParent;
-        tmpGameObj.transform.position = transform.position;
-        tmpGameObj.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(-1,1,0).normalized);
-        bullets.Add(tmpGameObj.GetComponent<BulletBossBullet>());
+        bulletObject = GameObject.Instantiate(bulletTemplate);
+        bulletObject.transform.parent = bulletsParent;
+        bulletObject.transform.position = transform.position;
+        bulletObject.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(-1,1,0).normalized);
+        bullets.Add(bulletObject.GetComponent<BulletBossBullet>());
 
-        tmpGameObj = GameObject.Instantiate(bulletTemplate) as GameObject;
-        tmpGameObj.transform.parent = bulletsParent;
-        tmpGameObj.transform.position = transform.position;
-        tmpGameObj.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(1,1,0).normalized);
-        bullets.Add(tmpGameObj.GetComponent<BulletBossBullet>());
+        bulletObject = GameObject.Instantiate(bulletTemplate);
+        bulletObject.transform.parent = bulletsParent;
+        bulletObject.transform.position = transform.position;
+        bulletObject.GetComponent<BulletBossBullet>().InitializeBullet(new Vector3(1,1,0).normalized);
+        bullets.Add(bulletObject.GetComponent<BulletBossBullet>());
 
         foreach(var bullet in bullets)
         {
