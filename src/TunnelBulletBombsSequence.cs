@@ -45,9 +45,9 @@ public class TunnelBulletBombsSequence : MonoBehaviour
         // Marking the template lets it ignore player respawns instead of destroying itself.
         tunnelBombTemplate.GetComponent<TunnelBulletBomb>().isTemplate = true;
 
-        var character_cntr = Globals.player.GetComponent<MyCharacterController>();
-        character_cntr.Killed += Killed;
-        character_cntr.Respawned += Respawned;
+        var characterController = Globals.player.GetComponent<MyCharacterController>();
+        characterController.Killed += Killed;
+        characterController.Respawned += Respawned;
 
         GenerateWaves();
     }
@@ -227,9 +227,9 @@ public class TunnelBulletBombsSequence : MonoBehaviour
             spawnPos = new Vector3(UpLeftSpawnPos.transform.position.x+waves_positions[wavesIndex][bombIndex].x*3.5f,DownLeftSpawnPos.transform.position.y - 4 , 0);
             target = new Vector3(UpLeftSpawnPos.transform.position.x+waves_positions[wavesIndex][bombIndex].x*3.5f,DownLeftSpawnPos.transform.position.y+waves_positions[wavesIndex][bombIndex].y , 0);
         }
-        var tmpGameObj = GameObject.Instantiate(tunnelBombTemplate) as GameObject;
-        var tunnelBomb = tmpGameObj.GetComponent<TunnelBulletBomb>();
-        tmpGameObj.transform.parent = transform;
+        var bombObject = GameObject.Instantiate(tunnelBombTemplate);
+        var tunnelBomb = bombObject.GetComponent<TunnelBulletBomb>();
+        bombObject.transform.parent = transform;
         // The clone copies the template's isTemplate flag, so it has to be cleared for respawn
         // cleanup to work.
         tunnelBomb.isTemplate = false;
