@@ -77,10 +77,10 @@ public class LaserHoverBoss : MonoBehaviour
         // point.
         if (myState == MyState.ChasePlayer && damageCounter > 1 && index == 8)
         {
-            var bullet = GameObject.Instantiate(bulletPrefab) as GameObject;
+            var bullet = GameObject.Instantiate(bulletPrefab);
             bullet.transform.position = weakPointLeft.transform.position;
             bullet.GetComponent<LaserHoverChaseBullet>().SetMovementDirection(-1.0f);
-            var bullet2 = GameObject.Instantiate(bulletPrefab) as GameObject;
+            var bullet2 = GameObject.Instantiate(bulletPrefab);
             bullet2.transform.position = weakPointRight.transform.position;
             bullet2.GetComponent<LaserHoverChaseBullet>().SetMovementDirection(1.0f);
         }

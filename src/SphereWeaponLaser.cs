@@ -72,7 +72,7 @@ public class SphereWeaponLaser : Weapon
 
 		if (pickUpSoundPrefab)
 		{
-			GameObject pickUpSoundObj = GameObject.Instantiate(pickUpSoundPrefab) as GameObject;
+			GameObject pickUpSoundObj = GameObject.Instantiate(pickUpSoundPrefab);
 			pickUpSoundObj.transform.parent = transform;
 			pickUpSoundObj.transform.position = transform.position;
 			pickUpSound = pickUpSoundObj.GetComponent<AudioSource>();
