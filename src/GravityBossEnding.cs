@@ -40,21 +40,21 @@ public class GravityBossEnding: MonoBehaviour {
         floorAfterBossStartPos = floorAfterBoss.position;
         // Colour index starts at 2 and wraps, so square 0 uses colorList[2]; colorList needs at
         // least three entries or this indexes out of range.
-        int c = 2;
+        int colorIndex = 2;
         for (int i=0; i<enableAfterBoss.Count; i++) {
             enableAfterBoss[i].SetActive(false);
         }
         for(int i=0; i<squareCount; i++) {
-            GameObject g = (GameObject) Instantiate(squareTemplate.gameObject);
-            g.transform.parent = transform;
-            squares[i] = g.transform;
+            GameObject squareObject = Instantiate(squareTemplate.gameObject);
+            squareObject.transform.parent = transform;
+            squares[i] = squareObject.transform;
             squares[i].localScale = Vector3.zero;
             // Delays grow by 0.075 per square plus a curve-shaped extra of up to 0.035, e.g.
             // square 10 waits 0.85 + 0.035*curve(10/29).
-            squares[i].GetComponent<GravityBossEndingSquare>().delayTimer = 0.1f + (0.075f * i + 0.035f * delayTimersCurve.Evaluate((float)i/(float)squareCount));
+            squares[i].GetComponent<GravityBossEndingSquare>().delayTimer = 0.1f + (0.075f * i + 0.035f * delayTimersCurve.Evaluate((float)i/squareCount));
             // Only the last square, the outermost one, gets finalColor.
             if (i < squareCount-1) {
-                squares[i].GetComponent<Renderer>().material = colorList[c];
+                squares[i].GetComponent<Renderer>().material = colorList[colorIndex];
             }else {
                 squares[i].GetComponent<Renderer>().material = finalColor;
             }
@@ -63,9 +63,9 @@ public class GravityBossEnding: MonoBehaviour {
             // this object, so later squares draw behind earlier ones.
             squares[i].Translate(Vector3.back*(8+i*0.5f));
             
-            c += 1;
-            if (c >= colorList.Count) {
-                c = 0;
+            colorIndex += 1;
+            if (colorIndex >= colorList.Count) {
+                colorIndex = 0;
             }
         }
         squareTemplate.gameObject.SetActive(false);
@@ -100,9 +100,9 @@ public class GravityBossEnding: MonoBehaviour {
             Vector3 eulers = new Vector3(0, 0, 360*progress);
             boss.transform.localRotation = Quaternion.Euler(eulers);
             boss.transform.localScale = Vector3.one * 1.5f * (1 - progress);
-            float progress2 = Mathf.InverseLerp(0, 8.25f, timer);
-            progress2 = floorAfterBossAnimCurve.Evaluate(progress2);
-            Vector3 playerPos = Vector3.Lerp(playerStartPos, transform.position, progress2) + Vector3.back * 30;
+            float travelProgress = Mathf.InverseLerp(0, 8.25f, timer);
+            travelProgress = floorAfterBossAnimCurve.Evaluate(travelProgress);
+            Vector3 playerPos = Vector3.Lerp(playerStartPos, transform.position, travelProgress) + Vector3.back * 30;
             // X is lerped separately with timer*2, so it reaches the target after half a unit of
             // timer while Y follows the curve.
             playerPos.x = Mathf.Lerp(playerStartPos.x, transform.position.x, timer * 2);
@@ -127,10 +127,10 @@ public class GravityBossEnding: MonoBehaviour {
                 // in the ground check below.
                 player.ForceMoveTo(transform.position.x);
                 player.SetPhysicsPaused(false);
-                Vector3 v = player.transform.position;
+                Vector3 resumedPos = player.transform.position;
                 // Drops the 30-unit depth offset so the player is back on the gameplay plane.
-                v.z = 0;
-                player.transform.position = v;
+                resumedPos.z = 0;
+                player.transform.position = resumedPos;
                 playerResumed = true;
                 wallLeft.Translate(Vector3.left * 4);
                 for (int i=0; i<squareCount; i++) {
@@ -145,12 +145,12 @@ public class GravityBossEnding: MonoBehaviour {
             ProgressAndAchivements.Level4Completed();
         }
         // Floor rises 2 units between timer 8.25 and 9.5, clamped outside that range.
-        float p = Mathf.InverseLerp(8.25f, 9.5f, timer);
-        p = floorAfterBossAnimCurve.Evaluate(p);
+        float floorProgress = Mathf.InverseLerp(8.25f, 9.5f, timer);
+        floorProgress = floorAfterBossAnimCurve.Evaluate(floorProgress);
         floorAfterBoss.transform.position = Vector3.Lerp(
             floorAfterBossStartPos, 
             floorAfterBossStartPos + Vector3.up * 2, 
-            p
+            floorProgress
         );
         if (!cameraDisabled && timer > 8.25f) {
             camZone.EnableBlendOut();
