@@ -52,7 +52,7 @@ public class TunnelBossEndSequence : MonoBehaviour {
 
 	private List<Vector3> blockSequencesStartPos = new List<Vector3>();
 	
-	private int index = -1;
+	private int cubeAttackIndex = -1;
 	private int laserIndex = -1;
 	private bool disableLaser0 = true;
 
@@ -94,7 +94,7 @@ public class TunnelBossEndSequence : MonoBehaviour {
 	void OnRespawned() {
 		if(sequenceStarted && !sequenceFinished) {
 			waitToEnterScene = true;
-			index = -1;
+			cubeAttackIndex = -1;
 			laserIndex = -1;
 			// Muting and then unmuting restarts the end music layer.
 			endSoundLayer.Mute();
@@ -131,10 +131,10 @@ public class TunnelBossEndSequence : MonoBehaviour {
 			endWallLeft.transform.position += Vector3.right * 4.73f;
 			endWallRight.transform.position -= Vector3.right * 4.73f;
 
-			foreach(ColorChange pf in colorSphere.GetComponentsInChildren<ColorChange>()) {
+			foreach(ColorChange colorChange in colorSphere.GetComponentsInChildren<ColorChange>()) {
 				// Only materials named exactly "l2_Playground" switch to the final colour.
-				if(pf.sharedMaterial.name == "l2_Playground") {
-					pf.targetColorMaterial = finalPlaygroundColor;
+				if(colorChange.sharedMaterial.name == "l2_Playground") {
+					colorChange.targetColorMaterial = finalPlaygroundColor;
 				}
 			}
 			// These walls become triggers so the closing doors do not push the player through
@@ -146,14 +146,14 @@ public class TunnelBossEndSequence : MonoBehaviour {
 
 	void OnEvilCubeAttackBeat() {
 		if(sequenceStarted) {
-			index++;
+			cubeAttackIndex++;
 		}
 	}
 
-	void EnableLaser(int i, float y) {
+	void EnableLaser(int i, float yOffset) {
 		// A -35 offset moves a laser down from its stored position; 0 puts it back there.
 		Vector3 pos = blockSequencesStartPos[i];
-		pos.y += y;
+		pos.y += yOffset;
 		blockSequences[i].transform.localPosition = pos;
 		blockSequences[i].ForceStart();
 		List<BeatBlock> blocks = blockSequences[i].GetBeatBlocks();
@@ -218,8 +218,8 @@ public class TunnelBossEndSequence : MonoBehaviour {
 			GameObject preLaser = preLasers[i];
 			preLaser.SetActive(false);
 		}
-		// Laser stages only advance after the cube's third attack beat (index 2 or more).
-		if(index > 1) {
+		// Laser stages only advance after the cube's third attack beat (cubeAttackIndex 2 or more).
+		if(cubeAttackIndex > 1) {
 			laserIndex++;
 		}
 		// Pre-lasers show which lasers the next OnLaserBeat will switch on at the same laserIndex.
