@@ -26,18 +26,18 @@ public class GravityBossMeshLogic: MonoBehaviour {
         meshFilter.mesh = mesh;
         // Builds 12 shapes, from 4 to 15 corners; index 0 is the square, the last is the 15-gon.
         for (int x=4; x<16; x++) {
-            List<Vector3> ver = new List<Vector3>();
+            List<Vector3> shape = new List<Vector3>();
             for (int i=0; i<15; i++) {
                 // Unused slots collapse onto the first corner point so every shape has exactly 15
                 // rim points.
-                ver.Add(Vector3.right * sizeScale);
+                shape.Add(Vector3.right * sizeScale);
             }
             for (int i=0; i<x; i++) {
                 // The x real corners fill the tail slots 15-x to 14, keeping the same 15-element
                 // layout for lerping.
-                ver[15-x+i] = new Vector3(Mathf.Cos(-6.28318531f/x*i), Mathf.Sin(-6.28318531f/x*i), 0) * sizeScale;
+                shape[15-x+i] = new Vector3(Mathf.Cos(-6.28318531f/x*i), Mathf.Sin(-6.28318531f/x*i), 0) * sizeScale;
             }
-            vertices.Add(ver);
+            vertices.Add(shape);
         }
         meshverticesStartPositions = new Vector3[meshvertices.Length];
         for (int i=0; i<meshvertices.Length; i++) {
