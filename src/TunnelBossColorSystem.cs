@@ -57,10 +57,10 @@ public class TunnelBossColorSystem : MonoBehaviour {
 		Globals.colorChangeSystem.AddDeathUpdateMaterial(bossPlaygroundMaterialInstance);
 
 		//Get all renderers to replace material on
-		foreach (GameObject go in AreasWithBossPlayground){
+		foreach (GameObject area in AreasWithBossPlayground){
 			// Only renderers whose shader matches bossPlaygroundMaterial are switched to the
 			// shared instance, so one SetColor call updates them all.
-			foreach (Renderer rend in go.GetComponentsInChildren<Renderer>()){
+			foreach (Renderer rend in area.GetComponentsInChildren<Renderer>()){
 				if (rend.sharedMaterial == null || rend.sharedMaterial.shader == null)
 					continue;
 				if (rend.sharedMaterial.shader == bossPlaygroundMaterial.shader){
