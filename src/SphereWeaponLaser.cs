@@ -209,10 +209,10 @@ public class SphereWeaponLaser : Weapon
 		{
 			// Every component on the hit object and its children is checked, so several receivers
 			// may get LaserHit from one shot.
-			var list = hitInfo.collider.gameObject.GetComponentsInChildren<Component>();
-			foreach ( var curObj in list )
+			var components = hitInfo.collider.gameObject.GetComponentsInChildren<Component>();
+			foreach ( var component in components )
 			{
-				IWeaponLaserReceiver receiver = curObj as IWeaponLaserReceiver;
+				IWeaponLaserReceiver receiver = component as IWeaponLaserReceiver;
 				if ( receiver != null )
 				{
 					receiver.LaserHit( this );
@@ -383,8 +383,8 @@ public class SphereWeaponLaser : Weapon
 		if ( !enterScene )
 		{
 			// Entry is triggered by horizontal distance alone, under 12 units.
-			float distancetox = Mathf.Abs( Globals.player.transform.position.x - transform.position.x );
-			if ( distancetox < 12f )
+			float distanceX = Mathf.Abs( Globals.player.transform.position.x - transform.position.x );
+			if ( distanceX < 12f )
 			{
 				enterScene = true;
 			}
