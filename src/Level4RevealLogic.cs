@@ -85,9 +85,9 @@ public class Level4RevealLogic : MonoBehaviour {
             transform.position = startPos;
             keyTarget.position = transform.position + Vector3.up * 0.15f * Mathf.Sin(sineTimer);
 
-            Vector3 vec = keyTransform.position;
-            vec.y = startPos.y+0.5f;
-            camTarget.position = vec;
+            Vector3 camPos = keyTransform.position;
+            camPos.y = startPos.y+0.5f;
+            camTarget.position = camPos;
 
             if (timer >= 0.1)
             {
@@ -108,9 +108,9 @@ public class Level4RevealLogic : MonoBehaviour {
 
             keyTarget.position = transform.position + Vector3.up * 0.1f*Mathf.Sin(sineTimer);
 
-            Vector3 vec = keyTransform.position;
-            vec.y = startPos.y + 0.5f;
-            camTarget.position = vec;
+            Vector3 camPos = keyTransform.position;
+            camPos.y = startPos.y + 0.5f;
+            camTarget.position = camPos;
 
             // This step advances only when the curve value reaches 1, so trip1 must end at 1 or
             // more.
@@ -143,9 +143,9 @@ public class Level4RevealLogic : MonoBehaviour {
             // The wall slides before the hider rises, since speedAppear is larger.
             wall.position = Vector3.Lerp(wallStartPos, wallStartPos + Vector3.right*1.5f, timer*speedAppear);
 
-            Vector3 vec = camTarget.position;
-            vec.x = Mathf.Lerp(keyTransform.position.x, target2Pos.x,fade);
-            camTarget.position = vec;
+            Vector3 camPos = camTarget.position;
+            camPos.x = Mathf.Lerp(keyTransform.position.x, target2Pos.x,fade);
+            camTarget.position = camPos;
 
             if (timer>=index1Timer)
             {
