@@ -91,16 +91,14 @@ public class TunnelBossBlock : MonoBehaviour {
 
 	void EnterSceneState()
 	{
-		var newPos = Vector3.MoveTowards(transform.position, targetPos, enterSceneSpeed * Time.deltaTime);
-		transform.position = newPos;
+		transform.position = Vector3.MoveTowards(transform.position, targetPos, enterSceneSpeed * Time.deltaTime);
 	}
 
 	public void Reset()
 	{
 		morphActive = false;
 		morph = 0;
-		var newRot = new Vector3(90, 0, 0);
-		gfx.transform.localRotation = Quaternion.Euler(newRot);
+		gfx.transform.localRotation = Quaternion.Euler(new Vector3(90, 0, 0));
 	}
 
 	public void PreAttack()
@@ -118,8 +116,7 @@ public class TunnelBossBlock : MonoBehaviour {
 
 	void AttackState()
 	{
-		var newPos = transform.position + new Vector3(0, flySign * attackSpeed * Time.deltaTime, 0);
-		transform.position = newPos;
+		transform.position = transform.position + new Vector3(0, flySign * attackSpeed * Time.deltaTime, 0);
 
 		attackTimer += Time.deltaTime;
 
