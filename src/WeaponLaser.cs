@@ -308,11 +308,9 @@ public class WeaponLaser : Weapon
     }
     if (closestHit.collider != null)
     {
-      Component[] componentsInChildren;
       // Every component on the hit object and its children is offered the hit, so one object may
       // get several LaserHit calls.
-      componentsInChildren = closestHit.collider.gameObject.GetComponentsInChildren<Component>();
-      foreach (Component component in componentsInChildren)
+      foreach (Component component in closestHit.collider.gameObject.GetComponentsInChildren<Component>())
       {
         IWeaponLaserReceiver weaponLaserReceiver = component as IWeaponLaserReceiver;
         if (weaponLaserReceiver != null)
@@ -363,9 +361,7 @@ public class WeaponLaser : Weapon
     }
     if (closestHit.collider != null)
     {
-      Component[] componentsInChildren;
-      componentsInChildren = closestHit.collider.gameObject.GetComponentsInChildren<Component>();
-      foreach (Component component in componentsInChildren)
+      foreach (Component component in closestHit.collider.gameObject.GetComponentsInChildren<Component>())
       {
         IWeaponLaserReceiver weaponLaserReceiver = component as IWeaponLaserReceiver;
         if (weaponLaserReceiver != null)

@@ -153,9 +153,7 @@ public class WeaponLaserInteractive : Weapon
       position.z = gfxLaser.transform.position.z;
       gfxLaser.transform.position = position;
       laserFraction = 1f;
-      Component[] componentsInChildren;
-      componentsInChildren = closestHit.collider.gameObject.GetComponentsInChildren<Component>();
-      foreach (Component component in componentsInChildren)
+      foreach (Component component in closestHit.collider.gameObject.GetComponentsInChildren<Component>())
       {
         IWeaponLaserReceiver weaponLaserReceiver = component as IWeaponLaserReceiver;
         if (weaponLaserReceiver != null)
