@@ -58,7 +58,7 @@ public class SphereWeaponLaser : Weapon
 	private void Start()
 	{
 		MyCharacterController controller = Globals.player.GetComponent<MyCharacterController>();
-		controller.Respawned += new MyCharacterController.PlayerKilledHandler( Killed );
+		controller.Respawned += new MyCharacterController.PlayerKilledHandler( OnRespawned );
 		startPos = transform.position;
 
 		Globals.beatMaster.onBeatPriority += OnBeat;
@@ -244,7 +244,7 @@ public class SphereWeaponLaser : Weapon
 	/// On respawn a collected orb jumps just above the player and drops any charge or beam in
 	/// progress.
 	/// </summary>
-	private void Killed()
+	private void OnRespawned()
 	{
 		if ( weaponCollected )
 		{

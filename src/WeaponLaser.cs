@@ -134,7 +134,7 @@ public class WeaponLaser : Weapon
   private void Start()
   {
     player = Globals.player.GetComponent<MyCharacterController>();
-    player.Respawned += Killed;
+    player.Respawned += OnRespawned;
     bossLayer = LayerMask.NameToLayer("Boss");
     int layer = LayerMask.NameToLayer("Player");
     playerMask = 1 << layer;
@@ -385,7 +385,7 @@ public class WeaponLaser : Weapon
     }
   }
 
-  private void Killed()
+  private void OnRespawned()
   {
     if (weaponCollected)
     {

@@ -76,7 +76,7 @@ public class WeaponLaserInteractive : Weapon
   private void Start()
   {
     MyCharacterController player = Globals.player.GetComponent<MyCharacterController>();
-    player.Respawned += Killed;
+    player.Respawned += OnRespawned;
     startPos = base.transform.position;
     Globals.beatMaster.onBeat += OnBeat;
     GetComponent<BeatListener>().onBeat += OnBeatListener;
@@ -177,7 +177,7 @@ public class WeaponLaserInteractive : Weapon
     }
   }
 
-  private void Killed()
+  private void OnRespawned()
   {
     if (weaponCollected)
     {
