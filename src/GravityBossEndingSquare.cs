@@ -17,10 +17,10 @@ public class GravityBossEndingSquare: MonoBehaviour {
         delayTimer -= Time.deltaTime * 0.4f * 1.2f;
         if (delayTimer <= 0) {
             timer += Time.deltaTime * 0.55f*1.2f;
-            float s = scaleCurve.Evaluate(timer);
-            Vector3 eulers = new Vector3(0, 0, -90*s);
+            float progress = scaleCurve.Evaluate(timer);
+            Vector3 eulers = new Vector3(0, 0, -90*progress);
             transform.localRotation = Quaternion.Euler(eulers);
-            transform.localScale = new Vector3(31*s, 31*s, 1);
+            transform.localScale = new Vector3(31*progress, 31*progress, 1);
         }
     }
 }
