@@ -42,7 +42,7 @@ public class LaserChaseBoss : MonoBehaviour
     void Start () 
     {
         var characterController = Globals.player.GetComponent<MyCharacterController>();
-        characterController.Respawned += PlayerRespawedHandler;
+        characterController.Respawned += PlayerRespawnedHandler;
         startPos = transform.position;
         // The boss waits startUpDistance above its placed position and flies down to it in
         // EnterScene.
@@ -58,7 +58,7 @@ public class LaserChaseBoss : MonoBehaviour
         laserBeams.SetActive(false);
     }
 
-    void PlayerRespawedHandler()
+    void PlayerRespawnedHandler()
     {
         // A boss that never started, or has recovered from damage, stays where it is on respawn.
         if (myState == MyState.Idle)

@@ -47,7 +47,7 @@ public class LaserHoverBoss : MonoBehaviour
     void Start () 
     {
         var characterController = Globals.player.GetComponent<MyCharacterController>();
-        characterController.Respawned += PlayerRespawedHandler;
+        characterController.Respawned += PlayerRespawnedHandler;
         startPos = transform.position;
         laserBeams.SetActive(false);
         startColor = collision.GetComponent<Renderer>().material.color;
@@ -85,7 +85,7 @@ public class LaserHoverBoss : MonoBehaviour
             bullet2.GetComponent<LaserHoverChaseBullet>().SetMovementDirection(1.0f);
         }
     }
-    void PlayerRespawedHandler()
+    void PlayerRespawnedHandler()
     {
         // A boss that is asleep, idle, dying or dead ignores respawns.
         if(myState == MyState.Idle || myState == MyState.Sleeping || myState == MyState.Dying
