@@ -47,7 +47,7 @@ public class LaserHoverBoss : MonoBehaviour
     void Start () 
     {
         var characterController = Globals.player.GetComponent<MyCharacterController>();
-        characterController.Respawned += PlayerRespawedHandler;
+        characterController.Respawned += PlayerRespawnedHandler;
         startPos = transform.position;
         laserBeams.SetActive(false);
         startColor = collision.GetComponent<Renderer>().material.color;
@@ -77,15 +77,15 @@ public class LaserHoverBoss : MonoBehaviour
         // point.
         if (myState == MyState.ChasePlayer && damageCounter > 1 && index == 8)
         {
-            var bullet = GameObject.Instantiate(bulletPrefab) as GameObject;
+            var bullet = GameObject.Instantiate(bulletPrefab);
             bullet.transform.position = weakPointLeft.transform.position;
             bullet.GetComponent<LaserHoverChaseBullet>().SetMovementDirection(-1.0f);
-            var bullet2 = GameObject.Instantiate(bulletPrefab) as GameObject;
+            var bullet2 = GameObject.Instantiate(bulletPrefab);
             bullet2.transform.position = weakPointRight.transform.position;
             bullet2.GetComponent<LaserHoverChaseBullet>().SetMovementDirection(1.0f);
         }
     }
-    void PlayerRespawedHandler()
+    void PlayerRespawnedHandler()
     {
         // A boss that is asleep, idle, dying or dead ignores respawns.
         if(myState == MyState.Idle || myState == MyState.Sleeping || myState == MyState.Dying

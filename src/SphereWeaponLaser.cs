@@ -3,7 +3,7 @@ using UnityEngine;
 public class SphereWeaponLaser : Weapon
 {
 	public delegate void WeaponEvent();
-	public delegate void WeaponEventBool( bool b );
+	public delegate void WeaponEventBool( bool charging );
 
 	public GameObject idleTarget;
 	public BeatListener shootBeatSlow;
@@ -58,7 +58,7 @@ public class SphereWeaponLaser : Weapon
 	private void Start()
 	{
 		MyCharacterController controller = Globals.player.GetComponent<MyCharacterController>();
-		controller.Respawned += new MyCharacterController.PlayerKilledHandler( Killed );
+		controller.Respawned += new MyCharacterController.PlayerKilledHandler( OnRespawned );
 		startPos = transform.position;
 
 		Globals.beatMaster.onBeatPriority += OnBeat;
@@ -72,7 +72,7 @@ public class SphereWeaponLaser : Weapon
 
 		if (pickUpSoundPrefab)
 		{
-			GameObject pickUpSoundObj = GameObject.Instantiate(pickUpSoundPrefab) as GameObject;
+			GameObject pickUpSoundObj = GameObject.Instantiate(pickUpSoundPrefab);
 			pickUpSoundObj.transform.parent = transform;
 			pickUpSoundObj.transform.position = transform.position;
 			pickUpSound = pickUpSoundObj.GetComponent<AudioSource>();
@@ -209,10 +209,10 @@ public class SphereWeaponLaser : Weapon
 		{
 			// Every component on the hit object and its children is checked, so several receivers
 			// may get LaserHit from one shot.
-			var list = hitInfo.collider.gameObject.GetComponentsInChildren<Component>();
-			foreach ( var curObj in list )
+			var components = hitInfo.collider.gameObject.GetComponentsInChildren<Component>();
+			foreach ( var component in components )
 			{
-				IWeaponLaserReceiver receiver = curObj as IWeaponLaserReceiver;
+				IWeaponLaserReceiver receiver = component as IWeaponLaserReceiver;
 				if ( receiver != null )
 				{
 					receiver.LaserHit( this );
@@ -244,7 +244,7 @@ public class SphereWeaponLaser : Weapon
 	/// On respawn a collected orb jumps just above the player and drops any charge or beam in
 	/// progress.
 	/// </summary>
-	private void Killed()
+	private void OnRespawned()
 	{
 		if ( weaponCollected )
 		{
@@ -383,8 +383,8 @@ public class SphereWeaponLaser : Weapon
 		if ( !enterScene )
 		{
 			// Entry is triggered by horizontal distance alone, under 12 units.
-			float distancetox = Mathf.Abs( Globals.player.transform.position.x - transform.position.x );
-			if ( distancetox < 12f )
+			float distanceX = Mathf.Abs( Globals.player.transform.position.x - transform.position.x );
+			if ( distanceX < 12f )
 			{
 				enterScene = true;
 			}
