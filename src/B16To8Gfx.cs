@@ -25,11 +25,11 @@ public class B16To8Gfx : BossGfx  {
 	void Start () {
 		bossCube.hit += SetTransformState;
 		SetInitialState();
-		Globals.player.GetComponent<MyCharacterController>().Respawned += Killed;
+		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawned;
 		animation = GetComponent<Animation>();
 	}
 	
-	void Killed () {
+	void OnRespawned () {
 		if (!gameObject.active) {
 			return;
 		}

@@ -30,12 +30,12 @@ public class B8To4Gfx : BossGfx {
 		// This form only activates when the previous graphics report that their transform has
 		// finished.
 		previousBossGfx.transformFinished += SetInitialState;
-		Globals.player.GetComponent<MyCharacterController>().Respawned += Killed;
+		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawned;
 		EnableGfx(false);
 		animation = GetComponent<Animation>();
 	}
 	
-	void Killed () {
+	void OnRespawned () {
 		if (!gameObject.active) {
 			return;
 		}
@@ -67,7 +67,7 @@ public class B8To4Gfx : BossGfx {
 	
 	void SetTransformState (BossCube bossCube) {
 		animation[animation.clip.name].speed = 1.5f;
-		// The boss material turns black for the whole transform; Killed and SetInitialState
+		// The boss material turns black for the whole transform; OnRespawned and SetInitialState
 		// restore it to white.
 		bossCube.GetUniqueMaterial().color = Color.black;
 		myState = TransformState;

@@ -27,7 +27,7 @@ public abstract class BossCube : MonoBehaviour, IWeaponLaserReceiver  {
 	
 	// Use this for initialization
 	protected virtual void Start () {
-		Globals.player.GetComponent<MyCharacterController>().Respawned += Killed;
+		Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawned;
 		// Each cube gets its own material so that fading one does not tint the others; it is also
 		// registered with the killer colour system.
 		uniqueMaterial = new Material(killerMaterial);
@@ -50,7 +50,7 @@ public abstract class BossCube : MonoBehaviour, IWeaponLaserReceiver  {
 		}
 	}
 	
-	void Killed () {
+	void OnRespawned () {
 	}
 	
 	public virtual void Reset () {

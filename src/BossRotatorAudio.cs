@@ -60,7 +60,7 @@ public class BossRotatorAudio: MonoBehaviour {
     bool part3IsDone = false;
 
     void Start() {
-        Globals.player.GetComponent<MyCharacterController>().Respawned += OnKilled;
+        Globals.player.GetComponent<MyCharacterController>().Respawned += OnRespawned;
         startKick.onBeat += OnStartKick;
         startLayer0.onBeat += OnStartLayer0;
         startShoot.onBeat += OnStartShoot;
@@ -133,7 +133,7 @@ public class BossRotatorAudio: MonoBehaviour {
         }
     }
 
-    void OnKilled () {
+    void OnRespawned () {
         bd.Mute();
         if (!layer0.GetComponent<AudioSource>().mute) {
         }

@@ -14,10 +14,10 @@ public class BulletBossSequence : MonoBehaviour {
         GetComponent<BeatListener>().onBeat += new BeatListener.OnBeat(OnBeat);
         // On respawn the queues are dropped, so the next beat refills them from the cubes active
         // at that moment.
-        Globals.player.GetComponent<MyCharacterController>().Respawned += new MyCharacterController.PlayerKilledHandler(Killed);
+        Globals.player.GetComponent<MyCharacterController>().Respawned += new MyCharacterController.PlayerKilledHandler(OnRespawned);
     }
 
-    void Killed () {
+    void OnRespawned () {
         shootQueue8.Clear();
         shootQueue4.Clear();
     }

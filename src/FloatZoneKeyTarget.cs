@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Moves the uncollected key between three targets on beats, and handles the sound layers on pickup
-/// and use; beat handling waits for EnableKetTargetUpdate.
+/// and use; beat handling waits for EnableKeyTargetUpdate.
 /// </summary>
 public class FloatZoneKeyTarget : MonoBehaviour 
 {
@@ -33,7 +33,7 @@ public class FloatZoneKeyTarget : MonoBehaviour
 
 	private bool isEnabled = false;
 
-	public void EnableKetTargetUpdate()
+	public void EnableKeyTargetUpdate()
 	{
 		isEnabled = true;
 	}

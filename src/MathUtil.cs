@@ -65,7 +65,7 @@ public abstract class MathUtil : MonoBehaviour {
     /// Reads only the first hitCount entries; later slots may hold stale hits from earlier casts.
     /// hitCount must not exceed hits.Length.
     /// </summary>
-    public static RaycastHit2D GetClosestHit2DNONAllic(RaycastHit2D[] hits, int hitCount)
+    public static RaycastHit2D GetClosestHit2DNONAlloc(RaycastHit2D[] hits, int hitCount)
     {
         RaycastHit2D closest = new RaycastHit2D();
         float minDistance = float.MaxValue;

@@ -342,7 +342,7 @@ public class MyCharacterController : GroundbasedController
 
         int ignoredLayers = (1 << LayerMask.NameToLayer("Player")) | (1 << LayerMask.NameToLayer("Boss"));
         int count = Physics2D.RaycastNonAlloc(new Vector2(pos.x, pos.y), Vector2.down, spawnHits, spawnCastDistance, ~ignoredLayers);
-        RaycastHit2D hit = MathUtil.GetClosestHit2DNONAllic(spawnHits, count);
+        RaycastHit2D hit = MathUtil.GetClosestHit2DNONAlloc(spawnHits, count);
 
         if (hit.collider == null)
             return pos;

@@ -60,7 +60,7 @@ public class UnmuteKeyOnNextBeatTrigger : MonoBehaviour {
 		if (triggerEntered)
 		{
 			keyAudioLoop.mute = false;
-			floatZoneKeyTarget.EnableKetTargetUpdate();
+			floatZoneKeyTarget.EnableKeyTargetUpdate();
 			isDone = true;
 		}
 	}

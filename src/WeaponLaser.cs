@@ -330,7 +330,7 @@ public class WeaponLaser : Weapon
     }
     shootCeilingSign = shootSign;
     int hitCount = Physics2D.CircleCastNonAlloc(new Vector2(base.transform.position.x, base.transform.position.y), laserBeamStartWidth, Vector2.up * shootSign, hits2D, 20f, ~playerMask);
-    RaycastHit2D closestHit = MathUtil.GetClosestHit2DNONAllic(hits2D, hitCount);
+    RaycastHit2D closestHit = MathUtil.GetClosestHit2DNONAlloc(hits2D, hitCount);
     shootPos = base.transform.position;
     if (closestHit.collider == null)
     {
